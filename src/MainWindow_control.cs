@@ -11,8 +11,6 @@ namespace _817_WPF
 	using System.Text;
 	using Microsoft.Win32;
 	using WPFMessageBox;
-	using Converter;
-	using Stringtabelle;
 
 
 
@@ -50,11 +48,11 @@ namespace _817_WPF
 
 					case D.tMenü.mStartConfig:
 						D.StartConfig = false;
-						D.SaveIni();
 						if (D.CallMenü == D.tMenü.mMenüGeräteeinstellungen)
 							NavigateToMenü(D.tMenü.mMain, true);
 						else
 							NavigateToMenü(D.tMenü.mNullpunkte, true);
+						D.SaveIni();
 						break;
 
 					case D.tMenü.mMinMax:
@@ -93,6 +91,7 @@ namespace _817_WPF
 					case D.tMenü.mMenüMessparameter:
 					case D.tMenü.mMenüKorrekturen:
 					case D.tMenü.mMenüDatentransfer:
+						if (D.ActMenü == D.tMenü.mMenüDatentransfer && !(MainFrame.Content as PageMenüDatentransfer).HandleOk()) break;
 						NavigateToMenü(D.tMenü.mMenüMain, true);
 						D.SaveIni();
 						ApplySetup(true);

@@ -5,7 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Threading;
-using D = GlobalVar.GlobalVars;
 
 
 namespace _817_WPF
@@ -97,6 +96,7 @@ namespace _817_WPF
         {
             // TextBoxen zurücksetzen
             ANT.TextBoxLog = null; // nochmal zurücksetzen, könnte veraltet sein
+            D.EndUsbDriveControl();
             D.DataVerbindung = DataVerbindungMem; // wieder auf gespeicherten Schalterwert stellen
             D.DataModus = DataModusMem; // wieder auf gespeicherten Schalterwert stellen
             D.AntChannel = AntChannelMem; // wieder auf gespeicherten Schalterwert stellen
@@ -111,6 +111,7 @@ namespace _817_WPF
         {
             // TextBoxen zurücksetzen
             ANT.TextBoxLog = null; // nochmal zurücksetzen, könnte veraltet sein
+            D.EndUsbDriveControl();
             D.EinheitSenden = EinheitSenden; // Wert in CPU
             if (D.UsbIdx < D.LstUsbDrives.Count) D.UsbDrive = D.LstUsbDrives[D.UsbIdx];
         }

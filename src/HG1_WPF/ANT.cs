@@ -13,7 +13,6 @@ using IniFileLib;
 
 
 using ANT_Managed_Library;
-using _817_WPF.HelpFunctions;
 
 namespace _817_WPF
 {
@@ -244,10 +243,10 @@ namespace _817_WPF
 
         public static void SendId()
         {
-            BytesId[0] = (byte)(D.aArticleNo[D.ArticleNo].uiNumber & 0xFF);
-            BytesId[1] = (byte)((D.aArticleNo[D.ArticleNo].uiNumber & 0xFF00) >> 8);
-            BytesId[2] = (byte)((D.aArticleNo[D.ArticleNo].uiNumber & 0xFF0000) >> 16);
-            BytesId[3] = (byte)((D.aArticleNo[D.ArticleNo].uiNumber & 0xFF000000) >> 24);
+            BytesId[0] = (byte)(D.aArticleNo[(int)D.ArticleNo].uiNumber & 0xFF);
+            BytesId[1] = (byte)((D.aArticleNo[(int)D.ArticleNo].uiNumber & 0xFF00) >> 8);
+            BytesId[2] = (byte)((D.aArticleNo[(int)D.ArticleNo].uiNumber & 0xFF0000) >> 16);
+            BytesId[3] = (byte)((D.aArticleNo[(int)D.ArticleNo].uiNumber & 0xFF000000) >> 24);
             BytesId[4] = (byte)(D.SerialNo & 0xFF);
             BytesId[5] = (byte)((D.SerialNo & 0xFF00) >> 8);
             BytesId[6] = (byte)((D.SerialNo & 0xFF0000) >> 16);

@@ -105,6 +105,7 @@ namespace _817_WPF
                     //To avoid overacting of the fastboot button
                     if (OnOffPushed && Environment.TickCount > OnOffStartTick + 3000)
                     {
+                        OnOffPushed = false;
                         if (!D.NoShutDown)
                         {
                             FT260.AddNextParamUartCmdAndWait(78, 0);

@@ -13,7 +13,6 @@ using System.Windows.Media.Effects;
 using System.Windows.Controls.Primitives;
 using System.Drawing.Printing;
 using System.Security.Claims;
-using ISO286Lib;
 using PdfFileWriter;
 
 namespace _817_WPF

@@ -10,8 +10,6 @@ using System.Printing;
 using System.Windows.Interop;
 using System.IO;
 using WPFMessageBox;
-using StarIOExtension;
-using StarIO.Port;
 
 namespace _817_WPF
 {
@@ -173,7 +171,7 @@ namespace _817_WPF
             D.LogDebug("MainWin_Loaded Start");
             if(DoMaximize)
             {
-                SourceInitialized += new EventHandler((object snd, EventArgs arg) => WindowState = WindowState.Maximized);
+                WindowState = WindowState.Maximized;
                 LblNoMax.Visibility = Visibility.Hidden;
             }
             LblNoMax.Visibility = Visibility.Hidden;
@@ -181,6 +179,7 @@ namespace _817_WPF
             D.Init();
             D.LogDebug("1");
             D.LoadLstMesswerte();
+            DataGridRefresh();
             D.LogDebug("2");
             F.LoadLstZKorrBinData_(1, D.ZKorrCustBinFileName);
             D.LogDebug("3");

@@ -138,7 +138,7 @@ namespace _817_WPF
         public bool Equals(MessdatenZeile other)
         {
             if (other == null) return false;
-            return (this.DT.Equals(other.DT));
+            return (this.DT.Equals(other.DT) && this.FileName == other.FileName);
         }
     }
 }

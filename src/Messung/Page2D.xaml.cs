@@ -13,13 +13,13 @@ using System.Windows.Media.Animation;
 
 
 using System.Net.NetworkInformation;
-using StringTab;
 using System.Threading;
 using System.Printing;
 using WPFMessageBox;
 using InTheHand.Net.Sockets;
 using System.Windows.Media.Effects;
 using PdfFileWriter;
+using TextBox = System.Windows.Controls.TextBox;
 
 
 namespace _817_WPF
@@ -1647,7 +1647,7 @@ namespace _817_WPF
             double w;
             bool found = false;
             Messwert BA;
-            if (D.LstMesswerte2D.Count > 2) if (D.LstMesswerte2D[D.LstMesswerte2D.Count - 4].MesswertTyp == D.tMesswertTyp.mtBezugsachse)
+            if (D.LstMesswerte2D.Count > 3) if (D.LstMesswerte2D[D.LstMesswerte2D.Count - 4].MesswertTyp == D.tMesswertTyp.mtBezugsachse)
                 {
                     BA = D.LstMesswerte2D[D.LstMesswerte2D.Count - 4];
                     found = true;

@@ -133,13 +133,15 @@ namespace _817_WPF
         private void ButtonKalibWH_Click(object sender, RoutedEventArgs e)
         {
             App.AppWindow.NavigateToMenü(D.tMenü.mKalibWh);
+            do D.DoEvents(); while ((App.AppWindow.MainFrame.Content as PageKalibWh) == null);
+            (App.AppWindow.MainFrame.Content as PageKalibWh).Init(true);
         }
 
         private void ButtonKalibShow_Click(object sender, RoutedEventArgs e)
         {
             if (D.ShowHelp(sender, e)) return;
             NavigateToZKorr();
-            (App.AppWindow.MainFrame.Content as PageZKorrektur).Init(true, false);
+            (App.AppWindow.MainFrame.Content as PageZKorrektur).Init(true, false, 0, false);
         }
 
         private void ButtonImpExp_Click(object sender, RoutedEventArgs e)

@@ -1,4 +1,3 @@
-using CNC.Core;
 using System;
 using System.Windows;
 using System.Windows.Controls;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Xml.Linq;
 using System.Windows.Controls;
 using System.Windows.Interop;
-using HighGauge.Proj;
 
 namespace _817_WPF    //WPF
 {
@@ -83,7 +82,7 @@ namespace _817_WPF    //WPF
                     break;
                 case 32871:
                     result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
-                        LblMsgMwListeVoll.Content.ToString(), "", WPFMessageBox.MessageBoxButton.W1_OK,
+                        LblMsgMwListeVoll.Content.ToString(), "", WPFMessageBox.MessageBoxButton.OK,
                                          System.Windows.MessageBoxImage.Information,
                                          MessageBoxResult.OK,
                                          System.Windows.MessageBoxOptions.None);
@@ -117,14 +116,14 @@ namespace _817_WPF    //WPF
                             {
                                 AddMesswert(new Messwert()
                                 {
-                                    MesswertTyp = (uint)D.tMesswertTyp.mtUSB,
+                                    MesswertTyp = D.tMesswertTyp.mtUSB,
                                     NullpunktTyp = -1,
                                     iId = D.NextMesswertId(),
                                     iValueZ1 = (int)wParam,
                                     iValueExt1 = int.MaxValue
                                 },
-                                         (int)D.tWertAnzeigeOben.waUSB,
-                                         (int)D.tWertAnzeigeUnten.waNone);
+                                         D.tWertAnzeigeOben.waUSB,
+                                         D.tWertAnzeigeUnten.waNone);
                             }
                     }
                     break;
@@ -386,55 +385,55 @@ namespace _817_WPF    //WPF
                                             case Abl.tMessaufgabe.maAntastenObenXmal:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtAntastenOben,
+                                                    MesswertTyp = D.tMesswertTyp.mtAntastenOben,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (int)lParam,
                                                     iValueExt1 = int.MaxValue
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waAntastenOben,
-                                                             (int)D.tWertAnzeigeUnten.waNone);
+                                                             D.tWertAnzeigeOben.waAntastenOben,
+                                                             D.tWertAnzeigeUnten.waNone);
                                                 break;
                                             case Abl.tMessaufgabe.maAntastenUnten:
                                             case Abl.tMessaufgabe.maAntastenUntenXmal:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtAntastenUnten,
+                                                    MesswertTyp = D.tMesswertTyp.mtAntastenUnten,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (int)lParam,
                                                     iValueExt1 = int.MaxValue
                                                 },
-                                                     (int)D.tWertAnzeigeOben.waAntastenUnten,
-                                                     (int)D.tWertAnzeigeUnten.waNone);
+                                                     D.tWertAnzeigeOben.waAntastenUnten,
+                                                     D.tWertAnzeigeUnten.waNone);
                                                 break;
                                             case Abl.tMessaufgabe.maNut:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtNut,
+                                                    MesswertTyp = D.tMesswertTyp.mtNut,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2,
                                                     iValueExt1 = Math.Abs(Abl.aAntastPos[1] - Abl.aAntastPos[0])
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waMittelpunkt,
-                                                             (int)D.tWertAnzeigeUnten.waDistanz);
+                                                             D.tWertAnzeigeOben.waMittelpunkt,
+                                                             D.tWertAnzeigeUnten.waDistanz);
                                                 break;
                                             case Abl.tMessaufgabe.maSteg:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtSteg,
+                                                    MesswertTyp = D.tMesswertTyp.mtSteg,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2,
                                                     iValueExt1 = Math.Abs(Abl.aAntastPos[1] - Abl.aAntastPos[0])
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waMittelpunkt,
-                                                             (int)D.tWertAnzeigeUnten.waDistanz);
+                                                             D.tWertAnzeigeOben.waMittelpunkt,
+                                                             D.tWertAnzeigeUnten.waDistanz);
                                                 break;
                                             case Abl.tMessaufgabe.maBohrungDurchm:
                                                 if (D.ActMenü == D.tMenü.m2D)
@@ -446,15 +445,15 @@ namespace _817_WPF    //WPF
                                                 {
                                                     AddMesswert(new Messwert()
                                                     {
-                                                        MesswertTyp = (uint)D.tMesswertTyp.mtBohrungDurchm,
+                                                        MesswertTyp = D.tMesswertTyp.mtBohrungDurchm,
                                                         NullpunktTyp = D.NullpunktTyp(),
                                                         ImageNull = D.ImageNull(),
                                                         iId = D.NextMesswertId(),
                                                         iValueZ1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2,
                                                         iValueExt1 = Math.Abs(Abl.aAntastPos[1] - Abl.aAntastPos[0])
                                                     },
-                                                                 (int)D.tWertAnzeigeOben.waMittelpunkt,
-                                                                 (int)D.tWertAnzeigeUnten.waDurchmesser);
+                                                                 D.tWertAnzeigeOben.waMittelpunkt,
+                                                                 D.tWertAnzeigeUnten.waDurchmesser);
                                                 }
                                                 break;
                                             case Abl.tMessaufgabe.maWelle:
@@ -467,68 +466,68 @@ namespace _817_WPF    //WPF
                                                 {
                                                     AddMesswert(new Messwert()
                                                     {
-                                                        MesswertTyp = (uint)D.tMesswertTyp.mtWelle,
+                                                        MesswertTyp = D.tMesswertTyp.mtWelle,
                                                         NullpunktTyp = D.NullpunktTyp(),
                                                         ImageNull = D.ImageNull(),
                                                         iId = D.NextMesswertId(),
                                                         iValueZ1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2,
                                                         iValueExt1 = Math.Abs(Abl.aAntastPos[1] - Abl.aAntastPos[0])   // AntastDistanz
                                                     },
-                                                                 (int)D.tWertAnzeigeOben.waMittelpunkt,
-                                                                 (int)D.tWertAnzeigeUnten.waDurchmesser);
+                                                                 D.tWertAnzeigeOben.waMittelpunkt,
+                                                                 D.tWertAnzeigeUnten.waDurchmesser);
                                                 }
                                                 break;
                                             case Abl.tMessaufgabe.maBohrungUnten:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtBohrungUnten,
+                                                    MesswertTyp = D.tMesswertTyp.mtBohrungUnten,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (int)lParam,
                                                     iValueExt1 = int.MaxValue
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waBohrungUnten,
-                                                             (int)D.tWertAnzeigeUnten.waNone);
+                                                             D.tWertAnzeigeOben.waBohrungUnten,
+                                                             D.tWertAnzeigeUnten.waNone);
                                                 break;
                                             case Abl.tMessaufgabe.maBohrungOben:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtBohrungOben,
+                                                    MesswertTyp = D.tMesswertTyp.mtBohrungOben,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (int)lParam,
                                                     iValueExt1 = int.MaxValue
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waBohrungOben,
-                                                             (int)D.tWertAnzeigeUnten.waNone);
+                                                             D.tWertAnzeigeOben.waBohrungOben,
+                                                             D.tWertAnzeigeUnten.waNone);
                                                 break;
                                             case Abl.tMessaufgabe.maWelleVonUnten:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtWelleVonUnten,
+                                                    MesswertTyp = D.tMesswertTyp.mtWelleVonUnten,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (int)lParam,
                                                     iValueExt1 = int.MaxValue
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waWelleVonUnten,
-                                                             (int)D.tWertAnzeigeUnten.waNone);
+                                                             D.tWertAnzeigeOben.waWelleVonUnten,
+                                                             D.tWertAnzeigeUnten.waNone);
                                                 break;
                                             case Abl.tMessaufgabe.maWelleVonOben:
                                                 AddMesswert(new Messwert()
                                                 {
-                                                    MesswertTyp = (uint)D.tMesswertTyp.mtWelleVonOben,
+                                                    MesswertTyp = D.tMesswertTyp.mtWelleVonOben,
                                                     NullpunktTyp = D.NullpunktTyp(),
                                                     ImageNull = D.ImageNull(),
                                                     iId = D.NextMesswertId(),
                                                     iValueZ1 = (int)lParam,
                                                     iValueExt1 = int.MaxValue
                                                 },
-                                                             (int)D.tWertAnzeigeOben.waWelleVonOben,
-                                                             (int)D.tWertAnzeigeUnten.waNone);
+                                                             D.tWertAnzeigeOben.waWelleVonOben,
+                                                             D.tWertAnzeigeUnten.waNone);
                                                 break;
                                             case Abl.tMessaufgabe.maBohrungsMittelpunkt:
                                                 if (D.ActMenü == D.tMenü.m2D)
@@ -540,7 +539,7 @@ namespace _817_WPF    //WPF
                                                 {
                                                     AddMesswert(new Messwert()
                                                     {
-                                                        MesswertTyp = (uint)D.tMesswertTyp.mtBohrungMitte,
+                                                        MesswertTyp = D.tMesswertTyp.mtBohrungMitte,
                                                         NullpunktTyp = D.NullpunktTyp(),
                                                         ImageNull = D.ImageNull(),
                                                         iId = D.NextMesswertId(),
@@ -548,8 +547,8 @@ namespace _817_WPF    //WPF
                                                         iValueExt1 = int.MaxValue,
                                                         Comment = ""
                                                     },
-                                                                 (int)D.tWertAnzeigeOben.waBohrungsMittelpunkt,
-                                                                 (int)D.tWertAnzeigeUnten.waNone);
+                                                                 D.tWertAnzeigeOben.waBohrungsMittelpunkt,
+                                                                 D.tWertAnzeigeUnten.waNone);
                                                 }
                                                 break;
                                         }
@@ -658,7 +657,7 @@ namespace _817_WPF    //WPF
                     if ((int)wParam == 1)
                     {
                         result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
-                                   "Error USB", WPFMessageBox.MessageBoxButton.W1_OK,
+                                   "Error USB", WPFMessageBox.MessageBoxButton.OK,
                                                             System.Windows.MessageBoxImage.Error,
                                                             MessageBoxResult.OK,
                                                             System.Windows.MessageBoxOptions.None);
@@ -686,7 +685,7 @@ namespace _817_WPF    //WPF
                     break;
                 case 32780:
                     result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
-                                               "Programming Product Key\nResult " + ((int)wParam).ToString(), "", WPFMessageBox.MessageBoxButton.W1_OK,
+                                               "Programming Product Key\nResult " + ((int)wParam).ToString(), "", WPFMessageBox.MessageBoxButton.OK,
                                                             System.Windows.MessageBoxImage.Information,
                                                             MessageBoxResult.OK,
                                                             System.Windows.MessageBoxOptions.None);
@@ -820,7 +819,7 @@ namespace _817_WPF    //WPF
                         {
                             MessageBoxSema = true;
                             result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
-                                                          LblMsgHerunterfahren.Content.ToString(), "", WPFMessageBox.MessageBoxButton.W2_YesNo,
+                                                          LblMsgHerunterfahren.Content.ToString(), "", WPFMessageBox.MessageBoxButton.YesNo,
                                                                                             System.Windows.MessageBoxImage.Question,
                                                                                             MessageBoxResult.No,
                                                                                             System.Windows.MessageBoxOptions.None);
@@ -857,7 +856,7 @@ namespace _817_WPF    //WPF
                 case 39770:
                     ButtonDatenübertragung.IsEnabled = true;
                     result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
-                                               LblMsgErrorPrinting.Content.ToString(), "", WPFMessageBox.MessageBoxButton.W1_OK,
+                                               LblMsgErrorPrinting.Content.ToString(), "", WPFMessageBox.MessageBoxButton.OK,
                                                             System.Windows.MessageBoxImage.Error,
                                                             MessageBoxResult.OK,
                                                             System.Windows.MessageBoxOptions.None);

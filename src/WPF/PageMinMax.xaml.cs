@@ -218,6 +218,7 @@ namespace _817_WPF
         void Reset()
         {
             MessungBeendet = false;
+            Min = int.MaxValue; Max = int.MaxValue;
             LblMin.Content = DM.RohToUnitString(int.MaxValue);
             LblMax.Content = DM.RohToUnitString(int.MaxValue);
             LblMid.Content = DM.RohToUnitString(int.MaxValue);

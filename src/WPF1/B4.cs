@@ -74,7 +74,7 @@ namespace _817_WPF
   public bool Equals(ProgZeile other)
   {
    if (other == null) return false;
-   else return this.DT.Equals(other.DT);
+   else return this.DT.Equals(other.DT) && this.FileName == other.FileName;
   }
   public bool FNameHasDT = false;
 

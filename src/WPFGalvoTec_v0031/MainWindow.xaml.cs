@@ -12,8 +12,6 @@ using System.Windows.Controls.Primitives;
 using System.IO.Ports;
 using System.Collections.Concurrent;
 using WPFMessageBox;
-using StarIOExtension;
-using SMCloudServicesSolution;//Needed for printing.
 
 namespace _817_WPF
 {
@@ -696,6 +694,8 @@ namespace _817_WPF
             D.HideNumTast();
             D.ShowLastButtonInAktive();
             CtrlButtonsEnabled();
+            D.EnableAllDisabledButtons();
+            KonusMessung = false;
             return true;
         }
 
@@ -728,11 +728,7 @@ namespace _817_WPF
         //2020-10-27
         private void HandleKonusMessungOk()
         {
-            if (KonusWinkelmessungEnterDelegate())
-            {
-                D.EnableAllDisabledButtons();
-                KonusMessung = false;
-            }
+            KonusWinkelmessungEnterDelegate();
         }
 
         private void CbxDoLogMw_Checked(object sender, RoutedEventArgs e)

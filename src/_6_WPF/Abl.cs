@@ -3,7 +3,6 @@ using System.Threading;
 using System.Windows;
 using System.IO;
 using System.IO.Compression;
-using ToolsCS;
 
 
 namespace _817_WPF
@@ -21,6 +20,8 @@ namespace _817_WPF
     public const int WM_Mess_Ready = 0x8834;
     public const int WM_Zielpunkt_Ready = 0x8835;
     public const int WM_DauerlaufFahrt_Ready = 0x8836;
+    public enum tNullpunktTyp : int { ntNone = -1 }
+
   
     public enum tAblauf : int
     {
@@ -118,9 +119,11 @@ namespace _817_WPF
     public static void Abort()
     {
       NextMessaufgabe = tMessaufgabe.maNone;
+      NextAblauf = tAblauf.abNone;
+      MessaufgabeStepWait = false;
       AktMessaufgabe = tMessaufgabe.maNone;
       DM.ClearAllActions();
-      DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+      DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
       DM.AddNextParamAction(DM.tAction.aStopMotor, null, 0);
       AktAblauf = tAblauf.abNone;
       Dauermessen = false;
@@ -328,12 +331,12 @@ namespace _817_WPF
                   if (D.FeinAntasten)
                   {
                     Entprellzeit = 500;
-                    InitAntastCtrl(D.aMwRate[D.MwRateMessen].Rate / 2, D.aAuflösung[0].AntastDelta);
+                    InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate / 2, D.aAuflösung[0].AntastDelta);
                   }
                   else
                   {
-                    Entprellzeit = D.aEntprellzeit[D.Entprellzeit].Ticks;
-                    InitAntastCtrl(D.aMwRate[D.MwRateMessen].Rate * Entprellzeit / aPosCnt, D.aAuflösung[D.Auflösung].AntastDelta);
+                    Entprellzeit = D.aEntprellzeit[(int)D.Entprellzeit].Ticks;
+                    InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate * Entprellzeit / aPosCnt, D.aAuflösung[(int)D.Auflösung].AntastDelta);
 
                   }
                 }
@@ -344,7 +347,7 @@ namespace _817_WPF
                 aMiw[aMiwIdx] = AktPos;
                 MiwSum += aMiw[aMiwIdx];
                 aMiwIdx++;
-                if (aMiwIdx >= D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt) aMiwIdx = 0;
+                if (aMiwIdx >= D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt) aMiwIdx = 0;
 
                 if (AntastCtrl(AktMaschinenPos))
                 {
@@ -354,33 +357,33 @@ namespace _817_WPF
                     {
                       case tAblauf.abAntastenOben:
                       case tAblauf.abAntastenObenMitAbheben:
-                        DM.AddNextParamAction(DM.tAction.aDriveUp, new byte[1] { (byte)D.aAntastGeschw[D.FeinAntastGeschw].Geschw }, 1);
+                        DM.AddNextParamAction(DM.tAction.aDriveUp, new byte[1] { (byte)D.aAntastGeschw[(int)D.FeinAntastGeschw].Geschw }, 1);
                         break;
                       case tAblauf.abAntastenUnten:
                       case tAblauf.abAntastenUntenMitAbheben:
-                        DM.AddNextParamAction(DM.tAction.aDriveDown, new byte[1] { (byte)D.aAntastGeschw[D.FeinAntastGeschw].Geschw }, 1);
+                        DM.AddNextParamAction(DM.tAction.aDriveDown, new byte[1] { (byte)D.aAntastGeschw[(int)D.FeinAntastGeschw].Geschw }, 1);
                         break;
                     }
                     aAktPosCnt = 0;
                     aAktPosIdx = -1;
                     AblaufStep++;
-                    Entprellzeit = D.aEntprellzeit[D.Entprellzeit].Ticks;
-                    AntastPosCnt = D.aMwRate[D.MwRateMessen].Rate * Entprellzeit / aPosCnt;
-                    AntastDelta = D.aAuflösung[D.Auflösung].AntastDelta;
+                    Entprellzeit = D.aEntprellzeit[(int)D.Entprellzeit].Ticks;
+                    AntastPosCnt = D.aMwRate[(int)D.MwRateMessen].Rate * Entprellzeit / aPosCnt;
+                    AntastDelta = D.aAuflösung[(int)D.Auflösung].AntastDelta;
                   }
                   else
                   {
-                    AntastPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt);
+                    AntastPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
                     D.PostMessage(App.AppWindowHandle, WM_Abl_Data, -1, AntastPos);
                     int iIdx = aAktPosIdx;
                     MiwSum = 0;
-                    for (int i = 0; i < (D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt); i++)
+                    for (int i = 0; i < (D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt); i++)
                     {
                       MiwSum += aAktMaschinenPos[iIdx];
                       iIdx--;
                       if (iIdx < 0) iIdx = aAktPosCnt - 1;
                     }
-                    AntastMaschinenPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt);
+                    AntastMaschinenPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
                     AblaufTick = Environment.TickCount;
                     D.AddMwLogIdx(AntastMaschinenPos);
                     if ((Abl.Dauermessen) && (D.MotorAnlassen) && ((AktAblauf == tAblauf.abAntastenObenMitAbheben) || (AktAblauf == tAblauf.abAntastenUntenMitAbheben) || (AktAblauf == tAblauf.abAntastenOben) || (AktAblauf == tAblauf.abAntastenUnten)))
@@ -406,7 +409,7 @@ namespace _817_WPF
                             default:
                               {
                                 QuickStarted = false;
-                                DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+                                DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
                                 D.PostMessage(App.AppWindowHandle, WM_Abl_Ready, (int)PostAblauf, (int)AktMessaufgabe);
                               }
                               break;
@@ -419,7 +422,7 @@ namespace _817_WPF
                           else
                           {
                             if ((AktMessaufgabe != tMessaufgabe.maAntastenObenOhneStop) && (AktMessaufgabe != tMessaufgabe.maAntastenUntenOhneStop))
-                              DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+                              DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
                             D.PostMessage(App.AppWindowHandle, WM_Abl_Ready, (int)PostAblauf, (int)AktMessaufgabe);
                           }
                         }
@@ -434,7 +437,7 @@ namespace _817_WPF
                         && (AktMessaufgabe != tMessaufgabe.maAntastenUntenXmal))
                         || (MessaufgabeStep == ((D.KalibMwCnt << 1) - 1)))
                         {
-                          DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+                          DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
                           AktAblauf = tAblauf.abNone;
                         }
                         else
@@ -500,7 +503,8 @@ namespace _817_WPF
                 if (NextStepIfAntastStarted())
                 {
                   AntastPos = int.MaxValue;
-                  InitAntastCtrl(D.aMwRate[D.MwRateMessen].Rate * Entprellzeit / aPosCnt / 2, D.aAuflösung[D.Auflösung].AntastDelta * 5);
+                  Entprellzeit = D.aEntprellzeit[(int)D.Entprellzeit].Ticks;
+                  InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate * Entprellzeit / aPosCnt / 2, D.aAuflösung[(int)D.Auflösung].AntastDelta * 5);
                   UmkehrDelta = D.TasterDurchmesser / 16;
                   MinMaxSrchCount = 0;
                 }
@@ -607,7 +611,7 @@ namespace _817_WPF
                       {
                         QuickStarted = false;
                         AktAblauf = tAblauf.abNone;
-                        DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+                        DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
                         D.PostMessage(App.AppWindowHandle, WM_Abl_Ready, (int)PostAblauf, (int)AktMessaufgabe);
                       }
                       break;
@@ -617,7 +621,7 @@ namespace _817_WPF
                 else
                 {
                   AktAblauf = tAblauf.abNone;
-                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
                   D.PostMessage(App.AppWindowHandle, WM_Abl_Ready, (int)PostAblauf, (int)AktMessaufgabe);
                 }
                 break;
@@ -632,10 +636,10 @@ namespace _817_WPF
               case 1:
                 MiwSum += AktPos;
                 aMiwIdx++;
-                if (aMiwIdx >= D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt)
+                if (aMiwIdx >= D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt)
                 {
-                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
-                  AntastPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt);
+                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
+                  AntastPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
                   D.PostMessage(App.AppWindowHandle, WM_Abl_Ready, (int)PostAblauf, (int)AktMessaufgabe);
                   AktAblauf = tAblauf.abNone;
                 }
@@ -648,9 +652,9 @@ namespace _817_WPF
           switch (AblaufStep)
           {
             case 1:
-              int iAbheben = DM.mmToRoh(D.aAbheben_mm[D.Abheben_mm].mm);
-              if (QuickStarted) iAbheben = DM.mmToRoh(D.aAbheben_mm[D.AbhebenQuick_mm].mm);
-              if (Dauermessen) iAbheben = DM.mmToRoh(D.aAbheben_mm[D.DauermessAbheben_mm].mm);
+              int iAbheben = DM.mmToRoh(D.aAbheben_mm[(int)D.Abheben_mm].mm);
+              if (QuickStarted) iAbheben = DM.mmToRoh(D.aAbheben_mm[(int)D.AbhebenQuick_mm].mm);
+              if (Dauermessen) iAbheben = DM.mmToRoh(D.aAbheben_mm[(int)D.DauermessAbheben_mm].mm);
               if (Math.Abs(AktPos - AntastPos) > iAbheben)
               { 
                 QuickStarted = false;
@@ -660,7 +664,7 @@ namespace _817_WPF
                 && (AktMessaufgabe != tMessaufgabe.maAntastenUntenXmal))
                 || (MessaufgabeStep == ((D.KalibMwCnt << 1) - 1)))
                 {
-                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateLeerlauf].Rate }, 1);
+                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
                   AktAblauf = tAblauf.abNone;
                 }
                 else {
@@ -793,7 +797,7 @@ namespace _817_WPF
             case tAblauf.abBohrungOben:
             case tAblauf.abBohrungObenMitAbheben:
             case tAblauf.abAbhebenUnten:
-              if (AktPos - PosAlt(D.aQuickDeltaTime[D.QuickDeltaTime].Sek) < -D.aQuickDeltaPos[D.QuickDeltaPos].mm)
+              if (AktPos - PosAlt(D.aQuickDeltaTime[(int)D.QuickDeltaTime].Sek) < -DM.mmToRoh(D.aQuickDeltaPos[(int)D.QuickDeltaPos].mm))
               {
                 LastQuickTick = Environment.TickCount;
                 Abort();
@@ -804,7 +808,7 @@ namespace _817_WPF
             case tAblauf.abBohrungUnten:
             case tAblauf.abBohrungUntenMitAbheben:
             case tAblauf.abAbhebenOben:
-              if (AktPos - PosAlt(D.aQuickDeltaTime[D.QuickDeltaTime].Sek) > D.aQuickDeltaPos[D.QuickDeltaPos].mm)
+              if (AktPos - PosAlt(D.aQuickDeltaTime[(int)D.QuickDeltaTime].Sek) > DM.mmToRoh(D.aQuickDeltaPos[(int)D.QuickDeltaPos].mm))
               {
                 LastQuickTick = Environment.TickCount;
                 Abort();
@@ -826,8 +830,8 @@ namespace _817_WPF
     public static int PosAlt(double Sek)
     {
       int dIdx;
-      if (AktAblauf == tAblauf.abNone) dIdx = (int)(D.aMwRate[D.MwRateLeerlauf].Rate * Sek);
-      else dIdx = (int)(D.aMwRate[D.MwRateMessen].Rate * Sek);
+      if (AktAblauf == tAblauf.abNone) dIdx = (int)(D.aMwRate[(int)D.MwRateLeerlauf].Rate * Sek);
+      else dIdx = (int)(D.aMwRate[(int)D.MwRateMessen].Rate * Sek);
 
       int iIdx = aPosIdx - dIdx;
       if (iIdx < 0) iIdx += aPosCnt;
@@ -986,7 +990,7 @@ namespace _817_WPF
                   WaitStartTick = Environment.TickCount;
                   Thread.Sleep(TimeSpan.FromMilliseconds(1));
                 }
-                if (Environment.TickCount > WaitStartTick + (D.aDauermessInterval[D.DauermessInterval].s * aPosCnt))
+                if (Environment.TickCount > WaitStartTick + (D.aDauermessInterval[(int)D.DauermessInterval].s * aPosCnt))
                 {
                   if (AktMessaufgabe == tMessaufgabe.maAntastenOben)
                   {
@@ -1153,6 +1157,7 @@ namespace _817_WPF
                 if (DemoZielPunktPosIdx >= DemoZielPunktPos.Length) DemoZielPunktPosIdx = 0;
                 ZielPunktPosRoh = DM.mmToRoh(DemoZielPunktPos[DemoZielPunktPosIdx]);
                 ZielPunktGeschw = D.AntastGeschwindigkeit(DemoZielPunktAntastGeschw[DemoZielPunktPosIdx]); 
+                InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate * 3, DM.mmToRoh(1));
                 NextAblauf = tAblauf.abZielPunkt;
               }
             }
@@ -1165,14 +1170,15 @@ namespace _817_WPF
                 if (DauerlaufAufwärts)
                 {
                   D.PostMessage(App.AppWindowHandle, WM_DauerlaufFahrt_Ready, 0, 0);
-                  ZielPunktPosRoh = DM.mmToRoh(D.aArticleNo[D.ArticleNo].Mess_mm - (D.aGeschw[D.DauerlaufGeschw].Geschw/10.0));
+                  ZielPunktPosRoh = DM.mmToRoh(D.aArticleNo[(int)D.ArticleNo].Mess_mm - (D.aGeschw[(int)D.DauerlaufGeschw].Geschw/10.0));
                 }
                 else
                 {
-                  ZielPunktPosRoh = DM.mmToRoh(D.aGeschw[D.DauerlaufGeschw].Geschw/8.0);
+                  ZielPunktPosRoh = DM.mmToRoh(D.aGeschw[(int)D.DauerlaufGeschw].Geschw/8.0);
                 }
                 DauerlaufAufwärts = !DauerlaufAufwärts;
-                ZielPunktGeschw = (byte)Math.Round(Convert.ToDouble(D.aGeschw[D.DauerlaufGeschw].Geschw));
+                ZielPunktGeschw = (byte)Math.Round(Convert.ToDouble(D.aGeschw[(int)D.DauerlaufGeschw].Geschw));
+                InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate * 3, DM.mmToRoh(1));
                 NextAblauf = tAblauf.abZielPunkt;
               }
             }
@@ -1183,7 +1189,7 @@ namespace _817_WPF
               case 0:
                 D.WertAnzeigeOben = D.tWertAnzeigeOben.waMassstab;
                 NextAblauf = tAblauf.abZielPunkt;
-                InitAntastCtrl(D.aMwRate[D.MwRateMessen].Rate * 3, DM.mmToRoh(1));
+                InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate * 3, DM.mmToRoh(1));
                 MessaufgabeStep++;
                 break;
               case 1:
@@ -1242,7 +1248,7 @@ namespace _817_WPF
                   && (AktMessaufgabe != tMessaufgabe.maAntastenUntenXmal))
                   || (MessaufgabeStep == 1))
                   {
-                    DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateMessen].Rate }, 1);
+                    DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateMessen].Rate }, 1);
                   }
                   LastPos = AktPos;
                   switch (AktAblauf)
@@ -1279,7 +1285,7 @@ namespace _817_WPF
             switch (AblaufStep)
             {
               case 0:
-                DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateMessen].Rate }, 1);
+                DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateMessen].Rate }, 1);
                 AntastInit();
                 AblaufStep++;
                 break;
@@ -1292,7 +1298,7 @@ namespace _817_WPF
             {
               case 0:
                 ZielPunktAufwärts = (AktPos < ZielPunktPosRoh);
-                DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateMessen].Rate }, 1);
+                DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateMessen].Rate }, 1);
                 if (ZielPunktAufwärts)
                   DM.AddNextParamAction(DM.tAction.aDriveUp, new byte[1] { ZielPunktGeschw }, 1);
                 else DM.AddNextParamAction(DM.tAction.aDriveDown, new byte[1] { ZielPunktGeschw }, 1);
@@ -1314,7 +1320,7 @@ namespace _817_WPF
               switch (AblaufStep)
               {
                 case 0:
-                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[D.MwRateMessen].Rate }, 1);
+                  DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateMessen].Rate }, 1);
                   LastPos = AktPos;
                   if (AktAblauf == tAblauf.abAbhebenOben)
                     DM.AddNextParamAction(DM.tAction.aDriveDown, new byte[1] { D.AbhebeGeschwindigkeit() }, 1);
@@ -1342,7 +1348,7 @@ namespace _817_WPF
       AblaufTick = Environment.TickCount;
       aMiwIdx = 0;
       MiwSum = 0;
-      for (int i = 0; i < (D.aMiwMwCnt[D.MiwMwCnt].MiwMwCnt); i++) aMiw[i] = 0;
+      for (int i = 0; i < (D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt); i++) aMiw[i] = 0;
       aAktPosIdx = -1;
       aAktPosCnt = 0;
     }

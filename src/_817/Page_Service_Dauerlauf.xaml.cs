@@ -346,8 +346,8 @@ namespace _817_WPF
       {
         Abl.Abort();
         D.ShowLastButtonInAktive();
-        Action = tAction.aNone;
       }
+      Action = tAction.aNone;
       D.ShowButtonAktive(ButtonPause, false, false);
     }
 

@@ -7,9 +7,7 @@ using System.Reflection;
 using System.Diagnostics;
 
 using PdfFileWriter;
-using WPFMessageBoxDemo;
 using System.Windows.Media.Imaging;
-using CommonTools;
 using System.Windows.Media;
 using WPFMessageBox;
 using Color = System.Drawing.Color;
@@ -341,7 +339,7 @@ namespace _817_WPF
             Contents.DrawLine(X1, Y1, X2, Y2);
         }
 
-        public void SetLinePars(double StrokeThickness,Color Color,DoubleCollection Dc)
+        public void SetLinePars(double StrokeThickness,Color Color,IList<double> Dc)
         {
 
 
@@ -356,7 +354,7 @@ namespace _817_WPF
         }
 
 
-        public void DrawLine(double X1,double Y1, double X2 , double Y2,double StrokeThickness, Color Color, DoubleCollection Dc)
+        public void DrawLine(double X1,double Y1, double X2 , double Y2,double StrokeThickness, Color Color, IList<double> Dc)
         {
            
             Contents.SaveGraphicsState();
@@ -379,7 +377,7 @@ namespace _817_WPF
            DrawLine( X , Y1, X ,Y2);
         }
 
-        public void DrawSenkr(double X, double Y1, double Y2, double StrokeThickness, Color Color, DoubleCollection Dc)
+        public void DrawSenkr(double X, double Y1, double Y2, double StrokeThickness, Color Color, IList<double> Dc = null)
         {
             DrawLine(X, Y1, X, Y2, StrokeThickness, Color, Dc);
 
@@ -390,7 +388,7 @@ namespace _817_WPF
             DrawLine(X1, Y, X2, Y);
         }
 
-        public void DrawWaagr(double X1, double X2, double Y, double StrokeThickness, Color Color, DoubleCollection Dc)
+        public void DrawWaagr(double X1, double X2, double Y, double StrokeThickness, Color Color, IList<double> Dc = null)
         {
 
             DrawLine(X1, Y, X2, Y, StrokeThickness, Color, Dc);
@@ -519,7 +517,7 @@ namespace _817_WPF
         }
 
 
-        public void DrawPolygon(PointF[] PathArray, PaintOp PP, double StrokeThickness, Color Color,Color BrushColor, DoubleCollection Dc)
+        public void DrawPolygon(PointF[] PathArray, PaintOp PP, double StrokeThickness, Color Color,Color BrushColor, IList<double> Dc)
         {
 
             Contents.SaveGraphicsState();
@@ -535,7 +533,7 @@ namespace _817_WPF
         }
 
 
-        public void DrawArc(PdfFileWriter.PointD ArcStart, PdfFileWriter.PointD ArcEnd, PdfFileWriter.SizeD Radius, double Rotate, PdfFileWriter.ArcType Type,PdfFileWriter.BezierPointOne OutputStartPoint,DoubleCollection Dc)
+        public void DrawArc(PdfFileWriter.PointD ArcStart, PdfFileWriter.PointD ArcEnd, PdfFileWriter.SizeD Radius, double Rotate, PdfFileWriter.ArcType Type,PdfFileWriter.BezierPointOne OutputStartPoint,IList<double> Dc)
         {
 
             Contents.SaveGraphicsState();
@@ -575,7 +573,7 @@ namespace _817_WPF
         }
 
 
-        public void DrawOval(double OriginX, double OriginY, double Width, double Height,  PaintOp PP,DoubleCollection Dc)
+        public void DrawOval(double OriginX, double OriginY, double Width, double Height,  PaintOp PP,IList<double> Dc)
         {
 
 
@@ -642,7 +640,7 @@ namespace _817_WPF
                 if (File.Exists(PicFolder))
                     DrawImagefromFile(1.7 + XRandLinks, YOben - 24.5, 31.6, 19, PicFolder);
                 else
-                    WPFMessageBox.MessageBox.Show(Translate.ButtonContents, "Logo not found!", "", WPFMessageBox.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+                    LogoFehlt();
 
             }
 
@@ -713,6 +711,11 @@ namespace _817_WPF
         }
 
         #endregion
+
+        private void LogoFehlt()
+        {
+            WPFMessageBox.MessageBox.Show(Translate.ButtonContents, "Logo not found!", "", WPFMessageBox.MessageBoxButton.OK, System.Windows.MessageBoxImage.Hand);
+        }
 
         public int PageCnt = 0;
     }

@@ -374,18 +374,9 @@ namespace _817_WPF
             }
 
 
-            if (IsProgFromMwList)
-            {
-                // nicht neu Erzeugen
-            }
-            else
-            {
-
-                Prog.Create(FName);
-            }
-
             if (result == MessageBoxResult.Yes)
             {
+                if (!IsProgFromMwList) Prog.Create(FName);   // aus der Messwertliste: nicht neu Erzeugen
                 Prog.Save(FName);
                 if (Exists) { LstProgs[l].DT = DateTime.Now; }
                 else
@@ -404,6 +395,7 @@ namespace _817_WPF
             {
                 StartInputFileName(false);
             }
+            else IsProgFromMwList = false;
 
             return true;
         }

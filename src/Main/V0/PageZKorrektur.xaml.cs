@@ -10,10 +10,6 @@ using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Threading;
-using D = _817_WPF._Del;
-using DM = _817_WPF.DataModule;
-using F = _817_WPF.FileCollection;
-using Abl = _817_WPF.Ablauf;
 using DS = _817_WPF.DataSend;
 using WPFMessageBox;
 
@@ -321,7 +317,7 @@ namespace _817_WPF
 				if (Durchführen || KorrEdited)
 				{
 					if (Kalib)
-						F.LoadLstKalibBinData(D.ZKorrCustBinFileName);
+						F.LoadLstKalibBinData(D.KalibBinFileName);
 					else
 						F.LoadLstZKorrBinData_(FactCust, D.ZKorrCustBinFileName);
 				}
@@ -331,7 +327,7 @@ namespace _817_WPF
 				if (Durchführen || KorrEdited)
 				{
 					if (Kalib)
-						F.LoadLstKalibBinData(D.ZKorrCustBinFileName);
+						F.LoadLstKalibBinData(D.KalibBinFileName);
 					else
 						DM.LstZKorr[0].Clear();
 				}

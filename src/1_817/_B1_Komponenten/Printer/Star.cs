@@ -6,6 +6,8 @@ using StarMicronics.StarIO; // StarPrinter .Net library
 using StarPRNTSDK;  // universal driver
 using System.Text;
 using InTheHand.Net;  // Nuget package InTheHand.Net.Personal
+using InTheHand.Net.Bluetooth;
+using IniFileLib;
 using System.Windows;
 using System.Drawing;
 using System.Threading.Tasks;
@@ -469,7 +471,7 @@ namespace _817_WPF {
       D.TranslateContents();
     }
 
-    public static void TranslateChildControls(System.Windows.Media.Visual p_vParent, int p_nLevel) {
+    public static void TranslateChildControls(System.Windows.Media.Visual p_vParent, int p_nLevel = 0) {
       int ChildCount = System.Windows.Media.VisualTreeHelper.GetChildrenCount(p_vParent);
 
 

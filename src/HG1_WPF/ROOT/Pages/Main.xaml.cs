@@ -7,7 +7,7 @@ namespace _817_WPF
 {
     public partial class MainWindow : System.Windows.Window
     {
-        public void NavigateToMenü(D.tMenü NextMenü,bool Ok)
+        public void NavigateToMenü(D.tMenü NextMenü,bool Ok = true)
         {
             if (NextMenü != D.tMenü.mProgSelect && D.ActMenü!=D.tMenü.mMain) DataGrid.UnselectAll();
             switch (D.ActMenü)
@@ -140,6 +140,7 @@ namespace _817_WPF
                 case D.tMenü.mXKorrektur:
                     if (Ok) (MainFrame.Content as PageXKorrektur).CloseOk();
                     else (MainFrame.Content as PageXKorrektur).CloseCancel();
+                    MainFrame.Content = null;
                     break;
 
                 case D.tMenü.mKalibWh:

@@ -261,6 +261,7 @@ namespace _817_WPF
                             DelayLabel = ActLabel2;
                             if (!((Prog.sDelay)Prog.LstProg[ActStep]).Stop)
                                 DelayStartSeks = (int)((Prog.sDelay)Prog.LstProg[ActStep]).DelaySek;
+                            DelaySeks = -1;
                             NextStep();
                         }
                     }
@@ -452,10 +453,10 @@ namespace _817_WPF
                         ActLabel1.Foreground = Brushes.Red;
                     break;
                 case D.tMesswertTyp.mtNullpunkt:
-                    if (CalcVals[1] != int.MaxValue)
+                    if (LstMesswerte.Count > 0 && LstMesswerte[LstMesswerte.Count - 1].iValueZ1 != int.MaxValue)
                     {
                         D.NullpunktLetzterMesswert = true;
-                        D.NullpunktLetzterMesswertValue = CalcVals[1];
+                        D.NullpunktLetzterMesswertValue = LstMesswerte[LstMesswerte.Count - 1].iValueZ1;
                         D.NullpunktLetzterMesswertOben = ObenAngetastet;
                         D.AutoDistanz = false;
                         D.AutoKette = false;
@@ -851,7 +852,7 @@ namespace _817_WPF
                     NeuMesswert(0);
                     break;
             }
-            if (!(ActStep < Prog.LstProg.Count))
+            if (!(ActStep < Prog.LstProg.Count) && !ResultSaved)
             {
                 ProgEnde();
             }
@@ -1020,6 +1021,8 @@ namespace _817_WPF
                                 Stopped = true;
                                 ButtonZurück.IsEnabled = true;
                             }
+                            else if (DelaySeks < 0)
+                                DelaySeks = (int)((Prog.sDelay)Prog.LstProg[ActStep]).DelaySek + 1;
                             break;
                         default:
                             if (ActStep < Prog.LstProg.Count - 1)
@@ -1120,7 +1123,8 @@ namespace _817_WPF
                 do
                 {
                     ActivateStep(ActStep - 1, true);
-                    if (Prog.StepIsMesswert(Prog.LstProg[ActStep]))
+                    D.tMesswertTyp MT = Prog.StepMessTyp(Prog.LstProg[ActStep]);   // Schritte, die einen Messwert in die Liste gelegt haben
+                    if (MT != D.tMesswertTyp.mtNullpunktFahrt && (Prog.StepIsMesswert(Prog.LstProg[ActStep]) || MT == D.tMesswertTyp.mtDistanz || MT == D.tMesswertTyp.mtSymmetrie))
                     {
                         LstMesswerte.RemoveAt(LstMesswerte.Count - 1);
                     }
@@ -1171,7 +1175,6 @@ namespace _817_WPF
             Pause = false;
             D.ShowButtonAktive(ButtonPause, Pause, false);
             ButtonPause.IsEnabled = false;
-            ResultSaved = false;
         }
 
         public void SaveToTXT(string FileName, List<Messwert> LstMw)
@@ -1252,7 +1255,7 @@ namespace _817_WPF
 
         public void SaveSollUndTolToTxt(System.IO.StreamWriter w, Prog.sMessPunkt MessPunkt)
         {
-            if (MessPunkt.TolArt != Prog.tTolArt.none)
+            if (MessPunkt.TolArt != D.tTolArt.taOff)
             {
                 w.Write(DM.RohToUnitString(MessPunkt.Soll));
                 w.Write("\t");
@@ -1429,7 +1432,7 @@ namespace _817_WPF
             Pdf.DrawText(151, y + 0.5, 14, Pdf.FontNormal, System.Drawing.Color.Black, PdfFileWriter.TextJustify.Right,
                 Prog.TolDeltaUnten_UnitStr(MessPunkt));
 
-            if (MessPunkt.TolArt != Prog.tTolArt.none &&
+            if (MessPunkt.TolArt != D.tTolArt.taOff &&
                 MessPunkt.Soll != int.MaxValue && MessPunkt.Ist != int.MaxValue)
             {
                 DrawBar(MessPunkt, 152.5, 204.5, y + 8, y + 2);

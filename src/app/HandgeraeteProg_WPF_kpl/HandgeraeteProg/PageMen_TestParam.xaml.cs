@@ -520,6 +520,7 @@ namespace _817_WPF
 		MessageBoxResult r=WPFMessageBox.MessageBox.Show(Translate.ButtonContents,LblMsgWerkseinstellungen.Content.ToString(),WPFMessageBox.MessageBoxButton.YesNo,MessageBoxImage.Question,MessageBoxResult.No,MessageBoxOptions.None);
 		if(r==MessageBoxResult.Yes)
 		{
+			CloseOk();
 			D.SaveIni();
 			File.Copy(D.CommonDataPath+@"\"+D.ShortPrjName+@".ini",D.CommonDataPath+@"\"+D.ShortPrjName+@"Factory.ini",true);
 		}

@@ -320,7 +320,7 @@ namespace _817_WPF
         {
           D.KippWinkel_2D = Winkel;
         }
-        if (D.CallMenü == D.tMenü.mMenüService)
+        else if (D.CallMenü == D.tMenü.mMenüService)
         {
           D.Auflösung = AuflösungMem;
           string FileName = D.XKorrFactBinFileName;

@@ -144,7 +144,7 @@ namespace _817_WPF
                 if (tsh != "")
                 {
                     xb = xb - 6;
-                    Pdf.DrawText(80, xb + 3 + r, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, s2); //Toleranz
+                    Pdf.DrawText(80, xb + 3 + r, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, tsh); //Toleranz
                 }
                 else xb = xb - 4;
                 //30.06.2018 Hier begrenzt, weil sonst in den Seitenkopf geschrieben wird
