@@ -188,13 +188,7 @@ namespace _817_WPF
 
         // ---------------------------------------------------------------- §6 zero points (raw, relative to the base zero Nullpunkt)
 
-        public static int Nullpunkt = 0;                 // machine position of the base zero
-        public static bool NullpunktSaved = false;
-        public static int[] WNullpunkt = { int.MaxValue, int.MaxValue, int.MaxValue, int.MaxValue };   // W01..W03, PR reference
-        public static bool[] WNullpunktOben = new bool[4];
-        public static int[] WNullpunktId = new int[4];
-        public static int WNullpunktIdx = -1;            // -1 base zero, 0..2 W01..W03, 3 PR
-        public static int Preset = 0;                    // value the PR reference shows
+        // Nullpunkt, NullpunktSaved, WNullpunkt..., Preset: settings in D.cs (kept in the ini)
         public static bool NullpunktLetzterMesswert = false;
         public static int NullpunktLetzterMesswertId = 0;
         public static int NullpunktLetzterMesswertValue = 0;

@@ -111,11 +111,11 @@ namespace _817_WPF
         {
             bool neu = DauermessCnt <= 1;
             if (neu) sDateLogDauermess = DateTimeFileStr(DateTime.Now);
-            string z = DauermessCnt.ToString();
-            if (DauermessDoLogMesswerte) z += "\t" + (antastPos / 10000.0).ToString("0.0000");
-            if (DauermessDoLogTemp) z += "\t" + DM.sHeat;
-            if (DauermessDoLogBatt) z += "\t" + BattLogString;
-            LogZeile(LogDauermessFileName, neu, "Nr\tMesswert mm\tTemperatur\tBatterie", z);
+            string k = "Nr", z = DauermessCnt.ToString();
+            if (DauermessDoLogMesswerte) { k += "\tMesswert mm"; z += "\t" + (antastPos / 10000.0).ToString("0.0000"); }
+            if (DauermessDoLogTemp) { k += "\tTemperatur"; z += "\t" + DM.sHeat; }
+            if (DauermessDoLogBatt) { k += "\tBatterie"; z += "\t" + BattLogString; }
+            LogZeile(LogDauermessFileName, neu, k, z);
         }
 
         // one line per endurance cycle (DauerlaufCnt 1 = first line, new file; the export takes sDateLogDauermess)
@@ -123,10 +123,10 @@ namespace _817_WPF
         {
             bool neu = DauerlaufCnt <= 1;
             if (neu) sDateLogDauermess = DateTimeFileStr(DateTime.Now);
-            string z = DauerlaufCnt.ToString();
-            if (DauerlaufDoLogTemp) z += "\t" + DM.sHeat;
-            if (DauerlaufDoLogBatt) z += "\t" + BattLogString;
-            LogZeile(LogDauerlaufFileName, neu, "Nr\tTemperatur\tBatterie", z);
+            string k = "Nr", z = DauerlaufCnt.ToString();
+            if (DauerlaufDoLogTemp) { k += "\tTemperatur"; z += "\t" + DM.sHeat; }
+            if (DauerlaufDoLogBatt) { k += "\tBatterie"; z += "\t" + BattLogString; }
+            LogZeile(LogDauerlaufFileName, neu, k, z);
         }
 
         // Z samples (diag checkbox): <LogDataPath>\MwLog_<time>.TXT; full after MwLogMaxZeilen lines -> stop, post 35068

@@ -270,6 +270,15 @@ namespace _817_WPF
         public static tEinheitAllowed EinheitAllowed = tEinheitAllowed.eMmInch;
         public static bool WasFirmwareUpdate = false;
 
+        // zero points (§6, kept in the ini; raw, relative to the base zero Nullpunkt)
+        public static int Nullpunkt = 0;                 // machine position of the base zero
+        public static bool NullpunktSaved = false;
+        public static int[] WNullpunkt = { int.MaxValue, int.MaxValue, int.MaxValue, int.MaxValue };   // W01..W03, PR reference
+        public static bool[] WNullpunktOben = new bool[4];
+        public static int[] WNullpunktId = new int[4];
+        public static int WNullpunktIdx = -1;            // -1 base zero, 0..2 W01..W03, 3 PR
+        public static int Preset = 0;                    // value the PR reference shows
+
         // 3.4 probe, calibration standard, temperature, corrections
         public static int TasterDurchmesser = 50000;      // raw 5 mm
         public static int TasterAbstand = 0;
@@ -396,6 +405,7 @@ namespace _817_WPF
             foreach (string dir in new[] { CommonDataPath, MessDataPath, ProgDataPath, ProgResultPath, LogDataPath })
                 Directory.CreateDirectory(dir);
             LoadIni();
+            SetCultureInfo();
             Translate.Init(Sprache);
             BMC.Init();
             FT260.Init();
@@ -445,6 +455,12 @@ namespace _817_WPF
             V("KalibNut", ref KalibNut); V("KalibSteg", ref KalibSteg); V("KalibDurchmBohrung", ref KalibDurchmBohrung);
             V("KalibDurchmWelle", ref KalibDurchmWelle); V("TempKomp", ref TempKomp); V("AlphaWrkst", ref AlphaWrkst);
             V("TempWrkst", ref TempWrkst); V("AnwenderKorrektur", ref AnwenderKorrektur); V("sDateKorr", ref sDateKorr);
+            IniSec = "Nullpunkte";
+            V("Nullpunkt", ref Nullpunkt); V("NullpunktSaved", ref NullpunktSaved); V("WNullpunktIdx", ref WNullpunktIdx); V("Preset", ref Preset);
+            for (int i = 0; i < 4; i++)
+            {
+                V("WNullpunkt" + i, ref WNullpunkt[i]); V("WNullpunktOben" + i, ref WNullpunktOben[i]); V("WNullpunktId" + i, ref WNullpunktId[i]);
+            }
             IniSec = "Datentransfer";
             V("DataVerbindung", ref DataVerbindung); V("DataModus", ref DataModus); V("EinheitSenden", ref EinheitSenden);
             V("AntChannel", ref AntChannel); V("AntECO", ref AntECO); V("AntDeviceNr", ref AntDeviceNr);
