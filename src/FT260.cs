@@ -24,6 +24,7 @@ namespace _817_WPF
             SetBrightness = 21,     // param: LCD %
             SetBeeperControl = 30,  // param: 1 = the board controls the beeper
             SetBootLoader = 77,     // the board starts its bootloader
+            BslData = 79,           // data: one block of the desktop firmware (bootloader running)
             PowerOff = 78           // the board switches off after Windows has shut down
         }
 
@@ -82,6 +83,8 @@ namespace _817_WPF
         private static int CmdsDone = 0;
         private static readonly AutoResetEvent AnswerEvent = new AutoResetEvent(false);
         private static bool BootLoaderActive = false;
+        private const int BslBlockSize = 56;            // firmware bytes per frame (frame max. 64 bytes)
+        private static byte[] BslImage = null;
         private static int BattProz5 = -1;
         private static int PresenceFlags = -1;
 
@@ -170,7 +173,16 @@ namespace _817_WPF
 
         public static void SetBootLoader()
         {
+            BslImage = null;
             AddNextUartCmd((uint)tUartCmds.SetBootLoader);
+        }
+
+        // desktop firmware: starts the bootloader, then sends the image block by block (36784 progress, 36787 ready)
+        public static void FirmwareUpdate(byte[] Image)
+        {
+            BslImage = Image;
+            AddNextUartCmd((uint)tUartCmds.SetBootLoader);
+            for (int i = 0; i * BslBlockSize < Image.Length; i++) AddNextParamUartCmd((uint)tUartCmds.BslData, i);
         }
 
         // BattProz1 and BattState from BattValAct/BattValMax and the power adapter.
@@ -257,20 +269,28 @@ namespace _817_WPF
 
         private static void SendCmd(sUartCmd Cmd)
         {
-            bool Boot = Cmd.Cmd == (uint)tUartCmds.SetBootLoader;
+            bool Bsl = Cmd.Cmd == (uint)tUartCmds.BslData;
+            bool Boot = Bsl || Cmd.Cmd == (uint)tUartCmds.SetBootLoader;
+            bool Last = Bsl ? (Cmd.Par + 1) * BslBlockSize >= BslImage.Length : BslImage == null;   // bootloader: the step that ends it
             if (Boot)
             {
                 BootLoaderActive = true;
-                Post(36784, 0, 0);
+                if (!Bsl) Post(36784, 0, 0);
             }
+            int n = 1;                                  // data bytes
+            if (Bsl)
+            {
+                n = Math.Min(BslBlockSize, BslImage.Length - Cmd.Par * BslBlockSize);
+                Array.Copy(BslImage, Cmd.Par * BslBlockSize, bOutBuff, 3, n);
+            }
+            else bOutBuff[3] = (byte)Cmd.Par;
             bOutBuff[0] = 0x02;
-            bOutBuff[1] = 5;
+            bOutBuff[1] = (byte)(n + 4);
             bOutBuff[2] = (byte)Cmd.Cmd;
-            bOutBuff[3] = (byte)Cmd.Par;
-            bOutBuff[4] = CheckSum(bOutBuff, 4);
+            bOutBuff[n + 3] = CheckSum(bOutBuff, n + 3);
             AnswerEvent.Reset();
             uint Written;
-            if (LibFT260.FT260_UART_Write(Handle, bOutBuff, (uint)bOutBuff.Length, 5, out Written) != FT260_STATUS.FT260_OK || Written != 5)
+            if (LibFT260.FT260_UART_Write(Handle, bOutBuff, (uint)bOutBuff.Length, (uint)(n + 4), out Written) != FT260_STATUS.FT260_OK || Written != n + 4)
             {
                 State = -3;
                 if (Boot) Post(36787, 0, 0);
@@ -285,10 +305,13 @@ namespace _817_WPF
                 if (Boot) Post(36786, 0, 0);
                 else Post(36776, (int)Cmd.Cmd, 0);
             }
-            if (Boot)
+            if (Bsl) Post(36784, 0, Math.Min(100, (Cmd.Par + 1) * BslBlockSize * 100 / BslImage.Length));
+            if (Boot && (Last || !Answered))
             {
-                Post(36784, 0, 100);
+                if (!Bsl) Post(36784, 0, 100);
                 Post(36787, Answered ? 1 : 0, 0);
+                if (!Answered) lock (NextCmds) NextCmds.Clear();   // a failed transfer sends no further blocks
+                BslImage = null;
             }
             BootLoaderActive = false;
         }

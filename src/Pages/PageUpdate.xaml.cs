@@ -173,7 +173,7 @@ namespace _817_WPF
             Step = tStep.sDesktop;
             LblStatus.Content = LblTxtDesktop.Content;
             ProgressBar.Value = 0;
-            FT260.SetBootLoader();
+            FT260.FirmwareUpdate(File.ReadAllBytes(FileDesktop));
         }
 
         // msg 36787: board bootloader done (w 1 = ok)
