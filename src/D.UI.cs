@@ -193,8 +193,10 @@ namespace _817_WPF
 
         // ---------------------------------------------------------------- §9 Win32 / system
 
-        [DllImport("user32.dll")]
-        public static extern bool PostMessage(IntPtr hWnd, int msg, int wParam, int lParam);
+        [DllImport("user32.dll", EntryPoint = "PostMessage")]
+        static extern bool PostMessagePtr(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
+        // wParam/lParam widened with sign: a 64-bit process gets negative values back as negative ints ((int)wParam in WndProc)
+        public static bool PostMessage(IntPtr hWnd, int msg, int wParam, int lParam) { return PostMessagePtr(hWnd, msg, (IntPtr)wParam, (IntPtr)lParam); }
         [DllImport("user32.dll")]
         public static extern void keybd_event(byte bVk, byte bScan, uint dwFlags, int dwExtraInfo);
         public const byte VK_LCONTROL = 0xA2;

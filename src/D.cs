@@ -67,7 +67,8 @@ namespace _817_WPF
         public enum tProgVerfahrGeschw { pgNull, a0 = 0, a5, a8, a10, a15, a20, a50 }
         public enum tTolArt { taOff, taPlusMinus, taAB, taISO }
         public enum tZoomX { zAuto, z001, z002, z005, z01, z02, z03, z06, EnumCount }
-        public enum tEntprellzeit { ep0ms, ep10ms, ep20ms, ep50ms, ep100ms }
+        // Abl's contact window = rate * ms / 1000 samples: 0 or 1 sample reports contact at once, so nothing below 20 ms (2 samples at 100/s)
+        public enum tEntprellzeit { ep20ms, ep50ms, ep100ms }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct str_Zeit
@@ -132,7 +133,6 @@ namespace _817_WPF
             new sDauermessInterval { Label = "30 s", s = 30 }, new sDauermessInterval { Label = "60 s", s = 60 },
             new sDauermessInterval { Label = "300 s", s = 300 } };
         public static sEntprellzeit[] aEntprellzeit = {
-            new sEntprellzeit { Label = "0 ms", Ticks = 0 }, new sEntprellzeit { Label = "10 ms", Ticks = 10 },
             new sEntprellzeit { Label = "20 ms", Ticks = 20 }, new sEntprellzeit { Label = "50 ms", Ticks = 50 },
             new sEntprellzeit { Label = "100 ms", Ticks = 100 } };
         // resolution: mm decimals / inch decimals; AntastDelta = raw contact window (10000 raw = 1 mm)
@@ -443,7 +443,7 @@ namespace _817_WPF
             V("Abhebung", ref Abhebung); V("AbhebenQuick_mm", ref AbhebenQuick_mm); V("Entprellzeit", ref Entprellzeit);
             V("RichtungsUmkehr", ref RichtungsUmkehr); V("MaxKorrAbweichungRoh", ref MaxKorrAbweichungRoh);
             V("Signalton", ref Signalton); V("TempAnzeigeCelsius", ref TempAnzeigeCelsius); V("QuickMode", ref QuickMode);
-            V("Schnelltasten", ref Schnelltasten); V("TolartDiff", ref TolartDiff);
+            V("Schnelltasten", ref Schnelltasten); V("TolartDiff", ref TolartDiff); V("WinkelDezimal", ref WinkelDezimal);
             IniSec = "Geraet";
             V("Passwortschutz", ref Passwortschutz); V("Passwort", ref Passwort); V("Sprache", ref Sprache); V("DecSep", ref DecSep);
             V("PcAutoOff", ref PcAutoOff); V("DisplayAutoOff", ref DisplayAutoOff); V("Brightness", ref Brightness);

@@ -163,7 +163,10 @@ namespace _817_WPF
         static tMoveState AktMoveState = tMoveState.msStopped;
         static int LetztePos = int.MaxValue;
 
-        public static tMoveState MoveState() { return AktMoveState; }
+        // movement of the program's own drive commands (until the slide stands after aStopMotor) is no quick-mode movement
+        static volatile bool MotorVomProgramm, StopGesendet;
+
+        public static tMoveState MoveState() { return MotorVomProgramm ? tMoveState.msStopped : AktMoveState; }
 
         // log handshake with MainWindow (msgs 33771/33772, 33790/33791)
         public static List<string> LstSend = new List<string>();
@@ -183,6 +186,7 @@ namespace _817_WPF
         public static byte[] bAntwortBytes = new byte[0];
         const int BslBlockSize = 64;
         static int BslBlocks, BslBlocksDone;
+        static bool BslOk;                     // every block answered ok
 
         #endregion
 
@@ -251,6 +255,7 @@ namespace _817_WPF
                     if (LetztePos != int.MaxValue && z - LetztePos > MoveSchwelle) AktMoveState = tMoveState.msMoveUp;
                     else if (LetztePos != int.MaxValue && LetztePos - z > MoveSchwelle) AktMoveState = tMoveState.msMoveDown;
                     else AktMoveState = tMoveState.msStopped;
+                    if (StopGesendet && AktMoveState == tMoveState.msStopped) MotorVomProgramm = StopGesendet = false;
                     LetztePos = z;
                     AktMaschinenPos = z;
                     Post(33778, 0, z);
@@ -338,11 +343,12 @@ namespace _817_WPF
                     AnswReceived = false;
                     Post(33791, d[0], bAntwortBytes.Length);
                     BslBlocksDone++;
+                    BslOk &= d[0] != 0;
                     Post(33789, 0, BslBlocks == 0 ? 100 : BslBlocksDone * 100 / BslBlocks);
                     if (BslBlocksDone >= BslBlocks)
                     {
                         FirmwareUpdateRunning = false;
-                        Post(33792, d[0], BslBlocksDone);
+                        Post(33792, BslOk ? 1 : 0, BslBlocksDone);
                     }
                     break;
             }
@@ -446,6 +452,7 @@ namespace _817_WPF
                         {
                             WaitAnswer = false;
                             Post(33818, 3, (int)AktAction.Action);
+                            if (AktAction.Action == tAction.aBslData) HandleAnswer(tAction.aBslData, new byte[1]);   // a lost block counts as failed
                         }
                         if (!WaitAnswer)
                         {
@@ -469,6 +476,8 @@ namespace _817_WPF
         {
             AktAction = a;
             if (Port == null) return;          // DEMO or no port: the action is dropped
+            if (a.Action == tAction.aDriveUp || a.Action == tAction.aDriveDown) { MotorVomProgramm = true; StopGesendet = false; }
+            else if (a.Action == tAction.aStopMotor) StopGesendet = true;
             Port.Write(BuildFrame(a.Action, a.Param), 0, a.Param.Length + 5);
             SendTick = Environment.TickCount;
             WaitAnswer = true;
@@ -607,6 +616,7 @@ namespace _817_WPF
             FirmwareUpdateRunning = true;
             BslBlocks = (image.Length + BslBlockSize - 1) / BslBlockSize;
             BslBlocksDone = 0;
+            BslOk = true;
             for (int i = 0; i < image.Length; i += BslBlockSize)
             {
                 int n = Math.Min(BslBlockSize, image.Length - i);

@@ -147,7 +147,7 @@ namespace _817_WPF
         public int KalibValIdx { get; set; }
         public string ImageNull { get; set; }
         public string Image1 { get; set; }
-        public int iValue1 { get; set; } = int.MaxValue;   // nominal diameter
+        public int iValue1 { get; set; }                   // nominal diameter (bore/shaft rows; the grid shows it)
         public int iValue2 { get; set; } = int.MaxValue;   // measured diameter
         readonly int[] aEinzel = NeuEinzel();
 

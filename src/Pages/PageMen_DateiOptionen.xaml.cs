@@ -5,7 +5,7 @@ using System.Windows.Input;
 namespace _817_WPF
 {
     // the way to the report header and the logo (both return here); the main window does not save
-    // after this page, so its OK saves the ini itself (keeps what Protokollkopf/Logo changed)
+    // after this page (nor after Logo OK), so OK and Abbruch save the ini (this page has no own setting to undo)
     public partial class PageMenüDateiOptionen : Page
     {
         public PageMenüDateiOptionen()
@@ -35,6 +35,7 @@ namespace _817_WPF
 
         public void CloseCancel()
         {
+            D.SaveIni();
         }
 
         private void ButtonProtokollkopf_Click(object sender, RoutedEventArgs e)

@@ -95,11 +95,7 @@ static class ColumnStandIn
                     string c = Input.Dequeue();
                     if (c == "q") return 0;
                     if (c == "r") { Ref = false; Send(kRefStatus, new byte[] { 2 }); }
-                    if (c == "1" || c == "2" || c == "3")
-                    {
-                        Send(kTasten, new byte[] { (byte)(1 << (c[0] - '1')) });
-                        Send(kTasten, new byte[] { 0 });
-                    }
+                    if (c == "1" || c == "2" || c == "3") Send(kTasten, new byte[] { (byte)(1 << (c[0] - '1')) });
                 }
             Thread.Sleep(1);
         }
@@ -123,7 +119,7 @@ static class ColumnStandIn
             case aLenCorrOff: LenCorr = false; break;
             case aLenCorrState: a = new byte[] { (byte)(LenCorr ? 1 : 0) }; break;
             case aGetAllZCorrFacts: a = Concat(new byte[] { 0 }, ZTable); break;
-            case aSetAllZCorrFacts: ZTable = new byte[p.Length - 1]; Array.Copy(p, 1, ZTable, 0, ZTable.Length); break;
+            case aSetAllZCorrFacts: if (p.Length > 0) { ZTable = new byte[p.Length - 1]; Array.Copy(p, 1, ZTable, 0, ZTable.Length); } break;
             case aGetAllXCorrFacts: a = XTable; break;
             case aSetAllXCorrFacts: XTable = p; break;
             case aGetCalibDate: a = Encoding.ASCII.GetBytes("01.01.26"); break;

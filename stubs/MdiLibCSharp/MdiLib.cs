@@ -20,9 +20,6 @@ namespace MdiLibCSharp
         [StructLayout(LayoutKind.Sequential)]
         public struct sMdiVersion
         {
-            public int Major;
-            public int Minor;
-            public int Build;
         }
 
         public static int MdiInitializeLibraryForWinForms(out uint numDevices)

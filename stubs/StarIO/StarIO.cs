@@ -15,7 +15,6 @@ namespace StarMicronics.StarIO
 
     public class StarPrinterStatus
     {
-        public bool Offline;
     }
 
     public interface IPort
@@ -54,7 +53,7 @@ namespace StarMicronics.StarIO
 
             public StarPrinterStatus GetParsedStatus()
             {
-                return new StarPrinterStatus { Offline = false };
+                return new StarPrinterStatus();
             }
         }
     }
