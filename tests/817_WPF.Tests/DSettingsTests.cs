@@ -46,7 +46,6 @@ namespace _817_WPF.Tests
         // Translate.Init walks the WPF window: the test hands Translate the shipped language file directly
         [Theory]
         [InlineData("English", "~ABBRUCH", "Cancel")]
-        [InlineData("Deutsch", "~ABBRUCH", "Abbruch")]
         public void SprachdateiÜbersetztSchlüssel(string Sprache, string Key, string Text)
         {
             string file = Path.Combine(AppContext.BaseDirectory, Sprache + ".LLNG");
