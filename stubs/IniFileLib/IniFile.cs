@@ -1,4 +1,4 @@
-// Stand-in for the in-house IniFileLib: an INI file read into memory; every write rewrites the file.
+// Stand-in for the in-house IniFileLib: an INI file read into memory; every write that changes it rewrites the file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -81,7 +81,8 @@ namespace IniFileLib
             }
             set
             {
-                if (!create && !Keys.ContainsKey(key)) return;
+                string old;
+                if (Keys.TryGetValue(key, out old) ? old == value : !create) return;   // unchanged: the file stays as it is
                 Keys[key] = value;
                 Ini.Save();
             }
