@@ -240,7 +240,16 @@ namespace _817_WPF
         public static uint SerialNo = 0;
         public static tArticleNo ArticleNo = tArticleNo.an350;
         public static int MessZaehler = 0;
-        public static string BoardID = "";
+        // serial number of the panel PC's mainboard (WMI Win32_BaseBoard), shown on the test page
+        public static string BoardID
+        {
+            get
+            {
+                foreach (System.Management.ManagementBaseObject mo in new System.Management.ManagementObjectSearcher("SELECT SerialNumber FROM Win32_BaseBoard").Get())
+                    return Convert.ToString(mo["SerialNumber"]).Trim();
+                return "";
+            }
+        }
 
         // 3.2 measuring parameters
         public static tAntastGeschw AntastGeschw = tAntastGeschw.a15;
@@ -441,9 +450,8 @@ namespace _817_WPF
             V("ArticleNo", ref ArticleNo); V("MessZaehler", ref MessZaehler);
             V("AntastGeschw", ref AntastGeschw); V("Auflösung", ref Auflösung); V("Einheit", ref Einheit);
             V("Abhebung", ref Abhebung); V("AbhebenQuick_mm", ref AbhebenQuick_mm); V("Entprellzeit", ref Entprellzeit);
-            V("RichtungsUmkehr", ref RichtungsUmkehr); V("MaxKorrAbweichungRoh", ref MaxKorrAbweichungRoh);
             V("Signalton", ref Signalton); V("TempAnzeigeCelsius", ref TempAnzeigeCelsius); V("QuickMode", ref QuickMode);
-            V("Schnelltasten", ref Schnelltasten); V("TolartDiff", ref TolartDiff); V("WinkelDezimal", ref WinkelDezimal);
+            V("Schnelltasten", ref Schnelltasten); V("WinkelDezimal", ref WinkelDezimal);
             IniSec = "Geraet";
             V("Passwortschutz", ref Passwortschutz); V("Passwort", ref Passwort); V("Sprache", ref Sprache); V("DecSep", ref DecSep);
             V("PcAutoOff", ref PcAutoOff); V("DisplayAutoOff", ref DisplayAutoOff); V("Brightness", ref Brightness);

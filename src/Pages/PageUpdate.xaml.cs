@@ -55,6 +55,7 @@ namespace _817_WPF
             if (Res == MessageBoxResult.Yes)
             {
                 DM.ClearAllActions();
+                if (Step == tStep.sDesktop) FT260.Close();   // drops the board's blocks; the main window's second tick opens it again
                 Ende(LblTxtAbgebrochen);
             }
             return false;

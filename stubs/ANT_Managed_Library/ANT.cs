@@ -94,7 +94,7 @@ namespace ANT_Managed_Library
 
     public class ANT_Device
     {
-        public enum serialErrorCode { DeviceConnectionLost }
+        public enum serialErrorCode { }
         public delegate void dDeviceResponseHandler(ANT_Response response);
         public delegate void dSerialErrorHandler(ANT_Device sender, serialErrorCode error, bool isCritical);
 

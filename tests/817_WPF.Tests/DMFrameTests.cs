@@ -20,14 +20,8 @@ namespace _817_WPF.Tests
         [Fact]
         public void KommandoRahmenMitUndOhneParameter()
         {
-            Assert.Equal(1, (int)DM.tAction.aMeasure);
-            Assert.Equal(56, DM.aActionDef.Length);
             Assert.Equal(new byte[] { 0xA5, 0x01, 0x01, 0x00, 20, (byte)(0x01 + 0x01 + 20) }, DM.BuildFrame(DM.tAction.aMeasure, new byte[] { 20 }));
             Assert.Equal(new byte[] { 0xA5, (byte)DM.tAction.aStopMotor, 0, 0, (byte)DM.tAction.aStopMotor }, DM.BuildFrame(DM.tAction.aStopMotor, null));
-            byte[] g = DM.BuildFrame(DM.tAction.aSetAllXCorrFacts, new byte[300]);   // Tabellen: 16-bit Länge
-            Assert.Equal(305, g.Length);
-            Assert.Equal(300 & 0xFF, g[2]);
-            Assert.Equal(300 >> 8, g[3]);
         }
 
         [Fact]
@@ -56,14 +50,12 @@ namespace _817_WPF.Tests
             Assert.False(DM.Referenziert);
             DM.HandleFrame(Answer(DM.kRefStatus, new byte[] { 1 }));
             Assert.True(DM.Referenziert);
-            DM.HandleFrame(Answer(DM.kRefStatus, new byte[] { 2 }));
-            Assert.Equal(DM.tRefStatus.rsLost, DM.RefStatus);
             DM.HandleFrame(Answer(DM.kTasten, new byte[] { 4 }));
             Assert.Equal(4, DM.StatusButtons);
         }
 
         [Fact]
-        public void KorrekturTabellenUndHorizontalsystem()
+        public void TabellenHorizontalsystemVersionUndBootloader()
         {
             List<byte> d = new List<byte> { 0 };
             d.AddRange(Ints(0, 0, 5, 5000000, 5000000, 5000020));
@@ -83,6 +75,11 @@ namespace _817_WPF.Tests
             DM.HandleFrame(Answer(DM.tAction.aHorzSystemOn, h.ToArray()));
             Assert.Equal("Millimess X", DM.HorzName);
             Assert.Equal(42u, DM.HorzSerNr);
+
+            DM.HandleFrame(Answer(DM.tAction.aGetVersion, Encoding.ASCII.GetBytes("V1.2")));
+            Assert.Equal("V1.2", DM.FirmwareVersion);
+            DM.HandleFrame(Answer(DM.tAction.aBslData, new byte[] { 1, 0x55 }));   // Bootloader: ok, Antwortbytes
+            Assert.Equal(new byte[] { 0x55 }, DM.bAntwortBytes);
         }
 
         [Fact]

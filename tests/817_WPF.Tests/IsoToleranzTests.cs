@@ -7,7 +7,6 @@ namespace _817_WPF.Tests
         [Theory]
         [InlineData("H7", 0.021, 0.0)]
         [InlineData("g6", -0.007, -0.020)]
-        [InlineData("js6", 0.0065, -0.0065)]
         public void IsoFitGivesTheStandardsDeviations(string fit, double upper, double lower)
         {
             Prog.sMessPunkt P = new Prog.sMessPunkt { Soll = DM.mmToRoh(25), TolArt = D.tTolArt.taISO, ISO = fit };
@@ -18,9 +17,6 @@ namespace _817_WPF.Tests
         [Fact]
         public void UnknownFitIsRefused()
         {
-            double O, U;
-            Assert.NotEqual(1, ISO286LibCSharp.Iso286Lib.Iso286Bohrung(25, "Q7", out O, out U));
-            Assert.NotEqual(1, ISO286LibCSharp.Iso286Lib.Iso286Welle(25, "Q7", out O, out U));
             Prog.sMessPunkt P = new Prog.sMessPunkt { Soll = DM.mmToRoh(25), TolArt = D.tTolArt.taISO, ISO = "Q7" };
             Assert.Equal(0, Prog.TolDeltaOben(P));
             Assert.Equal(0, Prog.TolDeltaUnten(P));

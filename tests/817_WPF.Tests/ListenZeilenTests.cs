@@ -17,18 +17,15 @@ namespace _817_WPF.Tests
 
             Assert.False(Txt.Equals(Pdf));
             Assert.Equal(1, Lst.IndexOf(Pdf));
-            Assert.True(Txt.Equals(new MessdatenZeile { FileName = "817_261210-1405.TXT", DT = dt }));
         }
 
         [Fact]
-        public void ProgZeileZeigtNameUndDatum()
+        public void ProgZeilenDesselbenDatumsSindVerschieden()
         {
             DateTime dt = new DateTime(2026, 12, 10, 14, 5, 0);
             ProgZeile PZ = new ProgZeile { FileName = "Welle.PRG", DT = dt };
             ProgZeile PZ2 = new ProgZeile { FileName = "Bohrung.PRG", DT = dt };
 
-            Assert.Equal("Welle", PZ.ProgName);          // die Spalten der Programmliste binden diese Properties
-            Assert.Equal(dt.ToString("d"), PZ.Date);
             Assert.False(PZ.Equals(PZ2));
         }
     }

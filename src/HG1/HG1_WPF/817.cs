@@ -338,6 +338,7 @@ namespace _817_WPF
 
         public bool CancelDelegate()
         {
+            IsProgFromMwList = false;
             CanvasEingabe.Visibility = Visibility.Hidden;
             D.HideTastatur();
             App.AppWindow.ButtonOk.IsEnabled = false;

@@ -277,11 +277,9 @@ namespace _817_WPF
             Text(LblBattProz, CanvasTitelleiste, 675, 32, 60, 26, 12, "-- %");
             Text(LblNoMax, CanvasTitelleiste, 735, 0, 65, 30, 10, "NoMax");
 
-            // Seiten (Menüs) und Hintergrund für PageProgEdit
+            // Hintergrund für PageProgEdit (die Seiten selbst: MainFrame, nach der Messwerttabelle)
             Place(BorderLongerHG1, Root, 0, 60, 695, 540);
             BorderLongerHG1.Background = Brushes.White;
-            Place(MainFrame, Root, 0, 60, 695, 460);
-            MainFrame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
 
             // obere Menüleiste (linke Spalte neben der Messwerttabelle)
             Place(CanvasUpperMenüleiste, Root, 0, 170, 170, 350);
@@ -324,6 +322,10 @@ namespace _817_WPF
             DataGrid.Columns.Add(WertSpalte("sValue1", 118));
             DataGrid.Columns.Add(BildSpalte("Image2", 25));
             DataGrid.Columns.Add(WertSpalte("sValue2", 118));
+
+            // Seiten über Messwertanzeige und Tabelle: PageNullpunkte und PageTasterkalib teilen sich das Fenster mit ihnen
+            Place(MainFrame, Root, 0, 60, 695, 460);
+            MainFrame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
 
             // untere Menüleiste: 2 Seiten zu 695 px, verschoben durch die Pfeil-Buttons (Margin.Left 0 / -695)
             Canvas Unten = new Canvas() { ClipToBounds = true };

@@ -929,6 +929,7 @@ namespace _817_WPF
             {
                 D.ResetNullpunkte();
                 LstMesswerte.Clear();
+                ResultSaved = false;    // ein neuer Lauf
                 for (int i1 = Prog.LstProg.Count - 1; i1 > 0; i1--) ActivateStep(i1, true);
             }
 
@@ -962,6 +963,7 @@ namespace _817_WPF
             {
                 D.ResetNullpunkte();
                 LstMesswerte.Clear();
+                ResultSaved = false;    // ein neuer Lauf
                 for (int i1 = Prog.LstProg.Count - 1; i1 > 0; i1--) ActivateStep(i1, true);
             }
                 
