@@ -326,11 +326,22 @@ namespace _817_WPF
             });
         }
 
-        // keypad and keyboard windows never become active, so the edited TextBox keeps the keyboard focus
-        internal static void SetNoActivate(IntPtr hWnd)
+        // keypad and keyboard windows: topmost, without frame, and never active, so the edited TextBox keeps the keyboard focus
+        internal static void SetNoActivate(Window w)
         {
-            const int GWL_EXSTYLE = -20, WS_EX_NOACTIVATE = 0x08000000;
-            SetWindowLong(hWnd, GWL_EXSTYLE, GetWindowLong(hWnd, GWL_EXSTYLE) | WS_EX_NOACTIVATE);
+            w.Topmost = true;
+            w.ShowActivated = false;
+            w.ShowInTaskbar = false;
+            w.WindowStyle = WindowStyle.None;
+            w.ResizeMode = ResizeMode.NoResize;
+            w.SizeToContent = SizeToContent.WidthAndHeight;
+            w.Owner = App.AppWindow;
+            w.SourceInitialized += (s, e) =>
+            {
+                const int GWL_EXSTYLE = -20, WS_EX_NOACTIVATE = 0x08000000;
+                IntPtr hWnd = new WindowInteropHelper(w).Handle;
+                SetWindowLong(hWnd, GWL_EXSTYLE, GetWindowLong(hWnd, GWL_EXSTYLE) | WS_EX_NOACTIVATE);
+            };
         }
 
         // one key press to the focused control

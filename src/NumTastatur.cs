@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 
 namespace _817_WPF
 {
@@ -25,14 +24,7 @@ namespace _817_WPF
 
         public NumTastatur()
         {
-            Topmost = true;
-            ShowActivated = false;
-            ShowInTaskbar = false;
-            WindowStyle = WindowStyle.None;
-            ResizeMode = ResizeMode.NoResize;
-            SizeToContent = SizeToContent.WidthAndHeight;
-            Owner = App.AppWindow;
-            SourceInitialized += (s, e) => D.SetNoActivate(new WindowInteropHelper(this).Handle);
+            D.SetNoActivate(this);
 
             // 7 8 9 <-- / 4 5 6 - / 1 2 3 Abbr. / 0 , Enter
             Grid g = new Grid { Margin = new Thickness(5) };

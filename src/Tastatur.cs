@@ -1,7 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
 
 namespace _817_WPF
 {
@@ -20,14 +19,7 @@ namespace _817_WPF
 
         public Tastatur()
         {
-            Topmost = true;
-            ShowActivated = false;
-            ShowInTaskbar = false;
-            WindowStyle = WindowStyle.None;
-            ResizeMode = ResizeMode.NoResize;
-            SizeToContent = SizeToContent.WidthAndHeight;
-            Owner = App.AppWindow;
-            SourceInitialized += (s, e) => D.SetNoActivate(new WindowInteropHelper(this).Handle);
+            D.SetNoActivate(this);
             Content = Tasten(() => TB, () => { if (MultiLine) Schreiben(TB, Environment.NewLine); else HandleEnterDelegate(); },
                 () => { if (CancelD == null) D.HideTastatur(); else HandleAndClearCancelDelegate(); });
         }
