@@ -326,6 +326,7 @@ namespace _817_WPF
             // Seiten über Messwertanzeige und Tabelle: PageNullpunkte und PageTasterkalib teilen sich das Fenster mit ihnen
             Place(MainFrame, Root, 0, 60, 695, 460);
             MainFrame.NavigationUIVisibility = System.Windows.Navigation.NavigationUIVisibility.Hidden;
+            MainFrame.Navigated += MainFrame_Navigated;
 
             // untere Menüleiste: 2 Seiten zu 695 px, verschoben durch die Pfeil-Buttons (Margin.Left 0 / -695)
             Canvas Unten = new Canvas() { ClipToBounds = true };
@@ -561,6 +562,21 @@ namespace _817_WPF
             if (W > 0) e.Width = W;
             if (H > 0) e.Height = H;
             p.Children.Add(e);
+        }
+
+        /// <summary>
+        /// Seiten, die für einen größeren Bildschirm angelegt sind, ganz im MainFrame zeigen (verkleinert).
+        /// Ohne eigene Größe: PageZKorrektur und PageRechtWink (untere Menüleiste bei 820, Balken bis 1120),
+        /// PageMenüTestParam (Kopf 60 + ScrollViewer 1120)
+        /// </summary>
+        private void MainFrame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
+        {
+            Page P = e.Content as Page;
+            if (P == null) return;
+            if (P is PageZKorrektur || P is PageRechtWink) { P.Width = 1120; P.Height = 900; }
+            if (P is PageMenüTestParam) P.Height = 1180;
+            double f = Math.Min(P.Width > MainFrame.Width ? MainFrame.Width / P.Width : 1, P.Height > MainFrame.Height ? MainFrame.Height / P.Height : 1);
+            if (f < 1) P.LayoutTransform = new ScaleTransform(f, f);
         }
 
         private static void Knopf(Button b, Panel p, double Left, double Top, string Beschriftung, double W = 80, double H = 80)
