@@ -13,7 +13,7 @@ namespace _817_WPF
     //   command (program -> column):  0xA5  code  lenLo lenHi  param[len]  chk
     //   answer  (column -> program):  0x5A  kind  lenLo lenHi  data[len]   chk
     //   chk = (code/kind + lenLo + lenHi + all param/data bytes) & 0xFF
-    // One command frame per queued action: code = (int)tAction, param = the parameter bytes of the action (DM.md §1.1).
+    // One command frame per queued action: code = (int)tAction, param = the parameter bytes of the action.
     // The column answers every command with an answer frame of kind = the command's code (worker waits for it, 1 s timeout);
     // its data per command:
     //   aHeat             int16 °C*10                      -> Heat, sHeat, msg 33780

@@ -11,13 +11,14 @@ namespace _817_WPF
     public partial class PageMenüKorrekturen : Page
     {
         // zum Zurücksetzen
-        readonly D.tAnwenderKorrektur AnwenderKorrekturMem = D.AnwenderKorrektur;
+        static D.tAnwenderKorrektur AnwenderKorrekturMem = D.AnwenderKorrektur;
 
         static readonly string[] aAnwenderKorrektur = { "~Aus", "Z", "X", "Z + X" };   // by D.tAnwenderKorrektur
 
         public PageMenüKorrekturen()
         {
             InitializeComponent();
+            if (D.CallMenü == D.tMenü.mMenüMain) AnwenderKorrekturMem = D.AnwenderKorrektur;   // entered from the menu, not back from a sub-page
         }
 
         private void Page_Loaded(object sender, RoutedEventArgs e)

@@ -23,6 +23,7 @@ namespace _817_WPF
 
         string FileSäule = "";
         string FileDesktop = "";
+        bool DesktopFehlt = false;   // board file found but no board to send it to
         List<ZKorrZeile> LstZMem;
         List<XKorrZeile> LstXMem;
 
@@ -166,6 +167,7 @@ namespace _817_WPF
         // the board only where a file is on the stick and the FT260 bridge is open
         private void StartDesktop()
         {
+            DesktopFehlt = FileDesktop != "" && FT260.State < 0;
             if (FileDesktop == "" || FT260.State < 0)
             {
                 KorrSchreiben();
@@ -206,7 +208,7 @@ namespace _817_WPF
             if (Step != tStep.sKorrSchreiben) return;
             D.WasFirmwareUpdate = true;
             D.SaveIni();
-            Ende(LblTxtFertig);
+            Ende(DesktopFehlt ? LblTxtFehler : LblTxtFertig);
         }
 
         private void Ende(Label Txt)

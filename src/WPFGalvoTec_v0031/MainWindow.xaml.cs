@@ -598,7 +598,6 @@ namespace _817_WPF
                             MessageBoxBattLowShutDown = WPFMessageBox.MessageBox.Create(Translate.ButtonContents, LblMsgBattLowShutDown.Content.ToString(), "", WPFMessageBox.MessageBoxButton.OK, MessageBoxImage.Exclamation, MessageBoxResult.OK, MessageBoxOptions.None);
                             WPFMessageBox.MessageBox.Show(MessageBoxBattLowShutDown);
                             BattLowShutDownStartTick = Environment.TickCount;
-                            BattLowShutDown = 1;
                         }
                     }
                 }

@@ -287,6 +287,7 @@ namespace _817_WPF
 									LstK()[i].iMaschinenPosRoh = (LstK()[0].iMaschinenPosRoh + (LstK()[i].iMessValRoh - LstK()[0].iMessValRoh));
 								}
 							}
+							D.CallMenü = CallMenü;
 							return true;
 						}
 						return r == MessageBoxResult.Yes;
@@ -1262,8 +1263,8 @@ namespace _817_WPF
 		public static bool Durchführen = false;
 		public static bool Measuring = false;
 		public static byte FactCust = 0;
-		public static D.tAuflösung AuflösungMem = D.Auflösung;
-		public static D.tAnwenderKorrektur AnwenderKorrekturMem = D.AnwenderKorrektur;
+		public D.tAuflösung AuflösungMem = D.Auflösung;
+		public D.tAnwenderKorrektur AnwenderKorrekturMem = D.AnwenderKorrektur;
 		public static bool AbwZuGross = false;
 		public static bool TextBoxRefWertChanged = false;
 		public static bool TextBoxMessWertChanged = false;

@@ -77,7 +77,7 @@ namespace _817_WPF
         {
             if (D.TempKomp != TempKomp)
             {
-                if (TempKomp > D.tTempKomp.tkNone)
+                if (TempKomp > (int)D.tTempKomp.tkNone)
                     DM.AddNextAction(DM.tAction.aHeatCorrOn);
                 else
                     DM.AddNextAction(DM.tAction.aHeatCorrOff);

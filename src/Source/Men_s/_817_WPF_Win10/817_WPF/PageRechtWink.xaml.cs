@@ -100,7 +100,7 @@ namespace _817_WPF
 
     public byte FactCust = 0;
     public Pdf Pdf;
-    private static D.tAuflösung AuflösungMem = D.Auflösung;
+    private D.tAuflösung AuflösungMem = D.Auflösung;
 
     private int xVerwerfen = 0; // vor Start exakt defin. R-Werte liefern
     private int StartTick = Environment.TickCount;
@@ -282,6 +282,7 @@ namespace _817_WPF
     {
       D.WerksKorrektur = WerksKorrMem;
       D.AnwenderKorrektur = AnwenderKorrekturMem;
+      D.Auflösung = AuflösungMem;
       D.MDI.StopContinuousDevice0(); 
       DM.StopHorzSystem();
       DM.AddNextAction(DM.tAction.aStopMotor);
@@ -318,7 +319,7 @@ namespace _817_WPF
       {
         if (D.CallMenü == D.tMenü.m2D)
         {
-          D.KippWinkel_2D = Winkel;
+          D.KippWinkel_2D = 90 + Winkel;
         }
         else if (D.CallMenü == D.tMenü.mMenüService)
         {
