@@ -287,7 +287,9 @@ namespace _817_WPF
 
         public static int       FindIdInMwList(List<Messwert> LstMw, int MwLstId)   // CalcIdxs sind 0 beim 1. Kalkulierten Messwert.  MwLstId in CommentString ist MwLstIdx + 1    "MessWertTyp IDX:Idx1=n Idx2-=m [mapmik]"
         {
-            for (int i = 0; i < LstMw.Count; i++) if (LstMw[i].iId == MwLstId) return i + 1;  // Weil im CommentString der IDX um 1qerhoeht zum MessWertTyp gespeichert ist
+            int Cnt = 0;   // gezaehlt wie in StepMesswert: nur die Messwerte mtDistanz .. mtSymmetrie, aus denen CreateFromMwList gezaehlte Schritte macht
+            for (int i = 0; i < LstMw.Count; i++) if (LstMw[i].MesswertTyp >= D.tMesswertTyp.mtDistanz && LstMw[i].MesswertTyp <= D.tMesswertTyp.mtSymmetrie)
+                { Cnt++; if (LstMw[i].iId == MwLstId) return Cnt; }  // Weil im CommentString der IDX um 1qerhoeht zum MessWertTyp gespeichert ist
             return 0;   // 0 heist Fehler
         }
         public static bool CreateFromMwList()   // Das aktuelle Programm aus MesswertListe erzeugen

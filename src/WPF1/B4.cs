@@ -12,8 +12,8 @@ namespace _817_WPF
  [Serializable]
  public  class ProgZeile : IEquatable<ProgZeile>, IComparable<ProgZeile>
  {
-  public String FileName;
-  public DateTime DT;
+  public String FileName { get; set; }   // Properties, damit die DataGrid Spalten sie binden koennen
+  public DateTime DT { get; set; }
   public string ProgName
   {
    get

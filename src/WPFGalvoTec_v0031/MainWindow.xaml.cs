@@ -795,6 +795,7 @@ namespace _817_WPF
                 if (cnt2 > 100)//Maximale Zahl der Prgschritte 100
                 {
                     WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgZuVieleProgSchritte.Content.ToString(), "", WPFMessageBox.MessageBoxButton.OK, MessageBoxImage.Information, MessageBoxResult.OK, MessageBoxOptions.None);
+                    DataGrid.Visibility = Visibility.Visible;
                     return;
                 }
                 else

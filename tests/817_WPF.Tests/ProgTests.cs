@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using Xunit;
 
@@ -25,6 +26,27 @@ namespace _817_WPF.Tests
             Prog.sEinMesspunktNeu M = (Prog.sEinMesspunktNeu)Prog.LstProg[1];   // Load wandelt alte Messpunkte in die neue Form
             Assert.Equal(D.tMesswertTyp.mtAntastenOben, M.MesswertTyp);
             Assert.Equal(250000, M.Pos.Soll);
+        }
+
+        [Fact]
+        public void DistanceFromValueListPointsAtTheStepsOfItsProbes()
+        {
+            List<Messwert> LstMw = new List<Messwert> {
+                new Messwert { iId = 1, MesswertTyp = D.tMesswertTyp.mtAntastenOben, iValueZ1 = 250010 },
+                new Messwert { iId = 2, MesswertTyp = D.tMesswertTyp.mtKegelWinkel_ },    // macht keinen Programmschritt
+                new Messwert { iId = 3, MesswertTyp = D.tMesswertTyp.mtAntastenUnten, iValueZ1 = 100010 },
+                new Messwert { iId = 4, MesswertTyp = D.tMesswertTyp.mtDistanz, Comment = "[001/003]" } };
+            int Idx1, Idx2;
+            LstMw[3].GetCalcIdxsFromComment(out Idx1, out Idx2);
+            int CalcIdx1 = Prog.FindIdInMwList(LstMw, Idx1), CalcIdx2 = Prog.FindIdInMwList(LstMw, Idx2);
+
+            Prog.LstProg.Clear();   // die Schritte, die CreateFromMwList aus dieser Auswahl macht, mit gemessenen Istwerten
+            Prog.LstProg.Add(new Prog.sHeader());
+            Prog.LstProg.Add(new Prog.sEinMesspunktNeu { MesswertTyp = D.tMesswertTyp.mtAntastenOben, Pos = new Prog.sMessPunkt { Ist = 250010 } });
+            Prog.LstProg.Add(new Prog.sEinMesspunktNeu { MesswertTyp = D.tMesswertTyp.mtAntastenUnten, Pos = new Prog.sMessPunkt { Ist = 100010 } });
+            Prog.LstProg.Add(new Prog.sEinMesspunktNeu { MesswertTyp = D.tMesswertTyp.mtDistanz, CalcIdx1 = CalcIdx1, CalcIdx2 = CalcIdx2 });
+            Assert.Equal(250010, Prog.StepMesswert(CalcIdx1));
+            Assert.Equal(100010, Prog.StepMesswert(CalcIdx2));
         }
     }
 }

@@ -205,6 +205,7 @@ namespace _817_WPF
 
         void HandleEditingCancel()
         {
+            IsProgFromMwList = false;
             D.HideTastatur();
             App.AppWindow.ButtonOk.IsEnabled = false;
             CanvasEingabe.Visibility = Visibility.Hidden;
