@@ -30,7 +30,7 @@ namespace _817_WPF
         public static tMenü ActMenü = tMenü.mMain;
         public static tMenü CallMenü = tMenü.mMain;
         public static tMenü ProgSelectCallMenü = tMenü.mMain;
-        public static bool QuickModeEnabled = false;
+        public static bool QuickModeEnabled = true;       // as NavigateToMenü sets it for ActMenü (mMain at start)
         public static tWertAnzeigeOben WertAnzeigeOben;
         public static tWertAnzeigeUnten WertAnzeigeUnten;
         public static ClassMDI MDI;

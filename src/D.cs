@@ -67,8 +67,9 @@ namespace _817_WPF
         public enum tProgVerfahrGeschw { pgNull, a0 = 0, a5, a8, a10, a15, a20, a50 }
         public enum tTolArt { taOff, taPlusMinus, taAB, taISO }
         public enum tZoomX { zAuto, z001, z002, z005, z01, z02, z03, z06, EnumCount }
-        // Abl's contact window = rate * ms / 1000 samples: 0 or 1 sample reports contact at once, so nothing below 20 ms (2 samples at 100/s)
-        public enum tEntprellzeit { ep20ms, ep50ms, ep100ms }
+        // Abl's contact window = rate * ms / 1000 samples; its contact value is the mean of the last MiwMwCnt (at least 10) samples,
+        // which must lie in the window: nothing below 100 ms (10 samples at 100/s)
+        public enum tEntprellzeit { ep100ms, ep200ms, ep500ms }
 
         [StructLayout(LayoutKind.Sequential)]
         public struct str_Zeit
@@ -133,8 +134,8 @@ namespace _817_WPF
             new sDauermessInterval { Label = "30 s", s = 30 }, new sDauermessInterval { Label = "60 s", s = 60 },
             new sDauermessInterval { Label = "300 s", s = 300 } };
         public static sEntprellzeit[] aEntprellzeit = {
-            new sEntprellzeit { Label = "20 ms", Ticks = 20 }, new sEntprellzeit { Label = "50 ms", Ticks = 50 },
-            new sEntprellzeit { Label = "100 ms", Ticks = 100 } };
+            new sEntprellzeit { Label = "100 ms", Ticks = 100 }, new sEntprellzeit { Label = "200 ms", Ticks = 200 },
+            new sEntprellzeit { Label = "500 ms", Ticks = 500 } };
         // resolution: mm decimals / inch decimals; AntastDelta = raw contact window (10000 raw = 1 mm)
         public static sAuflösung[] aAuflösung = {
             MakeAuflösung("0.1", 1000, 1, 2), MakeAuflösung("0.01", 100, 2, 3),
@@ -257,7 +258,7 @@ namespace _817_WPF
         public static tEinheit Einheit = tEinheit.eMm;
         public static bool Abhebung = true;
         public static tAbheben_mm AbhebenQuick_mm = tAbheben_mm.a1mm;
-        public static tEntprellzeit Entprellzeit = tEntprellzeit.ep20ms;
+        public static tEntprellzeit Entprellzeit = tEntprellzeit.ep100ms;
         public static int RichtungsUmkehr = 100;          // raw (0.01 mm)
         public static int MaxKorrAbweichungRoh = 1000;    // raw (0.1 mm)
         public static bool Signalton = true;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace _817_WPF
 {
-    // DM: conversions raw <-> unit (10000 raw = 1 mm, int.MaxValue = no value) and the X correction
+    // DM: conversions raw <-> unit (10000 raw = 1 mm, int.MaxValue = no value) and the X and Z corrections
     public static partial class DM
     {
         const double RohProMm = 10000.0;
@@ -93,9 +93,25 @@ namespace _817_WPF
             if (table == 1 && !(D.AnwenderKorrektur == D.tAnwenderKorrektur.akX || D.AnwenderKorrektur == D.tAnwenderKorrektur.akZX)) return;
             List<XKorrZeile> t = LstXKorrektur[table];
             if (t == null || t.Count == 0) return;
+            rawX -= Abweichung(t, AktMaschinenPos);
+        }
+
+        // Z correction: customer table 1 (if D.AnwenderKorrektur has Z; PageZKorrektur switches it off while it records);
+        // deviation measured - reference of its measured rows interpolated at the machine position rawZ as for X, subtracted
+        public static void ZKorr(ref int rawZ)
+        {
+            if (!(D.AnwenderKorrektur == D.tAnwenderKorrektur.akZ || D.AnwenderKorrektur == D.tAnwenderKorrektur.akZX)) return;
+            List<XKorrZeile> t = new List<XKorrZeile>();
+            foreach (ZKorrZeile k in LstZKorr[1])
+                if (k.iMaschinenPosRoh != int.MaxValue && k.iKorrValRoh != int.MaxValue) t.Add(new XKorrZeile { iMaschinenPosRoh = k.iMaschinenPosRoh, iAbweichungRoh = k.iKorrValRoh });
+            if (t.Count > 0) rawZ -= Abweichung(t, rawZ);
+        }
+
+        // deviation of a table interpolated linearly at the machine position z (ends held)
+        static int Abweichung(List<XKorrZeile> t, int z)
+        {
             List<XKorrZeile> s = new List<XKorrZeile>(t);
             s.Sort((a, b) => a.iMaschinenPosRoh.CompareTo(b.iMaschinenPosRoh));
-            int z = AktMaschinenPos;
             double abw;
             if (z <= s[0].iMaschinenPosRoh) abw = s[0].iAbweichungRoh;
             else if (z >= s[s.Count - 1].iMaschinenPosRoh) abw = s[s.Count - 1].iAbweichungRoh;
@@ -107,7 +123,7 @@ namespace _817_WPF
                 double f = (p1.iMaschinenPosRoh == p0.iMaschinenPosRoh) ? 0 : (double)(z - p0.iMaschinenPosRoh) / (p1.iMaschinenPosRoh - p0.iMaschinenPosRoh);
                 abw = p0.iAbweichungRoh + f * (p1.iAbweichungRoh - p0.iAbweichungRoh);
             }
-            rawX -= (int)Math.Round(abw);
+            return (int)Math.Round(abw);
         }
     }
 }

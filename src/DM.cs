@@ -258,6 +258,7 @@ namespace _817_WPF
                     if (StopGesendet && AktMoveState == tMoveState.msStopped) MotorVomProgramm = StopGesendet = false;
                     LetztePos = z;
                     AktMaschinenPos = z;
+                    ZKorr(ref z);
                     Post(33778, 0, z);
                     return;
                 case kXPos:
@@ -291,7 +292,7 @@ namespace _817_WPF
             {
                 case tAction.aHeat:
                     Heat = BitConverter.ToInt16(d, 0);
-                    sHeat = (Heat / 10.0).ToString("0.0") + " °C";
+                    sHeat = D.TempAnzeigeCelsius ? (Heat / 10.0).ToString("0.0") + " °C" : (32.0 + Heat / 10.0 * 1.8).ToString("0.0") + " °F";
                     Post(33780, 0, 0);
                     break;
                 case tAction.aHeatHR:

@@ -514,6 +514,7 @@ namespace _817_WPF
 					LastMesswertvalue = Mw.iValueZ1; 
 				}
 				Mw.iValueZ1 = Mw.iValueZ1 - D.AutoKetteLastValue;
+				Mw.NullpunktTyp = -5; // Errechnet
 				D.AutoKetteLastValue = LastMesswertvalue;
 			}
 

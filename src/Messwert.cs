@@ -72,21 +72,19 @@ namespace _817_WPF
 
         string Einheit(bool mitEinheit) { return mitEinheit ? " " + D.aLabelEinheit[(int)D.Einheit] : ""; }
 
-        // 2D coordinates; rows of the open 2D list get the reference axis (rotation as Page2D.xzBezogen) and the alternative zero
-        // (rows copied into the main list already have the zero subtracted)
+        // 2D coordinates; rows of the open 2D list get the reference axis (Page2D.xzBezogen) and the alternative zero, rotated
+        // as the value (rows copied into the main list already have the zero subtracted)
         void Xz2D(out int xo, out int zo)
         {
-            int x = iValueX1, z = iValueZ1;
+            int x = iValueX1, z = iValueZ1, xn = D.xNull_2D, zn = D.zNull_2D;
             xo = x; zo = z;
             if (x == int.MaxValue || !D.LstMesswerte2D.Contains(this)) return;
             if (D.BezugDefined_2D)
             {
-                double q = -(double)D.BezugWinkel_2D / 100000 * D.cDegToRad;
-                int dx = x - D.xNullBezug_2D, dz = z - D.zNullBezug_2D;
-                xo = D.xNullBezug_2D + (int)(dx * Math.Cos(q) - dz * Math.Sin(q));
-                zo = D.zNullBezug_2D + (int)(dx * Math.Sin(q) + dz * Math.Cos(q));
+                Page2D.xzBezogen(x, z, out xo, out zo);
+                Page2D.xzBezogen(D.xNull_2D, D.zNull_2D, out xn, out zn);
             }
-            if (D.NullDefined_2D) { xo -= D.xNull_2D; zo -= D.zNull_2D; }
+            if (D.NullDefined_2D) { xo -= xn; zo -= zn; }
         }
 
         // ------------------------------------------------------------ texts
@@ -148,7 +146,7 @@ namespace _817_WPF
         string MarComZahl(int v, bool winkel)
         {
             string s;
-            if (winkel) s = (v / 100000.0).ToString("0.0000") + (D.EinheitSenden ? " deg" : "");
+            if (winkel) s = D.sWinkel(D.tSendDest.Export, v / 100000.0).Replace("°", D.EinheitSenden ? " deg" : "");
             else s = DM.RohToUnitString(v) + (D.EinheitSenden ? " " + D.aLabelEinheit[(int)D.Einheit].ToLower() : "");
             if (v > 0) s = "+" + s;
             return s + "\r";
@@ -191,7 +189,7 @@ namespace _817_WPF
                 d = DM.RohToUnit(v);
                 if (D.Einheit == D.tEinheit.eInch) code = 0x80;
             }
-            int n = (int)Math.Round(d * Math.Pow(10, nk));
+            int n = (int)Math.Round(Math.Round(d, nk, MidpointRounding.AwayFromZero) * Math.Pow(10, nk));   // as DM.RohToUnitString
             b[0] = (byte)(n & 0xFF);
             b[1] = (byte)((n >> 8) & 0xFF);
             b[2] = (byte)((n >> 16) & 0xFF);

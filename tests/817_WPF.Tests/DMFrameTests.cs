@@ -83,6 +83,23 @@ namespace _817_WPF.Tests
         }
 
         [Fact]
+        public void AnwenderZTabelleKorrigiertDiePositionAnUndZwischenDenZeilen()
+        {   // Zeilen wie PageZKorrektur sie aufnimmt: bei 100 mm gemessen 100.002 mm
+            DM.LstZKorr[1] = new List<ZKorrZeile> {
+                new ZKorrZeile { iRefValRoh = 0, iMessValRoh = 0, iMaschinenPosRoh = 0 },
+                new ZKorrZeile { iRefValRoh = 1000000, iMessValRoh = 1000020, iMaschinenPosRoh = 1000020 },
+                new ZKorrZeile { iRefValRoh = 2000000, iMessValRoh = 2000000, iMaschinenPosRoh = 2000000 } };
+            D.AnwenderKorrektur = D.tAnwenderKorrektur.akZ;
+            int z1 = 1000020, z2 = 500010;
+            DM.ZKorr(ref z1);
+            DM.ZKorr(ref z2);
+            D.AnwenderKorrektur = D.tAnwenderKorrektur.akNone;
+            DM.LstZKorr[1] = new List<ZKorrZeile>();
+            Assert.Equal(1000000, z1);
+            Assert.Equal(500000, z2);
+        }
+
+        [Fact]
         public void EmpfangTrenntDenStromUndVerwirftFalschePrüfsumme()
         {
             byte[] a = Answer(DM.tAction.aHeat, BitConverter.GetBytes((short)190));

@@ -335,6 +335,7 @@ namespace _817_WPF {
         int i;
         for (i = 0; i < temp.Length; i++)
           if (temp[i] == 0xB0) temp[i] = 0xF8;
+          else if (temp[i] == 0xD8) temp[i] = 0xED;
         builder.Append(temp);
 
       }
