@@ -290,7 +290,6 @@ namespace _817_WPF
                             new byte[] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
       if (D.CallMenü == D.tMenü.mMenüService)
       {
-        D.Auflösung = AuflösungMem;
         D.XKorrAntastGeschw = AntastGeschw;
       }
       else
@@ -323,7 +322,6 @@ namespace _817_WPF
         }
         else if (D.CallMenü == D.tMenü.mMenüService)
         {
-          D.Auflösung = AuflösungMem;
           string FileName = D.XKorrFactBinFileName;
           F.SaveLstXKorrBinData(FactCust, FileName);
           D.sDateKorr = DateTime.Now.ToString("d");
@@ -332,7 +330,6 @@ namespace _817_WPF
         }
         else if (D.CallMenü == D.tMenü.mMenüKorrekturen)
         {
-          D.Auflösung = AuflösungMem;
           string FileName = D.XKorrCustBinFileName;
           F.SaveLstXKorrBinData(FactCust, FileName);
           F.ExportXKorrTxtFile(FactCust);
