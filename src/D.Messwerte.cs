@@ -132,10 +132,10 @@ namespace _817_WPF
                 tMesswertTyp.mtAntastenOben, tMesswertTyp.mtBohrungOben, tMesswertTyp.mtWelleVonUnten });
         }
 
-        // value types that are no position (angles, squareness results, 2D rows)
+        // value types that are no position (angles, squareness results, 2D rows, computed rows)
         static bool IstKeinePosition(Messwert Mw)
         {
-            return Mw.b2D || Mw.iValueZ1 == int.MaxValue || MesswertTypIsElementOf(Mw.MesswertTyp, new List<tMesswertTyp> {
+            return Mw.b2D || Mw.NullpunktTyp == -5 || Mw.iValueZ1 == int.MaxValue || MesswertTypIsElementOf(Mw.MesswertTyp, new List<tMesswertTyp> {
                 tMesswertTyp.mtNone_, tMesswertTyp.mtWinkel, tMesswertTyp.mtKegelWinkel_, tMesswertTyp.mtAlpha, tMesswertTyp.mtXVal,
                 tMesswertTyp.mtGeradheit, tMesswertTyp.mtXMin, tMesswertTyp.mtXMax, tMesswertTyp.mtRechtwink, tMesswertTyp.mtLz });
         }

@@ -515,6 +515,7 @@ namespace _817_WPF
 				}
 				Mw.iValueZ1 = Mw.iValueZ1 - D.AutoKetteLastValue;
 				Mw.NullpunktTyp = -5; // Errechnet
+				Mw.ImageNull = "";
 				D.AutoKetteLastValue = LastMesswertvalue;
 			}
 

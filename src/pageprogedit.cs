@@ -317,7 +317,7 @@ namespace _817_WPF
             if (D.ShowHelp(sender, e)) return;
             SetNewMTTypeFromImage(sender as Image);
 
-            startPoint = e.GetPosition(null);
+            startPoint = e.GetPosition(MainGrid);
             OldMargin1 = (sender as Image).Margin;
             OldMargin2 = (sender as Image).Margin;
             OldMargin2.Top += 163;
@@ -335,7 +335,7 @@ namespace _817_WPF
 
         private void ImageProg_PreviewMouseMove(object sender, MouseEventArgs e)
         {
-            Point mousePos = e.GetPosition(null);
+            Point mousePos = e.GetPosition(MainGrid);
 			Vector diff = mousePos - startPoint;
             if(e.LeftButton  == MouseButtonState.Pressed)
             {

@@ -23,7 +23,7 @@ namespace _817_WPF
 
         string FileSäule = "";
         string FileDesktop = "";
-        bool DesktopFehlt = false;   // board file found but no board to send it to
+        bool DesktopFehlt = false;   // board file found but not sent (no board, or the transfer failed)
         List<ZKorrZeile> LstZMem;
         List<XKorrZeile> LstXMem;
 
@@ -183,11 +183,7 @@ namespace _817_WPF
         public void DeskTopReady(int w, int l)
         {
             if (Step != tStep.sDesktop) return;
-            if (w == 0)
-            {
-                Ende(LblTxtFehler);
-                return;
-            }
+            DesktopFehlt = w == 0;
             KorrSchreiben();
         }
 

@@ -55,6 +55,22 @@ namespace _817_WPF.Tests
         }
 
         [Fact]
+        public void ErrechneteZeileIstKeinePositionFuerKetteUndNullpunkt()
+        {   // AutoKette: Differenzzeilen (NullpunktTyp -5) sind weder Basis der Kette noch Nullpunkt
+            Messwert Kette = Antasten(3);
+            Kette.NullpunktTyp = -5;
+            D.LstMesswerte.Clear();
+            D.LstMesswerte.Add(Kette);
+            D.LstMesswerte.Add(Antasten(2));
+            int Id, Value; bool Oben;
+            Assert.False(D.GetMesswertIdAndValue(0, out Id, out Value, out Oben));
+            Assert.Equal(1, D.FindLastPosMesswertIdx01());
+            D.LstMesswerte.Insert(0, Kette);
+            Assert.Equal(-1, D.FindLastPosMesswertIdx01());
+            D.LstMesswerte.Clear();
+        }
+
+        [Fact]
         public void ExportLstMesswerteSchreibtZweiWerteAeltesterZuerst()
         {
             Setup(D.tEinheit.eMm, D.tAuflösung.a00001);

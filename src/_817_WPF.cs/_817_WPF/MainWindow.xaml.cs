@@ -566,15 +566,15 @@ namespace _817_WPF
 
         /// <summary>
         /// Seiten, die für einen größeren Bildschirm angelegt sind, ganz im MainFrame zeigen (verkleinert).
-        /// Ohne eigene Größe: PageZKorrektur und PageRechtWink (untere Menüleiste bei 820, Balken bis 1120),
-        /// PageMenüTestParam (Kopf 60 + ScrollViewer 1120)
+        /// Ohne eigene Größe: PageZKorrektur und PageRechtWink (untere Menüleiste bei 820, Balken bis 1120).
+        /// PageMenüTestParam bleibt 480 breit und scrollt: ScrollViewer unter dem Kopf (60) so hoch wie der Rest
         /// </summary>
         private void MainFrame_Navigated(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
             Page P = e.Content as Page;
             if (P == null) return;
             if (P is PageZKorrektur || P is PageRechtWink) { P.Width = 1120; P.Height = 900; }
-            if (P is PageMenüTestParam) P.Height = 1180;
+            if (P is PageMenüTestParam) (P as PageMenüTestParam).ScrollViewer.Height = MainFrame.Height - 60;
             double f = Math.Min(P.Width > MainFrame.Width ? MainFrame.Width / P.Width : 1, P.Height > MainFrame.Height ? MainFrame.Height / P.Height : 1);
             if (f < 1) P.LayoutTransform = new ScaleTransform(f, f);
         }
