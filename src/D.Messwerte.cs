@@ -133,7 +133,7 @@ namespace _817_WPF
         }
 
         // value types that are no position (angles, squareness results, 2D rows, computed rows)
-        static bool IstKeinePosition(Messwert Mw)
+        public static bool IstKeinePosition(Messwert Mw)
         {
             return Mw.b2D || Mw.NullpunktTyp == -5 || Mw.iValueZ1 == int.MaxValue || MesswertTypIsElementOf(Mw.MesswertTyp, new List<tMesswertTyp> {
                 tMesswertTyp.mtNone_, tMesswertTyp.mtWinkel, tMesswertTyp.mtKegelWinkel_, tMesswertTyp.mtAlpha, tMesswertTyp.mtXVal,

@@ -453,7 +453,7 @@ namespace _817_WPF
                         ActLabel1.Foreground = Brushes.Red;
                     break;
                 case D.tMesswertTyp.mtNullpunkt:
-                    if (LstMesswerte.Count > 0 && LstMesswerte[LstMesswerte.Count - 1].iValueZ1 != int.MaxValue && LstMesswerte[LstMesswerte.Count - 1].MesswertTyp != D.tMesswertTyp.mtDistanz)   // wie im Hauptfenster: eine Distanz ist keine Position
+                    if (LstMesswerte.Count > 0 && !D.IstKeinePosition(LstMesswerte[LstMesswerte.Count - 1]))   // wie im Hauptfenster: eine Distanz ist keine Position
                     {
                         D.NullpunktLetzterMesswert = true;
                         D.NullpunktLetzterMesswertValue = LstMesswerte[LstMesswerte.Count - 1].iValueZ1;
