@@ -269,15 +269,14 @@ namespace _817_WPF
                     //Lösche Messwerte-Werteliste aus DataGrid-Selection
                     if (!(DataGrid.Items.IndexOf(DataGrid.SelectedItems[i]) > 1))
                     {
-                        DataGridRow dgr = DataGrid.ItemContainerGenerator.ContainerFromItem(DataGrid.SelectedItems[i]) as DataGridRow;
-                        dgr.IsSelected = false;
+                        DataGrid.SelectedItems.RemoveAt(i);
                     }
                 }
             }
             int SelCount1 = DataGrid.SelectedItems.Count;
 
             //eine Datei löschen
-            if (SelCount > 1 && SelCount1 == 1)
+            if (SelCount1 == 1)
             {
                 result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
                                                         LblMsgDateiLöschen.Content.ToString(),
@@ -306,10 +305,8 @@ namespace _817_WPF
                 if (SelCount1 == 0)
                 {
                     DataGrid.SelectAll();
-                    DataGridRow dgr = DataGrid.ItemContainerGenerator.ContainerFromItem(DataGrid.SelectedItems[0]) as DataGridRow;
-                    dgr.IsSelected = false;
-                    dgr = DataGrid.ItemContainerGenerator.ContainerFromItem(DataGrid.SelectedItems[0]) as DataGridRow;
-                    dgr.IsSelected = false;
+                    DataGrid.SelectedItems.RemoveAt(0);
+                    DataGrid.SelectedItems.RemoveAt(0);
 
                     result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
                                                             LblMsgAlleDateienLöschen.Content.ToString(),
@@ -326,8 +323,7 @@ namespace _817_WPF
                         //Lösche Messwerte-Werteliste aus DataGrid-Selection
                         if (!(DataGrid.Items.IndexOf(DataGrid.SelectedItems[i]) > 1))
                         {
-                            DataGridRow dgr = DataGrid.ItemContainerGenerator.ContainerFromItem(DataGrid.SelectedItems[i]) as DataGridRow;
-                            dgr.IsSelected = false;
+                            DataGrid.SelectedItems.RemoveAt(i);
                         }
                     }
                 }

@@ -211,16 +211,17 @@ namespace _817_WPF
         {
             _ProgName = System.Text.RegularExpressions.Regex.Replace(_ProgName, "[\\\\/:*?\"<>|]", string.Empty);
             ProgName = _ProgName;
-            Delete(ProgName);
             try
             {
-                System.IO.Stream Stream = System.IO.File.OpenWrite(D.ProgDataPath + @"\" + ProgName + D.ProgExt);
+                System.IO.MemoryStream Stream = new System.IO.MemoryStream();   // erst ganz serialisieren, die alte Datei bleibt bis dahin
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter bf = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
                 bf.Serialize(Stream, LstProg);
-                Stream.Close();
+                Delete(ProgName);
+                System.IO.File.WriteAllBytes(D.ProgDataPath + @"\" + ProgName + D.ProgExt, Stream.ToArray());
             }
             catch
             {
+                return false;
             }
             return true;
         }  // Save
@@ -240,9 +241,9 @@ namespace _817_WPF
         // der AssemblyName hatte sich geändert von HG1_WPF zu 817_WPF aber die serialisierten Dateinamen enthalten natuerlich immer noch "HG1_WPF"
         public static void Format(string _ProgPath)   // mache betrifft : Ersetze HG1_WPF durch 817_WPF
         {
-            string s = System.IO.File.ReadAllText(_ProgPath);
+            string s = System.IO.File.ReadAllText(_ProgPath, System.Text.Encoding.GetEncoding(28591));   // Latin-1: jedes Byte bleibt ein Zeichen
             string r = s.Replace(">HG1_WPF, Version=", ">817_WPF, Version=");   // textuell im coepiertn File
-            System.IO.File.WriteAllText(_ProgPath, r);
+            System.IO.File.WriteAllText(_ProgPath, r, System.Text.Encoding.GetEncoding(28591));
         }
 
         public static bool Load(string _ProgName)
@@ -261,6 +262,7 @@ namespace _817_WPF
             catch (Exception exc)
             {
                 string s = exc.Message;
+                Stream.Close();
                 return false;
             }
 

@@ -6,7 +6,7 @@ using System.Windows.Controls;
 namespace _817_WPF
 {
     [ValueConversion(typeof(string), typeof(string))]
-    public class RowNumberConverter : IValueConverter
+    public class RowNumberConverter : IMultiValueConverter
     {
         public object Convert(object[] values, Type targetType, object parameter, System.Globalization.CultureInfo culture) 
         {
@@ -19,7 +19,7 @@ namespace _817_WPF
         {
             throw new NotSupportedException();
         }
-        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        public object[] ConvertBack(object value, Type[] targetTypes, object parameter, CultureInfo culture)
         {
             throw new NotSupportedException();
         }

@@ -29,6 +29,40 @@ namespace _817_WPF.Tests
         }
 
         [Fact]
+        public void FormatKeepsTheBinaryProgramFile()
+        {
+            D.ProgDataPath = Path.Combine(Path.GetTempPath(), "817_WPF.Tests.Prog");
+            Directory.CreateDirectory(D.ProgDataPath);
+            Prog.LstProg.Clear();
+            Prog.LstProg.Add(new Prog.sHeader { SaveFileName = "Welle" });
+            Prog.LstProg.Add(new Prog.sEinMesspunktNeu { MesswertTyp = D.tMesswertTyp.mtAntastenOben, Pos = new Prog.sMessPunkt { Soll = 250000, ISO = "" } });
+            Assert.True(Prog.Save("Test2"));
+
+            Prog.Format(D.ProgDataPath + @"\Test2" + D.ProgExt);
+            Assert.True(Prog.Load("Test2"));
+            Assert.Equal(250000, ((Prog.sEinMesspunktNeu)Prog.LstProg[1]).Pos.Soll);
+        }
+
+        [Fact]
+        public void SaveIntoAMissingFolderFails()
+        {
+            D.ProgDataPath = Path.Combine(Path.GetTempPath(), "817_WPF.Tests.fehlt", "Prog");
+            Assert.False(Prog.Save("Test3"));
+        }
+
+        [Fact]
+        public void DamagedProgramFileIsReleasedAfterLoad()
+        {
+            D.ProgDataPath = Path.Combine(Path.GetTempPath(), "817_WPF.Tests.Prog");
+            Directory.CreateDirectory(D.ProgDataPath);
+            string FName = D.ProgDataPath + @"\Kaputt" + D.ProgExt;
+            File.WriteAllText(FName, "kein Programm");
+
+            Assert.False(Prog.Load("Kaputt"));
+            new FileStream(FName, FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();   // wirft, solange Load die Datei offen hält
+        }
+
+        [Fact]
         public void DistanceFromValueListPointsAtTheStepsOfItsProbes()
         {
             List<Messwert> LstMw = new List<Messwert> {

@@ -577,13 +577,11 @@ namespace _817_WPF
             if (selected == 1)
             {
                 if (!D.DataGridRowVisble(DataGrid, DataGrid.SelectedIndex))
-                {
                     DataGrid.ScrollIntoView(DataGrid.SelectedItems[0]);
-                    if (ResultsVisible)
-                        result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgErgebnisLöschen.Content.ToString(), "", WPFMessageBox.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
-                    else
-                        result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgProgrammLöschen.Content.ToString(), "", WPFMessageBox.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
-                }
+                if (ResultsVisible)
+                    result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgErgebnisLöschen.Content.ToString(), "", WPFMessageBox.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
+                else
+                    result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgProgrammLöschen.Content.ToString(), "", WPFMessageBox.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No);
             }
 
             if (LstProgs.Count > 1)
@@ -648,7 +646,7 @@ namespace _817_WPF
                 int n = D.FileCount(D.ProgDataPath);
                 int m = D.FileCount("*.PRG", D.LstUsbDrives[D.UsbIdx]);
 
-                if (n + m >= 100)
+                if (n + m > 100)
                 {
                     MessageBoxResult result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgProgVoll.Content.ToString(), LblMsgZuViele.Content.ToString() + (n + m - 100).ToString(), WPFMessageBox.MessageBoxButton.OK, MessageBoxImage.Asterisk, MessageBoxResult.OK);
                 }
