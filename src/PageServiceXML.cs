@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
@@ -211,6 +212,7 @@ namespace _817_WPF
                     }
                 }
                 StreamReader file = new StreamReader(sFilenames[iLatest]);
+                List<ZKorrZeile> LstAlt = new List<ZKorrZeile>(DM.LstZKorr[0]);   // bleibt bei Formatfehler
                 DM.LstZKorr[0].Clear();
                 while ((sLine = file.ReadLine()) != null)
                 {
@@ -248,6 +250,7 @@ namespace _817_WPF
                 }
                 else
                 {
+                    DM.LstZKorr[0] = LstAlt;
                     TextBlockInfoAdd(Brushes.Red, "- " + LblTxtFormatFehler.Content + " " + Path.GetFileName(sFilenames[iLatest]) + "\n");
                 }
             }
@@ -284,6 +287,7 @@ namespace _817_WPF
                     }
                 }
                 StreamReader file = new StreamReader(sFilenames[iLatest]);
+                List<XKorrZeile> LstAlt = new List<XKorrZeile>(DM.LstXKorrektur[0]);   // bleibt bei Formatfehler
                 DM.LstXKorrektur[0].Clear();
                 while ((sLine = file.ReadLine()) != null)
                 {
@@ -318,6 +322,7 @@ namespace _817_WPF
                 }
                 else
                 {
+                    DM.LstXKorrektur[0] = LstAlt;
                     TextBlockInfoAdd(Brushes.Red, "- " + LblTxtFormatFehler.Content + " " + Path.GetFileName(sFilenames[iLatest]) + "\n");
                 }
             }
@@ -378,7 +383,7 @@ namespace _817_WPF
             }
         }
 
-        public void DeleteKalibData()
+        public bool DeleteKalibData()
         {
             try
             {
@@ -387,8 +392,9 @@ namespace _817_WPF
             }
             catch
             {
-
+                return false;
             }
+            return true;
         }
 
         public void ImportRefwerte()
@@ -646,12 +652,12 @@ namespace _817_WPF
                 try
                 {
                     File.Delete(D.CommonDataPath + "\\Referenzwerte.TXT");
+                    TextBlockInfoAdd(Brushes.Black, "- " + LblRefWerte.Content + "\n");
                 }
                 catch
                 {
 
                 }
-                TextBlockInfoAdd(Brushes.Black, "- " + LblRefWerte.Content + "\n");
             }
 
             if (D.ImpExpZKorrwerte)
@@ -669,8 +675,8 @@ namespace _817_WPF
 
             if (D.ImpExpKalibriermessung)
             {
-                DeleteKalibData();
-                TextBlockInfoAdd(Brushes.Black, "- " + LblKalMessung.Content + "\n");
+                if (DeleteKalibData())
+                    TextBlockInfoAdd(Brushes.Black, "- " + LblKalMessung.Content + "\n");
             }
 
         }

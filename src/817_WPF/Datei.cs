@@ -40,11 +40,13 @@ namespace _817_WPF
             {
                 try
                 {
-                    Stream openFileStream = File.OpenRead(FileName);
-                    BinaryFormatter deserializer = new BinaryFormatter();
-                    deserializer.Binder = new KorrBinder();
-                    DM.LstZKorr[FactCust] = (List<ZKorrZeile>)deserializer.Deserialize(openFileStream);
-                    openFileStream.Close();
+                    using (Stream openFileStream = File.OpenRead(FileName))
+                    {
+                        BinaryFormatter deserializer = new BinaryFormatter();
+                        deserializer.Binder = new KorrBinder();
+                        DM.LstZKorr[FactCust] = (List<ZKorrZeile>)deserializer.Deserialize(openFileStream);
+                        openFileStream.Close();
+                    }
                 }
                 catch
                 {
@@ -59,11 +61,13 @@ namespace _817_WPF
             DM.LstKalib.Clear();
             if (File.Exists(FileName))
             {
-                Stream openFileStream = File.OpenRead(FileName);
-                BinaryFormatter deserializer = new BinaryFormatter();
-                deserializer.Binder = new KorrBinder();
-                DM.LstKalib = (List<ZKorrZeile>)deserializer.Deserialize(openFileStream);
-                openFileStream.Close();
+                using (Stream openFileStream = File.OpenRead(FileName))
+                {
+                    BinaryFormatter deserializer = new BinaryFormatter();
+                    deserializer.Binder = new KorrBinder();
+                    DM.LstKalib = (List<ZKorrZeile>)deserializer.Deserialize(openFileStream);
+                    openFileStream.Close();
+                }
             }
         }
 
@@ -71,11 +75,13 @@ namespace _817_WPF
         {
             if (File.Exists(FileName))
             {
-                Stream openFileStream = File.OpenRead(FileName);
-                BinaryFormatter deserializer = new BinaryFormatter();
-                deserializer.Binder = new KorrBinder();
-                DM.LstXKorrektur[FactCust] = (List<XKorrZeile>)deserializer.Deserialize(openFileStream);
-                openFileStream.Close();
+                using (Stream openFileStream = File.OpenRead(FileName))
+                {
+                    BinaryFormatter deserializer = new BinaryFormatter();
+                    deserializer.Binder = new KorrBinder();
+                    DM.LstXKorrektur[FactCust] = (List<XKorrZeile>)deserializer.Deserialize(openFileStream);
+                    openFileStream.Close();
+                }
             }
         }
 

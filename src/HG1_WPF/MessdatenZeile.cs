@@ -86,7 +86,7 @@ namespace _817_WPF
         {
             get
             {
-                return System.IO.Path.GetExtension(FileName).Remove(0, 1);
+                return System.IO.Path.GetExtension(FileName).TrimStart('.');
             }
             set
             {
@@ -99,7 +99,7 @@ namespace _817_WPF
             {
                 if (!IsFile) return "";
                 else if (DT == D.DtUndef || DT == D.DtNewest || DT == D.DtSecond) return "";
-                else return DT.ToString("T").Substring(0, 5);
+                else return DT.ToString("T").Substring(0, 5).TrimEnd(':');
             }
             set
             {

@@ -166,7 +166,7 @@ namespace _817_WPF
                     mitte = MessPunkt.Soll + (MessPunkt.Tol1 + MessPunkt.Tol2) / 2;
                     break;
                 case D.tTolArt.taISO:
-                    mitte = MessPunkt.Soll;
+                    mitte = MessPunkt.Soll + (TolDeltaUnten(MessPunkt) + TolDeltaOben(MessPunkt)) / 2;
                     break;
             }
             return mitte;

@@ -40,7 +40,7 @@ namespace _817_WPF
    get
    {
     if (DT == D.DtUndef || DT == D.DtNewest) return "";
-    else return DT.ToString("T").Substring(0, 5);
+    else return DT.ToString("T").Substring(0, 5).TrimEnd(':');
    }
    set { }
   }
