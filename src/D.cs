@@ -246,8 +246,10 @@ namespace _817_WPF
         {
             get
             {
-                foreach (System.Management.ManagementBaseObject mo in new System.Management.ManagementObjectSearcher("SELECT SerialNumber FROM Win32_BaseBoard").Get())
-                    return Convert.ToString(mo["SerialNumber"]).Trim();
+                using (System.Management.ManagementObjectSearcher s = new System.Management.ManagementObjectSearcher("SELECT SerialNumber FROM Win32_BaseBoard"))
+                using (System.Management.ManagementObjectCollection c = s.Get())
+                    foreach (System.Management.ManagementBaseObject mo in c)
+                        return Convert.ToString(mo["SerialNumber"]).Trim();
                 return "";
             }
         }
@@ -515,7 +517,8 @@ namespace _817_WPF
 
         static string IniStr(object v)
         {
-            if (v is string) return ((string)v).Replace("\r", "").Replace("\n", "\\n");
+            // line break -> \n; a backslash run before a line break or a letter n is doubled, so a text's own \n stays
+            if (v is string) return System.Text.RegularExpressions.Regex.Replace(((string)v).Replace("\r", ""), "(\\\\*)(n|\n)", m => m.Groups[1].Value + m.Groups[1].Value + (m.Groups[2].Value == "n" ? "n" : "\\n"));
             if (v is double) return ((double)v).ToString("R", CultureInfo.InvariantCulture);
             return Convert.ToString(v, CultureInfo.InvariantCulture);
         }
@@ -524,7 +527,7 @@ namespace _817_WPF
         {
             try
             {
-                if (typeof(T) == typeof(string)) return (T)(object)s.Replace("\\n", Environment.NewLine);
+                if (typeof(T) == typeof(string)) return (T)(object)System.Text.RegularExpressions.Regex.Replace(s, "(\\\\+)n", m => new string('\\', m.Groups[1].Length / 2) + (m.Groups[1].Length % 2 == 1 ? Environment.NewLine : "n"));
                 if (!typeof(T).IsEnum) return (T)Convert.ChangeType(s, typeof(T), CultureInfo.InvariantCulture);
                 object e = Enum.Parse(typeof(T), s);
                 if (Enum.IsDefined(typeof(T), e)) return (T)e;

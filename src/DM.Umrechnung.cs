@@ -100,6 +100,7 @@ namespace _817_WPF
         // deviation measured - reference of its measured rows interpolated at the machine position rawZ as for X, subtracted
         public static void ZKorr(ref int rawZ)
         {
+            if (rawZ == int.MaxValue) return;
             if (!(D.AnwenderKorrektur == D.tAnwenderKorrektur.akZ || D.AnwenderKorrektur == D.tAnwenderKorrektur.akZX)) return;
             List<XKorrZeile> t = new List<XKorrZeile>();
             foreach (ZKorrZeile k in LstZKorr[1])

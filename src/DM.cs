@@ -548,6 +548,7 @@ namespace _817_WPF
         }
 
         // thread-pool task: reference run until the mark is found or the box is cancelled (Abbruch), then 33795
+        // (0: run done, the main window goes on to the zero points; 1: not referenced, main view as after "No")
         public static void RefFahrtAsyncMethod()
         {
             Abbruch = false;
@@ -556,7 +557,11 @@ namespace _817_WPF
                 Referenziert = true;
                 RefStatus = tRefStatus.rsDetected;
             }
-            else AddNextAction(tAction.aRefRun);
+            else
+            {
+                Referenziert = false;       // the column drops its reference when the run starts; the mark sets it again (0x84)
+                AddNextAction(tAction.aRefRun);
+            }
             while (!Referenziert && !Abbruch) Thread.Sleep(50);
             if (!Referenziert)
             {

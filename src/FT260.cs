@@ -396,6 +396,8 @@ namespace _817_WPF
                     SensorBrightnessRoh = (ushort)(Frame[3] | Frame[4] << 8);
                     if (SensorBrightnessRoh == 0xFFFF)
                     {
+                        if (SensorBrightnessExists && D.BrightnessAuto) SetBrightness(D.Brightness, false);
+                        SensorBrightnessExists = false;
                         Post(36770, -1, 0);
                         break;
                     }

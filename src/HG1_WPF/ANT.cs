@@ -218,7 +218,7 @@ namespace _817_WPF
 
         public static void CotrolConnection()
         {
-            if (Environment.TickCount > LastConnectedTick + 3000)
+            if ((uint)(Environment.TickCount - LastConnectedTick) > 3000)
             {
                 Connected = false;
                 iStickConnected = GetNumUsbSticks() != 0; 
@@ -356,7 +356,7 @@ namespace _817_WPF
 
                                 if (Connected)
                                 {
-                                    if (Environment.TickCount > LastConnectedTick + 3000)
+                                    if ((uint)(Environment.TickCount - LastConnectedTick) > 3000)
                                     {
                                         D.PostMessage(App.AppWindowHandle, WM_ANT_Connected, 0, 0);
                                         Connected = false;

@@ -77,7 +77,7 @@ namespace _817_WPF
         {
             byte[] pucValue = new byte[1];
 
-            if (Environment.TickCount > TimerReadStartTick + 5000)
+            if ((uint)(Environment.TickCount - TimerReadStartTick) > 5000)
             {
                 ucRetVal = FSCBMCAPI.ReadGPIOPort(pucValue);
                 if (ucRetVal == FSCBMCAPI.GPIO_RetVal.GPIO_SUCCESS)
@@ -103,7 +103,7 @@ namespace _817_WPF
                     State_GPIO4_Kill_OnOff = (pucValue[0] & Bit_GPIO4_Kill_OnOff) > 0;
 
                     //To avoid overacting of the fastboot button
-                    if (OnOffPushed && Environment.TickCount > OnOffStartTick + 3000)
+                    if (OnOffPushed && Environment.TickCount - OnOffStartTick > 3000)
                     {
                         OnOffPushed = false;
                         if (!D.NoShutDown)

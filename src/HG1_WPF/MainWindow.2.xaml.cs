@@ -120,7 +120,7 @@ namespace _817_WPF
         {
             if (FT260.State < 0)
             {
-                if (Environment.TickCount > FT260_Reset_LastTick + 10000)
+                if ((uint)(Environment.TickCount - FT260_Reset_LastTick) > 10000)
                 {
                     FT260_Reset_LastTick = Environment.TickCount;
                     FT260.Close();

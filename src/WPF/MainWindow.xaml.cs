@@ -755,7 +755,7 @@ namespace _817_WPF    //WPF
                     break;
                 case 36776:
                     AddToDmLog("FT-Timout: " + ((int)wParam).ToString("X2"));
-                    if (Environment.TickCount > FT260_Reset_LastTick + 10000)
+                    if ((uint)(Environment.TickCount - FT260_Reset_LastTick) > 10000)
                     {
                         FT260_Reset_LastTick = Environment.TickCount;
                         FT260.Close();

@@ -581,7 +581,7 @@ namespace _817_WPF
 
                 if (BattLowShutDown > 0)
                 {
-                    if (Environment.TickCount > (BattLowShutDownStartTick + 30000))
+                    if (Environment.TickCount - BattLowShutDownStartTick > 30000)
                     {
                         if (BattLowShutDown < 3)
                         {
@@ -589,7 +589,7 @@ namespace _817_WPF
                             D.UartCmdAndWindowsShutDown();
                         }
                     }
-                    if (Environment.TickCount > (BattLowShutDownStartTick + 10000))
+                    if (Environment.TickCount - BattLowShutDownStartTick > 10000)
                     {
                         if (BattLowShutDown == 1)
                         {

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace _817_WPF.Tests
@@ -97,6 +98,31 @@ namespace _817_WPF.Tests
             DM.LstZKorr[1] = new List<ZKorrZeile>();
             Assert.Equal(1000000, z1);
             Assert.Equal(500000, z2);
+        }
+
+        [Fact]
+        public void AnwenderZTabelleLässtKeinenWertStehen()
+        {
+            DM.LstZKorr[1] = new List<ZKorrZeile> { new ZKorrZeile { iRefValRoh = 1000000, iMessValRoh = 1000020, iMaschinenPosRoh = 1000020 } };
+            D.AnwenderKorrektur = D.tAnwenderKorrektur.akZ;
+            int z = int.MaxValue;
+            DM.ZKorr(ref z);
+            D.AnwenderKorrektur = D.tAnwenderKorrektur.akNone;
+            DM.LstZKorr[1] = new List<ZKorrZeile>();
+            Assert.Equal(int.MaxValue, z);
+        }
+
+        [Fact]
+        public void ReferenzfahrtEndetErstMitDerMarkeAuchWennSchonReferenziert()
+        {
+            D.Demo = false;
+            DM.Referenziert = true;
+            Task t = Task.Run(() => DM.RefFahrtAsyncMethod());
+            bool frühEnde = t.Wait(300);
+            DM.HandleFrame(Answer(DM.kRefStatus, new byte[] { 1 }));
+            Assert.True(t.Wait(2000));
+            DM.ClearAllActions();
+            Assert.False(frühEnde);
         }
 
         [Fact]

@@ -17,8 +17,9 @@ namespace _817_WPF.Tests
         {
             D.AntChannel = 3; D.Einheit = D.tEinheit.eInch; D.Sprache = "English";
             D.KippWinkel_2D = 90.27; D.ProtKommentar = "Zeile 1" + Environment.NewLine + "Zeile 2";
+            D.ProtHeader1 = @"C:\Daten\neu";
             D.SaveIni();
-            D.AntChannel = 1; D.Einheit = D.tEinheit.eMm; D.Sprache = "Deutsch"; D.KippWinkel_2D = 0; D.ProtKommentar = "";
+            D.AntChannel = 1; D.Einheit = D.tEinheit.eMm; D.Sprache = "Deutsch"; D.KippWinkel_2D = 0; D.ProtKommentar = ""; D.ProtHeader1 = "";
 
             D.LoadIni();
 
@@ -27,6 +28,7 @@ namespace _817_WPF.Tests
             Assert.Equal("English", D.Sprache);
             Assert.Equal(90.27, D.KippWinkel_2D);
             Assert.Equal("Zeile 1" + Environment.NewLine + "Zeile 2", D.ProtKommentar);
+            Assert.Equal(@"C:\Daten\neu", D.ProtHeader1);
         }
 
         [Fact]
