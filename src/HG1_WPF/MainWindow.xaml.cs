@@ -139,7 +139,7 @@ namespace _817_WPF
             D.LogDebug("MainWindow End");
         }
 
-        void AssignButtons(Button ButtonUsed, Button ButtonToBeAssigned)
+        void AssignButtons(ref Button ButtonUsed, Button ButtonToBeAssigned)
         {
             Button Buttontemp = ButtonUsed;
             ButtonUsed = ButtonToBeAssigned;

@@ -448,6 +448,7 @@ namespace _817_WPF
             if (x == 0)
             {
                 yNull = RohVal;
+                yAlt = RohVal;
                 x = 1;
                 LstL.Add(new Line() { X1 = 0, Y1 = 270, X2 = 695, Y2 = 270, Stroke = Brushes.DarkGray, StrokeThickness = 1 });
                 CanvasCurve.Children.Add(LstL[LstL.Count - 1]);

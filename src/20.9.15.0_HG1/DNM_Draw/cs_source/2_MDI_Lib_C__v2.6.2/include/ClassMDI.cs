@@ -25,6 +25,7 @@ namespace _817_WPF {
             IntPtr pVersion = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(ver));
             mdi_result = MdiLibCSharp.MdiLib.MdiGetVersion(pVersion);
             ver = (MdiLibCSharp.MdiLib.sMdiVersion)System.Runtime.InteropServices.Marshal.PtrToStructure(pVersion, typeof(MdiLibCSharp.MdiLib.sMdiVersion));
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(pVersion);
 
             MCallback = new MdiLibCSharp.MdiLib.MdiMsgCallback(MsgCallback);
             MdiLibCSharp.MdiLib.MdiRegisterMsgCallback(MCallback);
@@ -49,6 +50,7 @@ namespace _817_WPF {
                     IntPtr pDev = System.Runtime.InteropServices.Marshal.AllocHGlobal(System.Runtime.InteropServices.Marshal.SizeOf(aMdiDevice[i]));
                     iResult = MdiLibCSharp.MdiLib.MdiGetDevice((uint)i, pDev);
                     aMdiDevice[i] = (MdiLibCSharp.MdiLib.sMdiDevice)System.Runtime.InteropServices.Marshal.PtrToStructure(pDev, typeof(MdiLibCSharp.MdiLib.sMdiDevice));
+                    System.Runtime.InteropServices.Marshal.FreeHGlobal(pDev);
                 }
             }
             if (DataCallbackRegistered == true)
