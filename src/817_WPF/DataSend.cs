@@ -144,13 +144,20 @@ namespace _817_WPF
                     PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvMarComUSB:
-                    ComPort.Write(sWert + "\r");
+                    try
+                    {
+                        ComPort.Write(sWert + "\r");
+                    }
+                    catch
+                    {
+                    }
                     PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvMarComFunk:
                     PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvDrucker:
+                    PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvUSB:
                     PrintReady = true;

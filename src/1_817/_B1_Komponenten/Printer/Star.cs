@@ -120,6 +120,7 @@ namespace _817_WPF {
             if (PairPrinter(LstStarDevices[i])) {
               StarDevice = LstStarDevices[i];
               Connected = ConnectPrinter();
+              DoCheckConnected = true;
               return;
             }
           }

@@ -539,7 +539,7 @@ namespace _817_WPF
                 else
                 {
                     MessageBoxResult Res = MessageBoxResult.No;
-                    if (lLstMesswerte.Count>1)
+                    if (lLstMesswerte.Count>0)
                     {
                         lDataGrid.SelectAll();
                         Res = WPFMessageBox.MessageBox.Show(Translate.ButtonContents, LblMsgAlleMesswerteSenden.Content.ToString(), "", WPFMessageBox.MessageBoxButton.YesNo, MessageBoxImage.Question, MessageBoxResult.No, MessageBoxOptions.None);
