@@ -445,6 +445,7 @@ namespace _817_WPF
             byte[] bRec = new byte[512];
             int iRecLen = 0;
             int iAvailable = ComPort.BytesToRead;
+            if (iAvailable > bRec.Length) bRec = new byte[iAvailable];
             if (iAvailable > 0)
             {
                 try

@@ -166,6 +166,8 @@ namespace _817_WPF
                 IC.ImageQuality = 100;             // Some compression at higher jpeg quality
 
                 PdfImage Image = new PdfImage(Document, bmp, IC);
+                bmp.Dispose();
+                stream.Dispose();
 
                 Contents.SaveGraphicsState();
 
@@ -492,9 +494,9 @@ namespace _817_WPF
                 using (Graphics g = Graphics.FromImage(bmp))
                 {
 
-                    g.FillRectangle(new System.Drawing.SolidBrush(Color.White), 0, 0, bmp.Width, bmp.Height);
+                    g.FillRectangle(System.Drawing.Brushes.White, 0, 0, bmp.Width, bmp.Height);
 
-                    g.DrawString(Line.SegArray[0].Text, f, new System.Drawing.SolidBrush(Color.Black), 0, 0);
+                    g.DrawString(Line.SegArray[0].Text, f, System.Drawing.Brushes.Black, 0, 0);
 
                     g.Flush();
 
@@ -508,6 +510,7 @@ namespace _817_WPF
                 Y1 -= Size / 2.15;
 
                 DrawImage(X1 - 0.4, Y1 , Size*textSize.Width/textSize.Height/2.15, Size/2.15, img);
+                bmp.Dispose();
 
 
             }
@@ -525,6 +528,7 @@ namespace _817_WPF
             Contents.SetLineWidth(StrokeThickness);
             Contents.SetColorNonStroking(BrushColor);
             Contents.SetColorStroking(Color);
+            if (Dc != null) if (Dc.Count > 0) Contents.SetDashLine(new double[] { 2.5, 1.25 }, 0);
 
             Contents.DrawPolygon(PathArray, PP);
 

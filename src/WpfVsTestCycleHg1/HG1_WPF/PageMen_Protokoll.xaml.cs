@@ -185,6 +185,7 @@ namespace _817_WPF
             P.Contents.SaveGraphicsState();
             D.LogDebug("4");
             P.KopfSeite1(LblTxtMessaufgabe.Content.ToString());
+            P.Contents.RestoreGraphicsState();
             D.LogDebug("5");
 
             for (int Page = 0; Page < P.LstContents.Count; Page++)

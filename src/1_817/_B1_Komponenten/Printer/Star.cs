@@ -60,7 +60,7 @@ namespace _817_WPF {
 
       printerName = "";
 
-      BluetoothDeviceInfo device;
+      BluetoothDeviceInfo device = null;
       InTheHand.Windows.Forms.SelectBluetoothDeviceDialog selectBluetoothDeviceDialog = new InTheHand.Windows.Forms.SelectBluetoothDeviceDialog();
 
       //Select device manually
@@ -85,7 +85,7 @@ namespace _817_WPF {
         Localname.Add(localDevice[count].DeviceName);
       }
 
-      return true;
+      return device != null;
     }
 
 
@@ -328,6 +328,7 @@ namespace _817_WPF {
 
       builder.EndDocument();
       var result4 = Star.Print(builder.Commands, 3000);
+      image.Dispose();
     }
 
     public static void BuilderAppendString(string s, string encoding) {
@@ -550,7 +551,7 @@ namespace _817_WPF {
       string Translation;
 
       bool chg = false;
-      Item.Trim();
+      Item = Item.Trim();
       if (Item.Length > 0) {
         if (Item[0] != '~') {
           // Did we already translate the Item?
