@@ -144,13 +144,20 @@ namespace _817_WPF
                     PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvMarComUSB:
-                    ComPort.Write(sWert + "\r");
+                    try
+                    {
+                        ComPort.Write(sWert + "\r");
+                    }
+                    catch
+                    {
+                    }
                     PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvMarComFunk:
                     PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvDrucker:
+                    PrintReady = true;
                     break;
                 case D.tDataVerbindung.dvUSB:
                     PrintReady = true;
@@ -438,6 +445,7 @@ namespace _817_WPF
             byte[] bRec = new byte[512];
             int iRecLen = 0;
             int iAvailable = ComPort.BytesToRead;
+            if (iAvailable > bRec.Length) bRec = new byte[iAvailable];
             if (iAvailable > 0)
             {
                 try
