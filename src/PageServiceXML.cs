@@ -132,7 +132,7 @@ namespace _817_WPF
             string sFilename = D.ZKorrFactExpFileName;
             StreamWriter file = D.CreateExportFile(ref sFilename, D.sDateKorr, "Z-Correction-Table");
 
-            sLine = "Machine Pos 0" + "\t" + DM.LstZKorr[0][0].iMaschinenPosRoh.ToString();
+            sLine = "Machine Pos 0" + "\t" + (DM.LstZKorr[0].Count > 0 ? DM.LstZKorr[0][0].iMaschinenPosRoh : 0).ToString();
             file.WriteLine(sLine);
             file.WriteLine("");
 
@@ -161,7 +161,7 @@ namespace _817_WPF
             string sFilename = D.XKorrFactExpFileName;
             StreamWriter file = D.CreateExportFile(ref sFilename, D.sDateKorr, "X-Correction-Table");
 
-            sLine = "Machine Pos 0" + "\t" + DM.LstXKorrektur[0][0].iMaschinenPosRoh.ToString();
+            sLine = "Machine Pos 0" + "\t" + (DM.LstXKorrektur[0].Count > 0 ? DM.LstXKorrektur[0][0].iMaschinenPosRoh : 0).ToString();
             file.WriteLine(sLine);
             file.WriteLine("");
 
@@ -221,7 +221,7 @@ namespace _817_WPF
                     {
                         if (StrValArr[0] == "Machine Pos 0")
                         {
-                            iMachinePos0FromFile = Convert.ToInt32(StrValArr[1]);
+                            int.TryParse(StrValArr[1], out iMachinePos0FromFile);   // keine Zahl: 0, also Formatfehler
                         }
                         else if (StrValArr[0] == "Reference")
                         {
@@ -296,7 +296,7 @@ namespace _817_WPF
                     {
                         if (StrValArr[0] == "Machine Pos 0")
                         {
-                            iMachinePos0FromFile = Convert.ToInt32(StrValArr[1]);
+                            int.TryParse(StrValArr[1], out iMachinePos0FromFile);   // keine Zahl: 0, also Formatfehler
                         }
                         else if (StrValArr[0] == "Position")
                         {
