@@ -185,6 +185,7 @@ namespace _817_WPF
                 }
                 else
                 {
+                    UnknownMesswertTyp = false;
                     if (Prog.LstProg[i] is Prog.sEinMesspunkt)
                     {
                         P1Alt = (Prog.sEinMesspunkt)Prog.LstProg[i];
@@ -463,6 +464,10 @@ namespace _817_WPF
                     LblIdx = C.FindName("LblIdxDelay") as Label;
                     LblIdx.Visibility = Visibility.Hidden;
                     break;
+                default:
+                    LblIdx = C.FindName("LblIdxEinMesspunkt") as Label;
+                    LblIdx.Visibility = Visibility.Hidden;
+                    break;
             }
 
             if (LblIdx.Visibility == Visibility.Visible)
@@ -613,6 +618,7 @@ namespace _817_WPF
                 }
             }
             StackPanel.Children.Remove(C);
+            CtrlStackPanelHeight();
             this.UpdateIds(Idx, -1);
         }
 
@@ -1353,7 +1359,7 @@ namespace _817_WPF
         public bool TextBoxDelayEnterDelegate()
         {
             string S = D.NT.TB.Text;
-            S = Math.Round(D.StrToDouble(S)).ToString();
+            S = Math.Round(Math.Max(0, D.StrToDouble(S))).ToString();
             (D.NT.TB.Tag as Button).Content = S;
 
             D.NT.TB.Visibility = Visibility.Hidden;

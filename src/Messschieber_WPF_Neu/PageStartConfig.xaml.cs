@@ -134,6 +134,7 @@ namespace _817_WPF
         public void SetzeSystemzeit()
         {
             D.str_Zeit zeit = new D.str_Zeit();
+            if (!DatePicker.SelectedDate.HasValue) DatePicker.SelectedDate = DateTime.Now.Date;
 
             zeit.Jahr = (short)DatePicker.SelectedDate.Value.Year;
             zeit.Monat = (short)DatePicker.SelectedDate.Value.Month;

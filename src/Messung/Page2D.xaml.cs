@@ -829,20 +829,20 @@ namespace _817_WPF
                 double h = 0;
                 double m = 0;
                 s = TextBoxDeg.Text; ok = ok && double.TryParse(s, out i);
-                s = TextBoxMin.Text; ok = ok && double.TryParse(s, out h);
-                s = TextBoxSec.Text; ok = ok && double.TryParse(s, out m);
+                s = TextBoxMin.Text; ok = ok && (s == "" || double.TryParse(s, out h));
+                s = TextBoxSec.Text; ok = ok && (s == "" || double.TryParse(s, out m));
                 d = m / 60 + h;
                 d /= 60;
                 d += i;
                 CanvasEingabeDMS.Visibility = Visibility.Hidden;
             }
-            if (DoEingabeKippwinkel)
+            if (ok && DoEingabeKippwinkel)
             {
                 D.KippWinkel_2D = d;
                 LabelWinkel.Content = D.sWinkel(D.tSendDest.Grid, D.KippWinkel_2D);
                 DrawAll();
             }
-            else
+            else if (ok)
             {
                 EingabeBezugWinkel = (int)(d * 100000);
                 Bezugsachse(true);

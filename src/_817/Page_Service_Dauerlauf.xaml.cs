@@ -252,6 +252,8 @@ namespace _817_WPF
         int i = D.StrToInt32(D.NT.TB.Text);
         if (i == Int32.MaxValue)
           i = 0;
+        if (i > ushort.MaxValue)
+          i = ushort.MaxValue;
 
         D.NumTastButton.Content = i.ToString();
         D.DauerlaufAnzahl = (ushort)i;

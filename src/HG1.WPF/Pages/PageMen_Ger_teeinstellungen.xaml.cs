@@ -253,6 +253,8 @@ namespace _817_WPF
 		public void SetzeSystemzeit()
 		{
 			D.str_Zeit str_Zeit;
+			if (!DatePicker.SelectedDate.HasValue)
+				DatePicker.SelectedDate = DateTime.Now.Date;
 			str_Zeit.Jahr = (Int16)DatePicker.SelectedDate.Value.Year;
 			str_Zeit.Monat = (Int16)DatePicker.SelectedDate.Value.Month;			//(1-12)
 			str_Zeit.TagInDerWoche = (Int16)DatePicker.SelectedDate.Value.DayOfWeek;

@@ -489,7 +489,7 @@ namespace _817_WPF
 					{
 						String sMessValInMmOrInch = LblMessVal.Content.ToString();
 						sMessValInMmOrInch = sMessValInMmOrInch + " " + D.aLabelEinheit[(int)D.Einheit].ToLower() + "\r";
-						if (Abl.AktPos > 0) sMessValInMmOrInch = "+" + sMessValInMmOrInch;
+						if (p > 0) sMessValInMmOrInch = "+" + sMessValInMmOrInch;
 						DS.StringSendenMarcomUSB(sMessValInMmOrInch);
 					}
 
@@ -789,7 +789,7 @@ namespace _817_WPF
 							}
 							if (Msc == D.KalibMwCnt)
 							{
-								if (LaufIdx < D.KalibMwCnt)
+								if (LaufIdx < D.KalibMwCnt - 1)
 								{
 									LaufIdx++;
 									ok = true;

@@ -199,6 +199,7 @@ namespace _817_WPF {
       if (D.NumTastButton == ButtonAnzahl) {
         int a = D.StrToInt32(D.NT.TB.Text);
         if (a == Int32.MaxValue) a = 0;
+        if (a > UInt16.MaxValue) a = UInt16.MaxValue;
         D.NumTastButton.Content = a.ToString();
         D.DauermessAnzahl = (UInt16)a;
       }

@@ -613,6 +613,10 @@ namespace _817_WPF
                     CalcIdxLabel.Visibility = Visibility.Hidden;
                     SetupCanvasDelay(ProgStepObj, SetDefaults);
                     break;
+                default:
+                    CalcIdxLabel = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
+                    CalcIdxLabel.Visibility = Visibility.Hidden;
+                    break;
             }
 
             if (CalcIdxLabel.Visibility == Visibility.Visible)
