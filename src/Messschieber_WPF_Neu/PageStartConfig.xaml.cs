@@ -17,8 +17,10 @@ namespace _817_WPF
 
         byte BrightnessOld = D.Brightness;
         bool BrightnessAutoOld = D.BrightnessAuto;
+        D.tEinheitAllowed EinheitAllowedOld = D.EinheitAllowed;
 
         bool TimeChanged = false;
+        DateTime DatumAlt = DateTime.Now.Date;
 
         #region Initialisierung
 
@@ -80,7 +82,8 @@ namespace _817_WPF
 
         public void CloseCancel()
         {
-
+            D.EinheitAllowed = EinheitAllowedOld;
+            if (Sprache != D.Sprache) Translate.ChangeLng(D.Sprache);
         }
 
         public void CloseOk()
@@ -89,7 +92,7 @@ namespace _817_WPF
 
             if (D.EinheitAllowed == D.tEinheitAllowed.eMm) D.Einheit = D.tEinheit.eMm;
 
-            SetzeSystemzeit();
+            if (TimeChanged || DatePicker.SelectedDate != DatumAlt) SetzeSystemzeit();
         }
 
         public void SetTime(DateTime thisDate)

@@ -1045,7 +1045,7 @@ namespace _817_WPF
                     }
                     if (D.Demo)
                     {
-                        PostMessage(App.AppWindowHandle, 33778, 0, 100000000 - (int)ImgTaster.Margin.Top * 100000);
+                        PostMessage(App.AppWindowHandle, 33778, 0, 100000000 - (int)ImgKegelTaster.Margin.Top * 100000);
                     }
                     break;
             }

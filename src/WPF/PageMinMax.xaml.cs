@@ -358,6 +358,7 @@ namespace _817_WPF
             if (Action != tAction.aUpPause)
             {
                 Reset();
+                EnabButtonOk();
                 NullDefined = false;
                 D.ShowButtonAktive(ButtonNachOben, true, true);
             }
@@ -374,6 +375,7 @@ namespace _817_WPF
             if (Action != tAction.aDownPause)
             {
                 Reset();
+                EnabButtonOk();
                 NullDefined = false;
                 D.ShowButtonAktive(ButtonNachUnten, true, true);
             }

@@ -16,6 +16,7 @@ namespace _817_WPF
 		Byte BrightnessOld = D.Brightness;
 		bool BrightnessAutoOld = D.BrightnessAuto;
 		bool TimeChanged = false;
+		DateTime DatumAlt = DateTime.Now.Date;
 
 		public PageMenüGeräteeinstellungen()
 		{
@@ -119,6 +120,8 @@ namespace _817_WPF
             D.Brightness = BrightnessOld;
 			D.BrightnessAuto = BrightnessAutoOld;
 			FT260.SetBrightness(D.Brightness, true);
+			if (Sprache != D.Sprache)
+				Translate.ChangeLng(D.Sprache);
 		}
 		public void CloseOk()
 		{
@@ -132,7 +135,8 @@ namespace _817_WPF
 				D.DecSep = DecSep;
 				D.SetCultureInfo();
 			}
-			SetzeSystemzeit();
+			if (TimeChanged || DatePicker.SelectedDate != DatumAlt)
+				SetzeSystemzeit();
 		}
 
 		public void SerialNoChanged()

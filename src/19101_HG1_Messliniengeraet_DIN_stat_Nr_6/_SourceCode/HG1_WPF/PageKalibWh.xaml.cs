@@ -871,7 +871,7 @@ namespace _817_WPF
             if (D.ShowHelp(sender, e)) return;
             if (Measuring) return;
             MessStart();
-            Abl.NextMessaufgabe = Abl.tMessaufgabe.maAntastenUnten; 
+            if (Measuring) Abl.NextMessaufgabe = Abl.tMessaufgabe.maAntastenUnten; 
         }
 
         // Antastung Oben
@@ -880,7 +880,7 @@ namespace _817_WPF
             if (D.ShowHelp(sender, e)) return;
             if (Measuring) return;
             MessStart();
-            Abl.NextMessaufgabe = Abl.tMessaufgabe.maAntastenOben;
+            if (Measuring) Abl.NextMessaufgabe = Abl.tMessaufgabe.maAntastenOben;
         }
 
         // Bohrung

@@ -390,6 +390,7 @@ namespace _817_WPF
 			{
 				int newValue=D.StrToInt32(D.NT.TB.Text);
 				if(newValue==int.MaxValue)newValue=0;
+				newValue=Math.Min(Math.Max(newValue,0),ushort.MaxValue);
 				D.NumTastButton.Content=newValue.ToString();
 				TempFaktor=(ushort)newValue;
 			}

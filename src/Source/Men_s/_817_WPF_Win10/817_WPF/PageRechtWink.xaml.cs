@@ -1654,13 +1654,13 @@ namespace _817_WPF
         {
           Action = tAction.aUp;
           DM.AddNextParamAction(DM.tAction.aDriveUp,
-                                new byte[] { D.AntastGeschwindigkeit(D.AntastGeschw) }, 1);
+                                new byte[] { D.AntastGeschwindigkeit(AntastGeschw) }, 1);
         }
 				if (Action == tAction.aDownPause)
         {
           Action = tAction.aDown;
           DM.AddNextParamAction(DM.tAction.aDriveDown,
-                                new byte[] { D.AntastGeschwindigkeit(D.AntastGeschw) }, 1);
+                                new byte[] { D.AntastGeschwindigkeit(AntastGeschw) }, 1);
         }
 			}
     }
@@ -1756,7 +1756,7 @@ namespace _817_WPF
 		{
 			double P_FontSize = Pdf.FontNormal;
 			if(t.FontWeight == FontWeights.Bold) P_FontSize = Pdf.FontBold;
-			System.Drawing.Color F = System.Drawing.Color.FromName(t.Foreground.ToString());
+			System.Drawing.Color F = Pdf.WpfBrushToDrawingColor(t.Foreground);
 
 			Pdf.DrawText(PdfXGraOffs + XinPdf(t.Margin.Left), YinPdf(t.Margin.Top) - 5,
                    PdfFontSize(t.FontSize), P_FontSize, F, PdfFileWriter.TextJustify.Left, t.Text);
