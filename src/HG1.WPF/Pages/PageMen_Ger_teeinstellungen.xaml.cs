@@ -16,6 +16,7 @@ namespace _817_WPF
 		Byte BrightnessOld = D.Brightness;
 		bool BrightnessAutoOld = D.BrightnessAuto;
 		bool TimeChanged = false;
+		DateTime DatumAlt = DateTime.Now.Date;
 
 		public PageMenüGeräteeinstellungen()
 		{
@@ -119,6 +120,8 @@ namespace _817_WPF
             D.Brightness = BrightnessOld;
 			D.BrightnessAuto = BrightnessAutoOld;
 			FT260.SetBrightness(D.Brightness, true);
+			if (Sprache != D.Sprache)
+				Translate.ChangeLng(D.Sprache);
 		}
 		public void CloseOk()
 		{
@@ -132,7 +135,8 @@ namespace _817_WPF
 				D.DecSep = DecSep;
 				D.SetCultureInfo();
 			}
-			SetzeSystemzeit();
+			if (TimeChanged || DatePicker.SelectedDate != DatumAlt)
+				SetzeSystemzeit();
 		}
 
 		public void SerialNoChanged()
@@ -253,6 +257,8 @@ namespace _817_WPF
 		public void SetzeSystemzeit()
 		{
 			D.str_Zeit str_Zeit;
+			if (!DatePicker.SelectedDate.HasValue)
+				DatePicker.SelectedDate = DateTime.Now.Date;
 			str_Zeit.Jahr = (Int16)DatePicker.SelectedDate.Value.Year;
 			str_Zeit.Monat = (Int16)DatePicker.SelectedDate.Value.Month;			//(1-12)
 			str_Zeit.TagInDerWoche = (Int16)DatePicker.SelectedDate.Value.DayOfWeek;
