@@ -11,7 +11,7 @@ namespace _817_WPF
     // D: measured-value lists, zero points, result/export files
     public static partial class D
     {
-        // ---------------------------------------------------------------- §5 measured-value lists
+        // ---------------------------------------------------------------- measured-value lists
 
         const int MaxMesswerte = 999;   // ids are shown with 3 digits
         const string LstMesswerteFileName = "Messwerte.dat";
@@ -186,7 +186,7 @@ namespace _817_WPF
             xAchseMeasured_2D = 0;
         }
 
-        // ---------------------------------------------------------------- §6 zero points (raw, relative to the base zero Nullpunkt)
+        // ---------------------------------------------------------------- zero points (raw, relative to the base zero Nullpunkt)
 
         // Nullpunkt, NullpunktSaved, WNullpunkt..., Preset: settings in D.cs (kept in the ini)
         public static bool NullpunktLetzterMesswert = false;
@@ -238,7 +238,7 @@ namespace _817_WPF
             return r;
         }
 
-        // ---------------------------------------------------------------- §7 files
+        // ---------------------------------------------------------------- files
 
         // "<ShortPrjName>-<kind>_yyMMdd-HHmmss" (PageMenüMessdaten reads the 11 characters after the first "_")
         public static string FileNamePrj(string kind, DateTime dt) { return ShortPrjName + "-" + kind + "_" + DateTimeFileStr(dt); }
