@@ -479,12 +479,12 @@ namespace _817_WPF
         {
             if (D.ShowHelp(sender, e)) return;
 
-            D.keybd_event(162, 0, 0x0001, 0);
+            D.keybd_event(D.VK_LCONTROL, 0, 0x0001, 0);
         }
 
         private void DataGrid_MouseUp(object sender, MouseButtonEventArgs e)
         {
-            D.keybd_event(162, 0, 0x0002, 0);
+            D.keybd_event(D.VK_LCONTROL, 0, D.KEYEVENTF_KEYUP, 0);
             EnabButtons();
         }
 
