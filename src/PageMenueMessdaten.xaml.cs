@@ -45,7 +45,7 @@ namespace _817_WPF
         public void FillDataGrid()
         {
             LstMessdaten.Clear();
-            string FName, FExt;
+            string FName, SDT;
             DateTime Dt;
 
             MessdatenZeile M = new MessdatenZeile()
@@ -74,8 +74,8 @@ namespace _817_WPF
                 int p = FName.IndexOf("_");
                 try
                 {
-                    FExt = FName.Substring(p + 1, 11);
-                    if(!DateTime.TryParseExact(FExt, "yyMMdd-HHmm", null, System.Globalization.DateTimeStyles.None, out Dt))
+                    SDT = FName.Substring(p + 1, 11);
+                    if(!DateTime.TryParseExact(SDT, "yyMMdd-HHmm", null, System.Globalization.DateTimeStyles.None, out Dt))
                     {
                         Dt = D.DtUndef;
                     }
@@ -387,7 +387,6 @@ namespace _817_WPF
                     MessdatenZeile Sel = (MessdatenZeile)DataGrid.SelectedItems[i];
                     if (!Sel.IsFile)
                     {
-                        string FExt = DateTime.Now.ToString("yyMMdd-HHmm");
                         if (Sel.Extension == "txt")
                             D.ExportLstMesswerte(D.LstUsbDrives[D.UsbIdx] + "\\" + D.FileNamePrj("Results", DateTime.Now) + ".txt", D.LstMesswerte, false);
                         if (Sel.Extension == "pdf")

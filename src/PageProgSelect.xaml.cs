@@ -63,14 +63,14 @@ namespace _817_WPF
             D.ShowButtonAktive(ButtonHeaderResults, false, false);
             ResultsVisible = false;
             LstProgs.Clear();
-            string Pfad;
+            string DateiName;
 
             string[] Fi = Directory.GetFiles(D.ProgDataPath, "*" + D.ProgExt);
             foreach (string fname in Fi)
             {
-                Pfad = System.IO.Path.GetFileName(fname);
+                DateiName = System.IO.Path.GetFileName(fname);
                 ProgZeile PZ = new ProgZeile();
-                PZ.FileName = Pfad;
+                PZ.FileName = DateiName;
                 PZ.DT = System.IO.Directory.GetLastWriteTime(fname);
                 PZ.FNameHasDT = false;
                 LstProgs.Add(PZ);
@@ -83,7 +83,7 @@ namespace _817_WPF
 
         public void ShowResults()
         {
-            string Pfad,SDT;
+            string DateiName,SDT;
             DateTime DT;
             ProgZeile PZ;
             int l;
@@ -97,9 +97,9 @@ namespace _817_WPF
             string[] Fi = Directory.GetFiles(D.ProgResultPath, "*.*");
             foreach (string fname in Fi)
             {
-                Pfad = System.IO.Path.GetFileName(fname);
+                DateiName = System.IO.Path.GetFileName(fname);
 
-                SDT = Pfad;
+                SDT = DateiName;
                 DT = D.DtUndef;
                 l = -1;
 
@@ -128,7 +128,7 @@ namespace _817_WPF
 
               
                 PZ = new ProgZeile();
-                PZ.FileName = Pfad;
+                PZ.FileName = DateiName;
                 PZ.DT = DT;
                 PZ.FNameHasDT = isFittingDT;
                 

@@ -576,11 +576,11 @@ namespace _817_WPF
 
         private bool ExportLogFile(string FileName, string sDate, string Kind)
         {
-            string sLogDauerlaufFilepath = D.LogDataPath + "\\" + FileName + ".TXT";
-            if (File.Exists(sLogDauerlaufFilepath))
+            string sLogFilepath = D.LogDataPath + "\\" + FileName + ".TXT";
+            if (File.Exists(sLogFilepath))
             {
                 string Filename = D.ExportFileName(FileName, sDate);
-                File.Copy(sLogDauerlaufFilepath, D.LstUsbDrives[D.UsbIdx] + Filename, true);
+                File.Copy(sLogFilepath, D.LstUsbDrives[D.UsbIdx] + Filename, true);
                 TextBlockInfoAdd(Brushes.Black, "- " + Filename + "\n");
                 return true;
             }
