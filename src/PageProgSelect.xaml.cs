@@ -528,7 +528,7 @@ namespace _817_WPF
 
         }
 
-        private void ButtonResultProg_Click(object sender, RoutedEventArgs e)
+        private void ButtonHeaderProgs_Click(object sender, RoutedEventArgs e)
         {
             if (D.ShowHelp(sender, e)) return;
 
@@ -551,11 +551,11 @@ namespace _817_WPF
             }
         }
 
-        private void TextBoxPw_GotFocus(object sender, RoutedEventArgs e)
+        private void TextBoxEingabe_GotFocus(object sender, RoutedEventArgs e)
         {
         }
 
-        private void TextBoxPw_KeyDown(object sender, KeyEventArgs e)
+        private void TextBoxEingabe_KeyDown(object sender, KeyEventArgs e)
         {
         }
 
