@@ -122,9 +122,9 @@ namespace _817_WPF
         public override bool Equals(object obj)
         {
             if (obj == null) return false;
-            MessdatenZeile objAsPart = obj as MessdatenZeile;
-            if (objAsPart == null) return false;
-            else return Equals(objAsPart);
+            MessdatenZeile mdzObj = obj as MessdatenZeile;
+            if (mdzObj == null) return false;
+            else return Equals(mdzObj);
         }
         public int CompareTo(MessdatenZeile mdzCompare)
         {
