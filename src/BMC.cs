@@ -108,7 +108,7 @@ namespace _817_WPF
                         OnOffPushed = false;
                         if (!D.NoShutDown)
                         {
-                            FT260.AddNextParamUartCmdAndWait(78, 0);
+                            FT260.AddNextParamUartCmdAndWait((uint)FT260.tUartCmds.PowerOff, 0);
                             D.WindowsShutDown();
                         }
                     }

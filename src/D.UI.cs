@@ -295,11 +295,11 @@ namespace _817_WPF
             Process.Start(new ProcessStartInfo("cmd", "/C shutdown -s -f -t 0") { WindowStyle = ProcessWindowStyle.Hidden, CreateNoWindow = true });
         }
 
-        // power-off command (78) to the board, then Windows off
+        // power-off command to the board, then Windows off
         public static void UartCmdAndWindowsShutDown()
         {
             if (NoShutDown) return;
-            FT260.AddNextParamUartCmdAndWait(78, 0);
+            FT260.AddNextParamUartCmdAndWait((uint)FT260.tUartCmds.PowerOff, 0);
             WindowsShutDown();
         }
 
