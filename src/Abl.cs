@@ -373,7 +373,7 @@ namespace _817_WPF
                   }
                   else
                   {
-                    AntastPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
+                    AntastPos = (int)Math.Round((double)MiwSum / D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
                     D.PostMessage(App.AppWindowHandle, WM_Abl_Data, -1, AntastPos);
                     int iIdx = aAktPosIdx;
                     MiwSum = 0;
@@ -383,7 +383,7 @@ namespace _817_WPF
                       iIdx--;
                       if (iIdx < 0) iIdx = aAktPosCnt - 1;
                     }
-                    AntastMaschinenPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
+                    AntastMaschinenPos = (int)Math.Round((double)MiwSum / D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
                     AblaufTick = Environment.TickCount;
                     D.AddMwLogIdx(AntastMaschinenPos);
                     if ((Abl.Dauermessen) && (D.MotorAnlassen) && ((AktAblauf == tAblauf.abAntastenObenMitAbheben) || (AktAblauf == tAblauf.abAntastenUntenMitAbheben) || (AktAblauf == tAblauf.abAntastenOben) || (AktAblauf == tAblauf.abAntastenUnten)))
@@ -639,7 +639,7 @@ namespace _817_WPF
                 if (aMiwIdx >= D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt)
                 {
                   DM.AddNextParamAction(DM.tAction.aMeasure, new byte[1] { D.aMwRate[(int)D.MwRateLeerlauf].Rate }, 1);
-                  AntastPos = (int)Math.Round((double)MiwSum / (double)D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
+                  AntastPos = (int)Math.Round((double)MiwSum / D.aMiwMwCnt[(int)D.MiwMwCnt].MiwMwCnt);
                   D.PostMessage(App.AppWindowHandle, WM_Abl_Ready, (int)PostAblauf, (int)AktMessaufgabe);
                   AktAblauf = tAblauf.abNone;
                 }
@@ -1177,7 +1177,7 @@ namespace _817_WPF
                   ZielPunktPosRoh = DM.mmToRoh(D.aGeschw[(int)D.DauerlaufGeschw].Geschw/8.0);
                 }
                 DauerlaufAufwärts = !DauerlaufAufwärts;
-                ZielPunktGeschw = (byte)Math.Round(Convert.ToDouble(D.aGeschw[(int)D.DauerlaufGeschw].Geschw));
+                ZielPunktGeschw = (byte)D.aGeschw[(int)D.DauerlaufGeschw].Geschw;
                 InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate * 3, DM.mmToRoh(1));
                 NextAblauf = tAblauf.abZielPunkt;
               }

@@ -66,7 +66,7 @@ namespace _817_WPF {
         public void StartContinuousDevice0() {
             DoContinuous = true;
             if (NumDevices > 0)
-                MdiLibCSharp.MdiLib.MdiStartContinuousRequestAllData((uint)0, 0);
+                MdiLibCSharp.MdiLib.MdiStartContinuousRequestAllData(0, 0);
         }
 
         public void StopContinuousDevice0() {

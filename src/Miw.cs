@@ -34,7 +34,7 @@ namespace _817_WPF
 
         public Int32 Get()
         {
-            return (int)Math.Round((double)MiwSum / (double)AddedCnt);
+            return (int)Math.Round((double)MiwSum / AddedCnt);
         }
     }
 }
