@@ -297,25 +297,25 @@ namespace _817_WPF
 
         public static void AddNextAction(tAction Action)
         {
-            int RdPtr = NextActionWrPtr;
-            RdPtr++;
-            if (RdPtr >= ActionBuffSize) RdPtr = 0;
-            NextAction[RdPtr].Action = Action;
-            NextAction[RdPtr].ParamSize = 0;
+            int WrPtr = NextActionWrPtr;
+            WrPtr++;
+            if (WrPtr >= ActionBuffSize) WrPtr = 0;
+            NextAction[WrPtr].Action = Action;
+            NextAction[WrPtr].ParamSize = 0;
 
-            NextActionWrPtr = RdPtr;
+            NextActionWrPtr = WrPtr;
         }
         public static void AddNextParamAction(tAction Action, byte[] Param, byte ParamSize)
         {
-            int RdPtr = NextActionWrPtr;
-            RdPtr++;
-            if (RdPtr >= ActionBuffSize) RdPtr = 0;
-            NextAction[RdPtr].Action = Action;
-            NextAction[RdPtr].Param = new byte[ParamSize];
-            for (int i = 0; i < ParamSize; i++) NextAction[RdPtr].Param[i] = Param[i];
-            NextAction[RdPtr].ParamSize = ParamSize;
+            int WrPtr = NextActionWrPtr;
+            WrPtr++;
+            if (WrPtr >= ActionBuffSize) WrPtr = 0;
+            NextAction[WrPtr].Action = Action;
+            NextAction[WrPtr].Param = new byte[ParamSize];
+            for (int i = 0; i < ParamSize; i++) NextAction[WrPtr].Param[i] = Param[i];
+            NextAction[WrPtr].ParamSize = ParamSize;
 
-            NextActionWrPtr = RdPtr;
+            NextActionWrPtr = WrPtr;
         }
 
         static void SerialErrorHandler(ANT_Device sender, ANT_Device.serialErrorCode error, bool isCritical)
