@@ -331,7 +331,7 @@ namespace _817_WPF
                   if (D.FeinAntasten)
                   {
                     Entprellzeit = 500;
-                    InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate / 2, D.aAuflösung[0].AntastDelta);
+                    InitAntastCtrl(D.aMwRate[(int)D.MwRateMessen].Rate / 2, D.aAuflösung[(int)D.tAuflösung.a01].AntastDelta);
                   }
                   else
                   {
