@@ -16,11 +16,11 @@ using System.Windows.Threading;
 
 namespace _817_WPF
 {
-    // D part: runtime state (§4), logging (§8), Win32/system and power (§9), UI helpers (§10), USB sticks.
+    // D part: runtime state, logging, Win32/system and power, UI helpers, USB sticks.
     // The log files and the auto-off timing use no WPF/user32 until the final action (Linux tests call them).
     public static partial class D
     {
-        // ---------------------------------------------------------------- §4 runtime state (not persisted)
+        // ---------------------------------------------------------------- runtime state (not persisted)
 
         // command-line flags (MainWindow)
         public static bool Demo, DemoButtons, NoShutDown, NoProductKey, Ew, LogDataTransfer;
@@ -58,7 +58,7 @@ namespace _817_WPF
         static Brush BrushAktiv { get { if (brushAktiv == null) brushAktiv = new SolidColorBrush(Colors.Orange); return brushAktiv; } }
         static Brush BrushOk { get { if (brushOk == null) brushOk = new SolidColorBrush(Colors.LightGreen); return brushOk; } }
 
-        // ---------------------------------------------------------------- §8 logging
+        // ---------------------------------------------------------------- logging
 
         static readonly object LogLock = new object();
 
@@ -191,7 +191,7 @@ namespace _817_WPF
         [MethodImpl(MethodImplOptions.NoInlining)]
         static void PostAnApp(int msg, int wParam, int lParam) { PostMessage(App.AppWindowHandle, msg, wParam, lParam); }
 
-        // ---------------------------------------------------------------- §9 Win32 / system
+        // ---------------------------------------------------------------- Win32 / system
 
         [DllImport("user32.dll", EntryPoint = "PostMessage")]
         static extern bool PostMessagePtr(IntPtr hWnd, int msg, IntPtr wParam, IntPtr lParam);
@@ -351,7 +351,7 @@ namespace _817_WPF
             keybd_event(vk, 0, KEYEVENTF_KEYUP, 0);
         }
 
-        // ---------------------------------------------------------------- §10 UI helpers: help mode
+        // ---------------------------------------------------------------- UI helpers: help mode
 
         // <AppPath>\Hilfe.txt: ControlName=Satz (lines with # are comments)
         public static string HilfeDateiName() { return Path.Combine(AppPath, "Hilfe.txt"); }
@@ -418,7 +418,7 @@ namespace _817_WPF
             return true;
         }
 
-        // ---------------------------------------------------------------- §10 buttons
+        // ---------------------------------------------------------------- buttons
 
         static Button BlinkButton;
         static DispatcherTimer BlinkTimer;
@@ -557,7 +557,7 @@ namespace _817_WPF
             y = p.Y + App.AppWindow.Top;
         }
 
-        // ---------------------------------------------------------------- §10 keypad and keyboard
+        // ---------------------------------------------------------------- keypad and keyboard
 
         public static void ShowNumTast(int x, int y, bool minusAllowed, TextBox tb)
         {

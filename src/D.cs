@@ -11,7 +11,7 @@ namespace _817_WPF
     // (D.Messwerte.cs: value lists, zero points, files; D.UI.cs: runtime state, logging, Win32, UI helpers)
     public static partial class D
     {
-        // ---------------------------------------------------------------- §1 enums
+        // ---------------------------------------------------------------- enums
 
         public enum tMenü
         {
@@ -77,7 +77,7 @@ namespace _817_WPF
             public short Jahr, Monat, TagInDerWoche, Tag, Stunde, Minute, Sekunde, Millisekunde;
         }
 
-        // ---------------------------------------------------------------- §2 tables (index = (int)enum)
+        // ---------------------------------------------------------------- tables (index = (int)enum)
 
         public struct sMwRate { public string Label; public byte Rate; }
         public struct sMiwMwCnt { public string Label; public int MiwMwCnt; }
@@ -213,9 +213,9 @@ namespace _817_WPF
             return a;
         }
 
-        // ---------------------------------------------------------------- §3 settings (defaults; LoadIni overwrites)
+        // ---------------------------------------------------------------- settings (defaults; LoadIni overwrites)
 
-        // 3.1 PageMenüTestParam
+        // PageMenüTestParam
         public static tMwRate MwRateLeerlauf = tMwRate.mr20;
         public static tMwRate MwRateMessen = tMwRate.mr100;
         public static tMiwMwCnt MiwMwCnt = tMiwMwCnt.mm10;
@@ -254,7 +254,7 @@ namespace _817_WPF
             }
         }
 
-        // 3.2 measuring parameters
+        // measuring parameters
         public static tAntastGeschw AntastGeschw = tAntastGeschw.a15;
         public static tAuflösung Auflösung = tAuflösung.a0001;
         public static tEinheit Einheit = tEinheit.eMm;
@@ -269,7 +269,7 @@ namespace _817_WPF
         public static tSchnelltasten Schnelltasten = tSchnelltasten.stEinfach;
         public static int TolartDiff = 0;
 
-        // 3.3 device settings
+        // device settings
         public static bool Passwortschutz = false;
         public static string Passwort = "";
         public static string Sprache = "Deutsch";
@@ -282,7 +282,7 @@ namespace _817_WPF
         public static tEinheitAllowed EinheitAllowed = tEinheitAllowed.eMmInch;
         public static bool WasFirmwareUpdate = false;
 
-        // zero points (§6, kept in the ini; raw, relative to the base zero Nullpunkt)
+        // zero points (kept in the ini; raw, relative to the base zero Nullpunkt)
         public static int Nullpunkt = 0;                 // machine position of the base zero
         public static bool NullpunktSaved = false;
         public static int[] WNullpunkt = { int.MaxValue, int.MaxValue, int.MaxValue, int.MaxValue };   // W01..W03, PR reference
@@ -291,7 +291,7 @@ namespace _817_WPF
         public static int WNullpunktIdx = -1;            // -1 base zero, 0..2 W01..W03, 3 PR
         public static int Preset = 0;                    // value the PR reference shows
 
-        // 3.4 probe, calibration standard, temperature, corrections
+        // probe, calibration standard, temperature, corrections
         public static int TasterDurchmesser = 50000;      // raw 5 mm
         public static int TasterAbstand = 0;
         public static bool DoppeltasterAktiv = false;
@@ -305,7 +305,7 @@ namespace _817_WPF
         public static double TempWrkst = int.MaxValue;
         public static tAnwenderKorrektur AnwenderKorrektur = tAnwenderKorrektur.akNone;
 
-        // 3.5 data transfer (UsbDrive: D.UI.cs)
+        // data transfer (UsbDrive: D.UI.cs)
         public static tDataVerbindung DataVerbindung = tDataVerbindung.dvOff;
         public static tDataModus DataModus = tDataModus.dmSenden;
         public static bool EinheitSenden = true;
@@ -315,7 +315,7 @@ namespace _817_WPF
         public static bool AntPairing = false;
         public static string DataSendComPort = "";
 
-        // 3.6 report / PDF
+        // report / PDF
         public static string ProtHeader1 = "";
         public static string ProtHeader2 = "";
         public static string ProtHeader3 = "";
@@ -331,7 +331,7 @@ namespace _817_WPF
         public static string sPrtObenRechts1 = "";
         public static string sPrtObenRechts2 = "";
 
-        // 3.7 PageRechtWink, PageMinMax, Page2D
+        // PageRechtWink, PageMinMax, Page2D
         public static tAntastGeschw RechtWinkAntastGeschw = tAntastGeschw.a5;
         public static tAntastGeschw XKorrAntastGeschw = tAntastGeschw.a5;
         public static int RechtWinkLZSollRoh = 3500000;   // raw 350 mm
@@ -347,7 +347,7 @@ namespace _817_WPF
         public static bool WinkelDezimal = true;
         public static double KippWinkel_2D = 90;
 
-        // 3.8 service logs and endurance tests
+        // service logs and endurance tests
         public static bool DoLogBatt = false, DoLogTemp = false;
         public static int BattLogCnt = 0, TempLogCnt = 0;
         public static ushort DauermessAnzahl = 100;
@@ -364,19 +364,19 @@ namespace _817_WPF
         public static tGeschw DauerlaufGeschw = tGeschw.a20;
         public static int DauermessCnt, DauermessSekCnt, DauerlaufCnt, DauerlaufSekCnt;
 
-        // 3.9 service import/export switches
+        // service import/export switches
         public static bool ImpExpReferenzwerte, ImpExpZKorrwerte, ImpExpXKorrwerte, ImpExpKalibriermessung,
             ImpExpLogDauerlauf, ImpExpLogBatt, ImpExpLogDauermess, ImpExpLogTemp;
 
-        // 3.10 program run
+        // program run
         public static tProgVerweilzeit ProgVerweilzeit = tProgVerweilzeit.m0s;
         public static tProgVerfahrGeschw ProgVerfahrGeschw = tProgVerfahrGeschw.pgNull;
 
-        // 3.11 identity
+        // identity
         public static string ShortPrjName = "HG1";
         public static string LongPrjName = "HG1 817";
 
-        // ---------------------------------------------------------------- §7 paths and file names (set by Init)
+        // ---------------------------------------------------------------- paths and file names (set by Init)
 
         public static string AppPath = "";
         public static string CommonDataPath = "";
@@ -542,7 +542,7 @@ namespace _817_WPF
         public static DateTime DateStrToDate(string s) { return DateTime.ParseExact(s.Trim(), "dd.MM.yyyy", CultureInfo.InvariantCulture); }
         public static string DateTimeFileStr(DateTime dt) { return dt.ToString("yyMMdd-HHmmss"); }
 
-        // ---------------------------------------------------------------- §11 parsing, formatting, geometry
+        // ---------------------------------------------------------------- parsing, formatting, geometry
 
         // "." and "," both accepted; int.MaxValue = invalid
         public static double StrToDouble(string s)
