@@ -84,8 +84,6 @@ namespace _817_WPF {
                 GetDevices();
                 break;
                 case 4030:
-                int cha = (int)deviceNo;
-                int dha = param;
                 break;
             }
         }
@@ -97,8 +95,7 @@ namespace _817_WPF {
                 System.Runtime.InteropServices.Marshal.Copy(pChannelIdxArray, pchIdx, 0, numChannels);
                 System.Runtime.InteropServices.Marshal.Copy(pData, pdat, 0, numChannels);
                 for (int i = 0; i < numChannels; i++) {
-                    int tcd = (int)Math.Round(pdat[i] * 10000.0);
-                    D.PostMessage(App.AppWindowHandle, 35769, tcd, 0);
+                    D.PostMessage(App.AppWindowHandle, 35769, (int)Math.Round(pdat[i] * 10000.0), 0);
                     break;
                 }
                 LastTick = Environment.TickCount;
