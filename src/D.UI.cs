@@ -630,8 +630,8 @@ namespace _817_WPF
         public static bool PositionEditKeyDownHandled(TextBox tb, Key key, int vkDigits, int nkDigits)
         {
             string ein;
-            if (key >= Key.D0 && key <= Key.D9) ein = ((int)(key - Key.D0)).ToString();
-            else if (key >= Key.NumPad0 && key <= Key.NumPad9) ein = ((int)(key - Key.NumPad0)).ToString();
+            if (key >= Key.D0 && key <= Key.D9) ein = (key - Key.D0).ToString();
+            else if (key >= Key.NumPad0 && key <= Key.NumPad9) ein = (key - Key.NumPad0).ToString();
             else if (key == Key.OemComma || key == Key.OemPeriod || key == Key.Decimal) ein = ",";
             else if (key == Key.OemMinus || key == Key.Subtract) ein = "-";
             else return !(key == Key.Back || key == Key.Delete || key == Key.Left || key == Key.Right || key == Key.Home || key == Key.End || key == Key.Tab);
