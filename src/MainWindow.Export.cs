@@ -283,7 +283,7 @@ namespace _817_WPF
 
         private void BtnAusschalter_Click(object sender, RoutedEventArgs e)
         {
-            D.PostMessage(App.AppWindowHandle, 37768, 0, 0);
+            D.PostMessage(App.AppWindowHandle, BMC.WM_BMC_GPIO_0, 0, 0);
         }
     }
 }

@@ -19,10 +19,10 @@ namespace _817_WPF    //WPF
 
             switch (msg)
             {
-                case 0x100:     //WM_KEYDOWN,
+                case WM_KEYDOWN:
                     D.ResetScreenSaveAndAutoOff();
                     break;
-                case 0x201:    //WM_LBUTTONDOWN
+                case WM_LBUTTONDOWN:
                     D.ResetScreenSaveAndAutoOff();
                     break;
                 case 32973:
@@ -281,10 +281,10 @@ namespace _817_WPF    //WPF
                         if (MainFrame.Content is PageUpdate)
                             (MainFrame.Content as PageUpdate).ShowFirmwareVersions();
                     break;
-                case 34773:
+                case Abl.WM_Abl_Step:
                     LblAblStep.Content = ((int)wParam).ToString();
                     break;
-                case 34769:
+                case Abl.WM_Abl_Ready:
                     switch ((Abl.tMessaufgabe)(int)lParam)
                     {
                         case Abl.tMessaufgabe.maSteg:
@@ -319,11 +319,11 @@ namespace _817_WPF    //WPF
                             break;
                     }
                     break;
-                case 34770:
+                case Abl.WM_Abl_Data:
                     AddToDmLog(wParam.ToString() + ": " + lParam.ToString());
                     DM.CmdSended = true;
                     break;
-                case 34771:
+                case Abl.WM_Abl_DataReady:
                     break;
                 case 35068:
                     D.StopMwLog();
@@ -335,7 +335,7 @@ namespace _817_WPF    //WPF
                     D.StopBrightLog();
                     StopBrightLog();
                     break;
-                case 34868:
+                case Abl.WM_Mess_Ready:
                     {
                         DM.AddNextAction(DM.tAction.aSendMeasurementDone);
 
@@ -555,7 +555,7 @@ namespace _817_WPF    //WPF
                                     }
                         break;
                     }
-                case 34869:
+                case Abl.WM_Zielpunkt_Ready:
                     if (D.ActMenü == D.tMenü.mProgRun)
                     {
                         if (MainFrame.Content is PageProgRun)
@@ -566,7 +566,7 @@ namespace _817_WPF    //WPF
                         break;
                     }
                     break;
-                case 34870:
+                case Abl.WM_DauerlaufFahrt_Ready:
                     if (D.ActMenü == D.tMenü.mServiceDauerlauf)
                         if (MainFrame.Content is PageServiceDauerlauf)
                             (MainFrame.Content as PageServiceDauerlauf).DauerlaufFahrtReady();
@@ -808,7 +808,7 @@ namespace _817_WPF    //WPF
                             QuickStart((DM.StatusButtons & 2) != 0);
                     }
                     break;
-                case 37768:
+                case BMC.WM_BMC_GPIO_0:
                     if (D.ActMenü == D.tMenü.mMenüTestFkt)
                         if (MainFrame.Content is PageMenüTestfunktionen)
                             (MainFrame.Content as PageMenüTestfunktionen).ShowGpio1((int)wParam > 0);
@@ -831,29 +831,29 @@ namespace _817_WPF    //WPF
                         }
                     }
                     break;
-                case 38769:
+                case ANT.WM_ANT_DeviceNr:
                     if (D.ActMenü == D.tMenü.mMenüDatentransfer)
                         if (MainFrame.Content is PageMenüDatentransfer)
                             (MainFrame.Content as PageMenüDatentransfer).NewAntDeviceNr((int)wParam);
                     break;
-                case 38770:
+                case ANT.WM_ANT_ChannelAssigned:
                     if (D.ActMenü == D.tMenü.mMenüDatentransfer)
                         if (MainFrame.Content is PageMenüDatentransfer)
                             (MainFrame.Content as PageMenüDatentransfer).AntChannelAssigned((int)wParam);
                     break;
-                case 38768:
+                case ANT.WM_ANT_SerialError:
                     break;
-                case 39768:
+                case Star.WM_STAR_Connected:
                     if (D.DataVerbindung == D.tDataVerbindung.dvDrucker)
                         if (D.ActMenü == D.tMenü.mMenüDatentransfer)
                             if (MainFrame.Content is PageMenüDatentransfer)
                                 (MainFrame.Content as PageMenüDatentransfer).StarConnected((int)wParam);
                     break;
-                case 39769:
+                case Star.WM_STAR_Printed:
                     ButtonDatenübertragung.IsEnabled = true;
                     ButtonDatenübertragung.Background = ImgDatenübertragungDruckerBtBlau.OpacityMask;
                     break;
-                case 39770:
+                case Star.WM_STAR_Error:
                     ButtonDatenübertragung.IsEnabled = true;
                     result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
                                                LblMsgErrorPrinting.Content.ToString(), "", WPFMessageBox.MessageBoxButton.OK,
@@ -861,7 +861,7 @@ namespace _817_WPF    //WPF
                                                             MessageBoxResult.OK,
                                                             System.Windows.MessageBoxOptions.None);
                     break;
-                case 39771:
+                case Star.WM_STAR_Info:
                     if (CanvasDiag.Visibility == System.Windows.Visibility.Visible)
                         TextBoxStarLog.Text = TextBoxStarLog.Text + ((int)wParam).ToString() + " " + ((int)lParam).ToString() + "\r\n";
                     if (D.DataVerbindung == D.tDataVerbindung.dvDrucker)
@@ -872,7 +872,7 @@ namespace _817_WPF    //WPF
                 case 40768:
                     D.ChangeProductKey(DataSend.ProductKey);
                     break;
-                case 40769:
+                case DataSend.WM_DATA_NewSerialNo:
                     if (D.ActMenü == D.tMenü.mMenüGeräteeinstellungen)
                         if (MainFrame.Content is PageMenüGeräteeinstellungen)
                             (MainFrame.Content as PageMenüGeräteeinstellungen).SerialNoChanged();
@@ -880,7 +880,7 @@ namespace _817_WPF    //WPF
                         if (MainFrame.Content is PageMenüTestParam)
                             (MainFrame.Content as PageMenüTestParam).SerialNoChanged();
                     break;
-                case 40770:
+                case DataSend.WM_DATA_Abbruch:
                     AblAbbruch();
                     break;
                 case 32870:
