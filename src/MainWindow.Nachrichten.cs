@@ -117,7 +117,7 @@ namespace _817_WPF    //WPF
                                 AddMesswert(new Messwert()
                                 {
                                     MesswertTyp = D.tMesswertTyp.mtUSB,
-                                    NullpunktTyp = -1,
+                                    NullpunktTyp = (int)Abl.tNullpunktTyp.ntNone,
                                     iId = D.NextMesswertId(),
                                     iValueZ1 = (int)wParam,
                                     iValueExt1 = int.MaxValue

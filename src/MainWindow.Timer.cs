@@ -100,7 +100,7 @@ namespace _817_WPF
                 ImageNull = "",
                 iId = D.NextMesswertId(),
                 iValueZ1 = Diff,
-                Image1 = D.aMesswertTypImage1[1],
+                Image1 = D.aMesswertTypImage1[(int)D.tMesswertTyp.mtDistanz],
                 iValueExt1 = Int32.MaxValue,
                 Comment = "[" + D.IdString(Id0) + "/" + D.IdString(Id1) + "]",
             };
@@ -586,9 +586,9 @@ namespace _817_WPF
             {
                 CanvasUpperMenüleiste.Visibility = Visibility.Hidden;
                 ButtonAbbruch.IsEnabled = true;
-                D.keybd_event(17, 0, 1, 0); D.keybd_event(17, 0, 2, 0);
-                D.keybd_event(162, 0, 1, 0); D.keybd_event(162, 0, 2, 0);
-                D.keybd_event(163, 0, 1, 0); D.keybd_event(163, 0, 2, 0);
+                D.keybd_event(17, 0, 1, 0); D.keybd_event(17, 0, D.KEYEVENTF_KEYUP, 0);
+                D.keybd_event(D.VK_LCONTROL, 0, 1, 0); D.keybd_event(D.VK_LCONTROL, 0, D.KEYEVENTF_KEYUP, 0);
+                D.keybd_event(163, 0, 1, 0); D.keybd_event(163, 0, D.KEYEVENTF_KEYUP, 0);
             }
             CanvasUpperMenüleiste.IsEnabled = Active;
             CanvasMeasure.Visibility = CanvasUpperMenüleiste.Visibility;

@@ -135,7 +135,7 @@ namespace _817_WPF
             }
 
             D.keybd_event(0xA3, 0, 0x0001, 0); // R Ctrl -> Virtual
-            D.keybd_event(0xA3, 0, 0x0001 | 0x0002, 0);
+            D.keybd_event(0xA3, 0, 0x0001 | D.KEYEVENTF_KEYUP, 0);
             D.LogDebug("MainWindow End");
         }
 
