@@ -746,11 +746,11 @@ namespace _817_WPF    //WPF
                     LblBattInfo.Content = "0x" + FT260.ReadBattError.ToString("X2");
                     break;
                 case 36773:
-                    AddToDmLog("FT-S:" + BitConverter.ToString(FT260.bOutBuff, 0, (int)FT260.bOutBuff[1]));
+                    AddToDmLog("FT-S:" + BitConverter.ToString(FT260.bOutBuff, 0, FT260.bOutBuff[1]));
                     FT260.CmdSended = true;
                     break;
                 case 36774:
-                    AddToDmLog("FT-R:" + BitConverter.ToString(FT260.bAntwortBytes, 0, (int)FT260.bAntwortBytes[1]));
+                    AddToDmLog("FT-R:" + BitConverter.ToString(FT260.bAntwortBytes, 0, FT260.bAntwortBytes[1]));
                     FT260.AnswReceived = true;
                     break;
                 case 36776:

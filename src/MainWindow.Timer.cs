@@ -362,9 +362,7 @@ namespace _817_WPF
                 }
                 else
                 {
-                    object Sender = null;
-                    RoutedEventArgs e = null;
-                    ButtonAbbruch_Click(Sender, e);
+                    ButtonAbbruch_Click(null, null);
                     DemoAblaufStep = 0;
                 }
             }

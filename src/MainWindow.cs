@@ -65,12 +65,12 @@ namespace _817_WPF
             // Eingabe
             Margin = CanvasEingabe.Margin;
             Margin.Left = 0;
-            Margin.Top = 0 + 83;
+            Margin.Top = 83;
             CanvasEingabe.Margin = Margin;
 
             // Kurve
             Margin = CanvasCurve.Margin;
-            Margin.Left = 0 + 0;
+            Margin.Left = 0;
             CanvasCurve.Margin = Margin;
 
 
@@ -141,10 +141,7 @@ namespace _817_WPF
 
         void AssignButtons(ref Button ButtonUsed, Button ButtonToBeAssigned)
         {
-            Button Buttontemp = ButtonUsed;
             ButtonUsed = ButtonToBeAssigned;
-
-            Buttontemp = null;
         }
 
         private PageZKorrektur PageZKorrektur;
