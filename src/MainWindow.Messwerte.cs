@@ -461,7 +461,7 @@ namespace _817_WPF
 			ButtonOk.IsEnabled = !Abl.Ready() && Abl.AntastAblauf();
 
 			// Button Distanzberechnung
-			bool Bari = false;
+			bool BerechnungMöglich = false;
 			if (D.LstMesswerte.Count > 1)
 			{
 				int RowL, RowR;
@@ -474,12 +474,12 @@ namespace _817_WPF
 					(D.LstMesswerte[RowL].NullpunktTyp == D.LstMesswerte[RowR].NullpunktTyp) &&
 					(D.LstMesswerte[RowL].NullpunktTyp >= -2) && (D.LstMesswerte[RowR].NullpunktTyp >= -2) &&
 					(D.LstMesswerte[RowL].b2D == false) && (D.LstMesswerte[RowR].b2D == false))
-						Bari = true;
+						BerechnungMöglich = true;
 				}
 			}
-			ButtonDistanzberechnung.IsEnabled = Bari;
-			ButtonSymmetrieberechnung.IsEnabled = Bari;
-			ButtonKonusWinkelmessung.IsEnabled = Bari;
+			ButtonDistanzberechnung.IsEnabled = BerechnungMöglich;
+			ButtonSymmetrieberechnung.IsEnabled = BerechnungMöglich;
+			ButtonKonusWinkelmessung.IsEnabled = BerechnungMöglich;
 		}
 
 		private void NeuMesswertanzeige(Messwert Mw, D.tWertAnzeigeOben wao, D.tWertAnzeigeUnten wau)
