@@ -668,12 +668,12 @@ namespace _817_WPF
             if (d5 == 0) return false;
 
             double d, dKegelwinkel;
-            int No, id, ValUnten, ValOben;
-            string String, StringUnten;
+            int RowL, RowR, iL, iR;
+            string SL, SR;
 
-            if (D.GetSelectedMesswertBerechnungsIdxsAndIdsAndValues(out No, out id, out String, out StringUnten, out ValUnten, out ValOben)) //2020-06-15
+            if (D.GetSelectedMesswertBerechnungsIdxsAndIdsAndValues(out RowL, out RowR, out SL, out SR, out iL, out iR)) //2020-06-15
             {
-                d = DM.RohToUnit((ValOben - ValUnten));
+                d = DM.RohToUnit((iR - iL));
                 if (d < 0) d = -d;
                 dKegelwinkel = Math.Atan(d / d5) * 180 / Math.PI;
 
@@ -686,7 +686,7 @@ namespace _817_WPF
                 mw.iId = D.NextMesswertId();
                 mw.iValueZ1 = (int)(dKegelwinkel * 100000);
                 mw.iValueExt1 = int.MaxValue;
-                mw.Comment = "[" + String + "/" + StringUnten + "]";
+                mw.Comment = "[" + SL + "/" + SR + "]";
                 AddMesswert(mw, D.tWertAnzeigeOben.waKonusWinkel, D.tWertAnzeigeUnten.waNone);
             }
 
