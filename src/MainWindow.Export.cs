@@ -106,51 +106,51 @@ namespace _817_WPF
 
         public void PdfDataGrid(bool Selection, List<Messwert> LstMwDataSend)
         {
-            float xb = 196;
+            float yZeile = 196;
             double r = 0.0;
             foreach (Messwert mw in LstMwDataSend)
             {
-                if (xb < 15)
+                if (yZeile < 15)
                 {
                     Pdf.LstContents.Add(Pdf.AddPage(false));
                     Pdf.DrawLine(10, 285, 205, 285, 0.2, Color.Black, null);
                     Pdf.DrawText(108.5, 287, 12, Pdf.FontNormal, Color.Black, TextJustify.Center, LblTxtMesswerte.Content.ToString());
-                    xb = 274;
+                    yZeile = 274;
                 }
-                Pdf.DrawText(13, xb + 3, 15, Pdf.FontNormal, Color.Black, TextJustify.Left, mw.sId);
+                Pdf.DrawText(13, yZeile + 3, 15, Pdf.FontNormal, Color.Black, TextJustify.Left, mw.sId);
                 if (mw.Image1 != null)
                 {
-                    Pdf.DrawImagefromUri(30, xb, 10, 10, mw.Image1);
+                    Pdf.DrawImagefromUri(30, yZeile, 10, 10, mw.Image1);
                 }
                 if (mw.ImageNull != null)
                 {
-                    Pdf.DrawImagefromUri(40.5, xb, 10, 10, mw.ImageNull);
+                    Pdf.DrawImagefromUri(40.5, yZeile, 10, 10, mw.ImageNull);
                 }
                 string tsh = mw.sValue1Func(true, D.tSendDest.PDF, false, true);
                 if (tsh != "") r = 2.0;
                 else r = 0.0;
-                Pdf.DrawText(80, xb + 3 + r, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, mw.sValue1Func(true, D.tSendDest.PDF, true, false)); //Wert
+                Pdf.DrawText(80, yZeile + 3 + r, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, mw.sValue1Func(true, D.tSendDest.PDF, true, false)); //Wert
                 if (mw.Image2 != null)
                 {
-                    Pdf.DrawImagefromUri(100, xb, 10, 10, mw.Image2);
+                    Pdf.DrawImagefromUri(100, yZeile, 10, 10, mw.Image2);
                 }
 
                 string s2;
                 s2 = mw.sValue2Func(D.tSendDest.PDF, out _);
                 if (s2 != "")
                 {
-                    Pdf.DrawText(150, xb + 3, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, s2); //Toleranz                
+                    Pdf.DrawText(150, yZeile + 3, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, s2); //Toleranz                
                 }
                 if (tsh != "")
                 {
-                    xb = xb - 6;
-                    Pdf.DrawText(80, xb + 3 + r, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, tsh); //Toleranz
+                    yZeile = yZeile - 6;
+                    Pdf.DrawText(80, yZeile + 3 + r, 15, Pdf.FontNormal, Color.Black, TextJustify.Right, tsh); //Toleranz
                 }
-                else xb = xb - 4;
+                else yZeile = yZeile - 4;
                 //30.06.2018 Hier begrenzt, weil sonst in den Seitenkopf geschrieben wird
-                if ((xb - 8) >= 15)
-                    Pdf.DrawLine(10, xb + 3, 205, xb + 3, 0.2, Color.Black, null);
-                xb = xb - 8;
+                if ((yZeile - 8) >= 15)
+                    Pdf.DrawLine(10, yZeile + 3, 205, yZeile + 3, 0.2, Color.Black, null);
+                yZeile = yZeile - 8;
             }
         }
 
