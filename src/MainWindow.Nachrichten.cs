@@ -131,9 +131,9 @@ namespace _817_WPF    //WPF
                     switch ((int)wParam)
                     {
                         case 0:
-                            byte[] hg = BitConverter.GetBytes((int)lParam);
-                            Array.Reverse(hg);
-                            AddToDmLog("ERROR MWZ: " + BitConverter.ToString(hg, 0, 4) + " - " + ((int)lParam).ToString());
+                            byte[] MwzBytes = BitConverter.GetBytes((int)lParam);
+                            Array.Reverse(MwzBytes);
+                            AddToDmLog("ERROR MWZ: " + BitConverter.ToString(MwzBytes, 0, 4) + " - " + ((int)lParam).ToString());
                             break;
                         case 1:
                             AddToDmLog("ERROR MWX: " + ((int)lParam).ToString());
