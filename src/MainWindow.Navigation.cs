@@ -378,8 +378,8 @@ namespace _817_WPF
                         do
                         {
                             D.DoEvents();
-                        } while (((App.AppWindow as MainWindow).MainFrame.Content as PageProgSelect) == null);
-                        ((App.AppWindow as MainWindow).MainFrame.Content as PageProgSelect).ProgSelect();
+                        } while ((App.AppWindow.MainFrame.Content as PageProgSelect) == null);
+                        (App.AppWindow.MainFrame.Content as PageProgSelect).ProgSelect();
                     }
                     break;
 
