@@ -65,12 +65,12 @@ namespace _817_WPF
             // Eingabe
             Margin = CanvasEingabe.Margin;
             Margin.Left = 0;
-            Margin.Top = 0 + 83;
+            Margin.Top = 83;
             CanvasEingabe.Margin = Margin;
 
             // Kurve
             Margin = CanvasCurve.Margin;
-            Margin.Left = 0 + 0;
+            Margin.Left = 0;
             CanvasCurve.Margin = Margin;
 
 
@@ -135,16 +135,13 @@ namespace _817_WPF
             }
 
             D.keybd_event(0xA3, 0, 0x0001, 0); // R Ctrl -> Virtual
-            D.keybd_event(0xA3, 0, 0x0001 | 0x0002, 0);
+            D.keybd_event(0xA3, 0, 0x0001 | D.KEYEVENTF_KEYUP, 0);
             D.LogDebug("MainWindow End");
         }
 
         void AssignButtons(ref Button ButtonUsed, Button ButtonToBeAssigned)
         {
-            Button Buttontemp = ButtonUsed;
             ButtonUsed = ButtonToBeAssigned;
-
-            Buttontemp = null;
         }
 
         private PageZKorrektur PageZKorrektur;
