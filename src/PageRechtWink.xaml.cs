@@ -242,7 +242,7 @@ namespace _817_WPF
       Translate.TranslateChildControls(this, 0);
       DM.StartHorzSystem();
       TimerDemoXVal.Tick += new EventHandler(TimerDemoXVal_Tick);
-      TimerDemoXVal.Interval = new TimeSpan(0, 0, 0, 0, ZPix0Oben);
+      TimerDemoXVal.Interval = new TimeSpan(0, 0, 0, 0, 50);
       ShowMessuhrState(true, false);
       D.MDI.StartContinuousDevice0(); 
       MdiDeviceCountChanged((int)D.MDI.NumDevices);
@@ -934,7 +934,7 @@ namespace _817_WPF
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
                     0 + XValRange / 50, LZSollRohMitVz() + LZSollRoh / 100,
                     1.0, Brushes.DarkGray, true);
-        hhhh = LZSollRoh / ZPix0Oben;
+        hhhh = LZSollRoh / 50;
       }
       else
       {
@@ -944,7 +944,7 @@ namespace _817_WPF
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
                     0 + XValRange / 50, LZSollRohMitVz() - LZSollRohMitVz() / 100,
                     1.0, Brushes.DarkGray, true);
-        hhhh = LZSollRoh + LZSollRoh / ZPix0Oben;
+        hhhh = LZSollRoh + LZSollRoh / 50;
       }
       DrawRohLine(PDF, -XValRange + Xmid, hhhh, XValRange + Xmid, hhhh,
                      1.0, Brushes.Black, true);
@@ -1551,7 +1551,7 @@ namespace _817_WPF
         // Abläufe simulieren
         if (Action == tAction.aUp) Z1 += Zadd; else Z1 -= Zadd;
         Abl.AktPos = Z1;
-        Y1+= ZPix0Oben + Abl.rnd.Next(100);
+        Y1+= 50 + Abl.rnd.Next(100);
         NewXVal(Y1, 33779);
         NewZVal(DM.AktMaschinenPos);
       } while (!MessungBeendet);
