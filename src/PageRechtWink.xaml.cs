@@ -925,7 +925,7 @@ namespace _817_WPF
                     -LZSollRoh / 150, 1.0, Brushes.DarkGray, true);
       }
 
-      int hhhh;
+      int zSkala;
       if (ActionMess == tAction.aDown)
       {
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
@@ -934,7 +934,7 @@ namespace _817_WPF
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
                     0 + XValRange / 50, LZSollRohMitVz() + LZSollRoh / 100,
                     1.0, Brushes.DarkGray, true);
-        hhhh = LZSollRoh / 50;
+        zSkala = LZSollRoh / 50;
       }
       else
       {
@@ -944,22 +944,22 @@ namespace _817_WPF
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
                     0 + XValRange / 50, LZSollRohMitVz() - LZSollRohMitVz() / 100,
                     1.0, Brushes.DarkGray, true);
-        hhhh = LZSollRoh + LZSollRoh / 50;
+        zSkala = LZSollRoh + LZSollRoh / 50;
       }
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh, XValRange + Xmid, hhhh,
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala, XValRange + Xmid, zSkala,
                      1.0, Brushes.Black, true);
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh, -XValRange + Xmid + XValRange / 30,
-                  hhhh + LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh, -XValRange + Xmid + XValRange / 30,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, XValRange + Xmid, hhhh, XValRange + Xmid - XValRange / 30,
-                  hhhh + LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, XValRange + Xmid, hhhh, XValRange + Xmid - XValRange / 30,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, XValRange + Xmid, hhhh + LZSollRoh / 150, XValRange + Xmid,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh + LZSollRoh / 150, -XValRange + Xmid,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala, -XValRange + Xmid + XValRange / 30,
+                  zSkala + LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala, -XValRange + Xmid + XValRange / 30,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, XValRange + Xmid, zSkala, XValRange + Xmid - XValRange / 30,
+                  zSkala + LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, XValRange + Xmid, zSkala, XValRange + Xmid - XValRange / 30,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, XValRange + Xmid, zSkala + LZSollRoh / 150, XValRange + Xmid,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala + LZSollRoh / 150, -XValRange + Xmid,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
     }
 
     public void DrawLstLine(int idx)
