@@ -642,7 +642,7 @@ namespace _817_WPF
 
     public void NewXVal(int Val, int msg)
     {
-      bool bb;
+      bool PunktSpeichern;
       bool AufUeberprüft = false;
       if (D.Ew)
       {
@@ -661,7 +661,7 @@ namespace _817_WPF
         case 33779: break;
       }
 
-      bb = true;
+      PunktSpeichern = true;
       XVal = Val;
 
       if(Environment.TickCount > StartTick + D.RechtwinkWaitTicks)
@@ -693,7 +693,7 @@ namespace _817_WPF
               MaschinenPosAlt += 20000;
             }
             else
-              bb = false;
+              PunktSpeichern = false;
           }
           if (Action == tAction.aDown)
           {
@@ -702,10 +702,10 @@ namespace _817_WPF
               MaschinenPosAlt -= 20000;
             }
             else
-              bb = false;
+              PunktSpeichern = false;
           }
         }
-        if (bb && Moving)
+        if (PunktSpeichern && Moving)
         {
           SaveMesspunkt();
         }
