@@ -470,7 +470,7 @@ namespace _817_WPF
       ClearGraph(true);
       LstZX.Clear();
       if (D.CallMenü == D.tMenü.mMenüService ||
-          D.CallMenü == D.tMenü.mMenüKorrekturen) DM.LstXKorrektur[(int)FactCust].Clear();
+          D.CallMenü == D.tMenü.mMenüKorrekturen) DM.LstXKorrektur[FactCust].Clear();
     }
 
     private void ShowMessuhrState(bool DoShow, bool DoShowAbbruch )
@@ -750,7 +750,7 @@ namespace _817_WPF
       if (D.CallMenü == D.tMenü.mMenüService ||
           D.CallMenü == D.tMenü.mMenüKorrekturen)
       {
-        DM.LstXKorrektur[(int)FactCust].Add(new XKorrZeile() { iMaschinenPosRoh = MaschinenPos, iAbweichungRoh = x });
+        DM.LstXKorrektur[FactCust].Add(new XKorrZeile() { iMaschinenPosRoh = MaschinenPos, iAbweichungRoh = x });
       }
 
       double yy = DM.RohToUnit(z);
@@ -816,13 +816,12 @@ namespace _817_WPF
     }
     public double dX(double Xunit) // Xunit relevant für Messwert in Unit
     {
-      double dx = (double)(Xunit - (double)Xmid / 10000.0);
-      return dx;
+      return Xunit - Xmid / 10000.0;
     }
 
     public double dXinv(double X)
     {
-      return X + (double)Xmid / 10000.0;
+      return X + Xmid / 10000.0;
     }
 
     private System.Drawing.Color MediaBrushToDrawingColor(Brush Color)
@@ -1725,26 +1724,22 @@ namespace _817_WPF
 
     public double XinPdf(double XinCanvas)
 		{
-			double y = 12 + XinCanvas / CanvasGraph.Height * 195;
-			return y;
+			return 12 + XinCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double YinPdf(double YinCanvas)
 		{
-			double y = 205 - YinCanvas / CanvasGraph.Height * 195;
-			return y;
+			return 205 - YinCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double WidthInPdf(double WidthInCanvas)
 		{
-			double w = WidthInCanvas / CanvasGraph.Height * 195;
-			return w;
+			return WidthInCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double HeightInPdf(double HeightInCanvas)
 		{
-			double h = HeightInCanvas / CanvasGraph.Height * 195;
-			return h;
+			return HeightInCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double PdfFontSize(double FontSize)
