@@ -1069,51 +1069,51 @@ namespace _817_WPF
       RegX1 = A + B * RegZ1; // im Rohwert
       RegZ2 = DM.RohToUnit( LstZX[LstZX.Count - 1].z);
       RegX2 = A + B * RegZ2;
-			double xtemp;
+			double xReg;
 			double x, z;
-      double xm;
+      double zReg;
 
-			double sm = 0;
-			double rm = 0;
-			double tm = 0;
-			double qm = 0;
-			double wm = 0;
-			double em = 0;
-			rm = 0;
-			sm = 0;
+			double AbstLinks = 0;
+			double AbstRechts = 0;
+			double xLinks = 0;
+			double zLinks = 0;
+			double xRechts = 0;
+			double zRechts = 0;
+			AbstRechts = 0;
+			AbstLinks = 0;
 			for (int i = 0; i < LstZX.Count; i++)
 			{
 				z = DM.RohToUnit( LstZX[i].z);
 				x = DM.RohToUnit( LstZX[i].x);
-				xtemp = A + B * z;
-				xm = (x - A) / B;
-				double x2 = x - xtemp;
-				double z2 = z - xm;
+				xReg = A + B * z;
+				zReg = (x - A) / B;
+				double x2 = x - xReg;
+				double z2 = z - zReg;
 				double m = Math.Sqrt(x2 * x2 + z2 * z2);
-				double mm = x2 * z2 / m;
-				mm = Math.Abs(mm);
+				double Abst = x2 * z2 / m;
+				Abst = Math.Abs(Abst);
 				if(x2 > 0)
                 {
-					if (mm > rm)
+					if (Abst > AbstRechts)
 					{
-						em = z;
-						wm = x;
-						rm = mm;
+						zRechts = z;
+						xRechts = x;
+						AbstRechts = Abst;
 					}
 				}
 				else
 				{
-					if (mm > sm)
+					if (Abst > AbstLinks)
 					{
-						qm = z;
-						tm = x;
-						sm = mm;
+						zLinks = z;
+						xLinks = x;
+						AbstLinks = Abst;
 					}
 				}
 			}
 
-			Amin = tm - B * qm;
-			Amax = wm - B * em;
+			Amin = xLinks - B * zLinks;
+			Amax = xRechts - B * zRechts;
       MinZ1 = DM.RohToUnit(LstZX[0].z);
       MinX1 = Amin + B * MinZ1;
       MinZ2 = DM.RohToUnit(LstZX[LstZX.Count - 1].z);
@@ -1136,7 +1136,7 @@ namespace _817_WPF
       if (MaxX1 > XmaxReg) XmaxReg = MaxX1;
       if (MaxX2 > XmaxReg) XmaxReg = MaxX2;
 
-      Geradheit = rm + sm;
+      Geradheit = AbstRechts + AbstLinks;
 
       int Xminres = Xmin,
           Xmaxres = Xmax;
