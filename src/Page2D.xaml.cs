@@ -1076,10 +1076,10 @@ namespace _817_WPF
                 }
             winkeltan = (sy * sx - num * sxy) / (sx * sx - num * sxx);
             a = (sy - sx * winkeltan) / num;
-            if (double.IsNaN(winkeltan) || winkeltan>100) { Xret = 0; Zret = X0; Winkelret = 90; }
+            if (double.IsNaN(winkeltan) || winkeltan>100) { Zret = 0; Xret = X0; Winkelret = 90; }
             else
             {
-                Zret = 0; Xret = a;
+                Xret = 0; Zret = a;
                 Winkelret = Math.Atan(winkeltan) * 180 / Math.PI; if (Winkelret < 0) Winkelret = 180 + Winkelret;
             }
             xIdx++;
@@ -1090,8 +1090,8 @@ namespace _817_WPF
                 MesswertTyp = D.tMesswertTyp.mtGerade,
                 NullpunktTyp = D.NullpunktTyp(),
                 iId = NextMesswertId(),
-                iValueZ1 = (int)Xret,
-                iValueX1 = (int)Zret,
+                iValueZ1 = (int)Zret,
+                iValueX1 = (int)Xret,
                 iValueExt1 = (int)((Math.Round(Winkelret, 4)) * 100000),
                 Comment = ""
             });
