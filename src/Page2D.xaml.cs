@@ -437,14 +437,12 @@ namespace _817_WPF
 
         public static double ValToZ(int Val)
         {
-            double r = (double)Val * ZPixRange / ValRange;
-            return r;
+            return (double)Val * ZPixRange / ValRange;
         }
 
         public static double ValToZPos(int Val)
         {
-            double r = ZPix0 - (double)(Val - ZVal0) * ZPixRange / ValRange;
-            return r;
+            return ZPix0 - (double)(Val - ZVal0) * ZPixRange / ValRange;
         }
 
         public static double ValToXPos(int Val)
@@ -1362,7 +1360,7 @@ namespace _817_WPF
                 });
                 if (MwP.iValueExt1 != int.MaxValue)
                 {
-                    double Di = (double)Abst + MwP.iValueExt1 / 2;  // Halber Durchmesser wird addiert
+                    double Di = Abst + MwP.iValueExt1 / 2;  // Halber Durchmesser wird addiert
                     double x = xS + Di / Abst * (xP - xS);
                     double z = zS + Di / Abst * (zP - zS);
                     AddMesswert(true, false, new Messwert
@@ -1379,7 +1377,7 @@ namespace _817_WPF
                         iValueExt1 = (int)Math.Abs(Di),
                         Comment = "[" + sId0 + "/" + sId1 + "]"
                     });
-                    Di = (double)Abst - MwP.iValueExt1 / 2;  // Halber Durchmesser wird abgezogen
+                    Di = Abst - MwP.iValueExt1 / 2;  // Halber Durchmesser wird abgezogen
                     x = xS + Di / Abst * (xP - xS);
                     z = zS + Di / Abst * (zP - zS);
                     AddMesswert(true, false, new Messwert
@@ -1708,23 +1706,19 @@ namespace _817_WPF
 
         public double XinPdf(double XinCanvas)
         {
-            double p = 12+(XinCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return 12+(XinCanvas / CanvasGraph.Width) * 195;
         }
         public double YinPdf(double YinCanvas)
         {
-            double p = 205 - (YinCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return 205 - (YinCanvas / CanvasGraph.Width) * 195;
         }
         public double WidthInPdf(double WidthInCanvas)
         {
-            double p = (WidthInCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return (WidthInCanvas / CanvasGraph.Width) * 195;
         }
         public double HeightInPdf(double HeightInCanvas)
         {
-            double p = (HeightInCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return (HeightInCanvas / CanvasGraph.Width) * 195;
         }
         public double PdfFontSize(double FontSize)
         {
