@@ -205,13 +205,13 @@ namespace _817_WPF
         private void CopyLstMesswerte2DToLstMesswerte()
         {
             if (!(D.LstMesswerte2D.Count > 2)) return;
-            int a = D.NextMesswertId() - 1;  // Offset Id
+            int IdOffset = D.NextMesswertId() - 1;  // Offset Id
             for (int kk = D.LstMesswerte2D.Count - FixedRows() - 1; kk >= 0; kk--)
             {
                 Messwert Mw = D.LstMesswerte2D[kk];
                 Messwert MwNew = new Messwert();
-                MwNew = D.MesswertClonen(D.LstMesswerte2D[kk], a);
-                MwNew.iId = Mw.iId + a;
+                MwNew = D.MesswertClonen(D.LstMesswerte2D[kk], IdOffset);
+                MwNew.iId = Mw.iId + IdOffset;
                 MwNew.iValueX1 = Mw.iValueX1 - D.xNull_2D;
                 MwNew.iValueZ1 = Mw.iValueZ1 - D.zNull_2D;
                 D.MesswertSpeichern(MwNew);
