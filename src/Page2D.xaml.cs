@@ -1051,7 +1051,7 @@ namespace _817_WPF
             DataGridRefreshAndPos(0);
         }
 
-        private void ButtonU5_Click(object sender, RoutedEventArgs e)
+        private void ButtonDemo_Click(object sender, RoutedEventArgs e)
         {
             if (D.ShowHelp(sender, e)) return;
             DemoValues();
