@@ -604,22 +604,22 @@ namespace _817_WPF
 
         public void NeuMesswert(Abl.tMessaufgabe Messaufgabe, int Val)
         {
-            int a = 0;
+            int Idx = 0;
             DataGrid.UnselectAll();
             if (xAchse != 0)
             {
-                a = NextXValLstIdx(Messaufgabe);
-                if (a == int.MaxValue) return;
+                Idx = NextXValLstIdx(Messaufgabe);
+                if (Idx == int.MaxValue) return;
                 D.xAchseMeasured_2D = xAchse;
             }
-            xIdx = a;
+            xIdx = Idx;
             switch (Messaufgabe)
             {
                 case Abl.tMessaufgabe.maBohrungDurchm:
                     if (xAchse != 0)
                     {
-                        D.LstMesswerte2D[a].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
-                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[a], true);
+                        D.LstMesswerte2D[Idx].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
+                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[Idx], true);
                     }
                     else
                     {
@@ -640,8 +640,8 @@ namespace _817_WPF
                 case Abl.tMessaufgabe.maBohrungsMittelpunkt:
                     if (xAchse != 0)
                     {
-                        D.LstMesswerte2D[a].iMessValueX1 = Val;
-                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[a], true);
+                        D.LstMesswerte2D[Idx].iMessValueX1 = Val;
+                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[Idx], true);
                     }
                     else
                     {
@@ -662,8 +662,8 @@ namespace _817_WPF
                 case Abl.tMessaufgabe.maWelle:
                     if (xAchse != 0)
                     {
-                        D.LstMesswerte2D[a].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
-                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[a], true);
+                        D.LstMesswerte2D[Idx].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
+                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[Idx], true);
                     }
                     else
                     {
@@ -684,7 +684,7 @@ namespace _817_WPF
             }
             DrawAll();
             CtrlButtons();
-            if (xAchse != 0) DataGridRefreshAndPos(a);
+            if (xAchse != 0) DataGridRefreshAndPos(Idx);
             else DataGridRefreshAndPos(0);
         }
 
