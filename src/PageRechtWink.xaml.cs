@@ -753,15 +753,15 @@ namespace _817_WPF
         DM.LstXKorrektur[FactCust].Add(new XKorrZeile() { iMaschinenPosRoh = MaschinenPos, iAbweichungRoh = x });
       }
 
-      double yy = DM.RohToUnit(z);
-      double xx = DM.RohToUnit(x);
+      double zUnit = DM.RohToUnit(z);
+      double xUnit = DM.RohToUnit(x);
 
       n += 1;
-      SZ += yy;
-      SX += xx;
-      SZ2 += yy * yy;
-      SX2 += xx * xx;
-      SZX += yy * xx;
+      SZ += zUnit;
+      SX += xUnit;
+      SZ2 += zUnit * zUnit;
+      SX2 += xUnit * xUnit;
+      SZX += zUnit * xUnit;
 
       if (Xmax == int.MaxValue || x > Xmax)
       {
