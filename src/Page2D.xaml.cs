@@ -205,13 +205,13 @@ namespace _817_WPF
         private void CopyLstMesswerte2DToLstMesswerte()
         {
             if (!(D.LstMesswerte2D.Count > 2)) return;
-            int a = D.NextMesswertId() - 1;  // Offset Id
+            int IdOffset = D.NextMesswertId() - 1;  // Offset Id
             for (int kk = D.LstMesswerte2D.Count - FixedRows() - 1; kk >= 0; kk--)
             {
                 Messwert Mw = D.LstMesswerte2D[kk];
                 Messwert MwNew = new Messwert();
-                MwNew = D.MesswertClonen(D.LstMesswerte2D[kk], a);
-                MwNew.iId = Mw.iId + a;
+                MwNew = D.MesswertClonen(D.LstMesswerte2D[kk], IdOffset);
+                MwNew.iId = Mw.iId + IdOffset;
                 MwNew.iValueX1 = Mw.iValueX1 - D.xNull_2D;
                 MwNew.iValueZ1 = Mw.iValueZ1 - D.zNull_2D;
                 D.MesswertSpeichern(MwNew);
@@ -437,14 +437,12 @@ namespace _817_WPF
 
         public static double ValToZ(int Val)
         {
-            double r = (double)Val * ZPixRange / ValRange;
-            return r;
+            return (double)Val * ZPixRange / ValRange;
         }
 
         public static double ValToZPos(int Val)
         {
-            double r = ZPix0 - (double)(Val - ZVal0) * ZPixRange / ValRange;
-            return r;
+            return ZPix0 - (double)(Val - ZVal0) * ZPixRange / ValRange;
         }
 
         public static double ValToXPos(int Val)
@@ -606,22 +604,22 @@ namespace _817_WPF
 
         public void NeuMesswert(Abl.tMessaufgabe Messaufgabe, int Val)
         {
-            int a = 0;
+            int Idx = 0;
             DataGrid.UnselectAll();
             if (xAchse != 0)
             {
-                a = NextXValLstIdx(Messaufgabe);
-                if (a == int.MaxValue) return;
+                Idx = NextXValLstIdx(Messaufgabe);
+                if (Idx == int.MaxValue) return;
                 D.xAchseMeasured_2D = xAchse;
             }
-            xIdx = a;
+            xIdx = Idx;
             switch (Messaufgabe)
             {
                 case Abl.tMessaufgabe.maBohrungDurchm:
                     if (xAchse != 0)
                     {
-                        D.LstMesswerte2D[a].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
-                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[a], true);
+                        D.LstMesswerte2D[Idx].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
+                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[Idx], true);
                     }
                     else
                     {
@@ -642,8 +640,8 @@ namespace _817_WPF
                 case Abl.tMessaufgabe.maBohrungsMittelpunkt:
                     if (xAchse != 0)
                     {
-                        D.LstMesswerte2D[a].iMessValueX1 = Val;
-                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[a], true);
+                        D.LstMesswerte2D[Idx].iMessValueX1 = Val;
+                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[Idx], true);
                     }
                     else
                     {
@@ -664,8 +662,8 @@ namespace _817_WPF
                 case Abl.tMessaufgabe.maWelle:
                     if (xAchse != 0)
                     {
-                        D.LstMesswerte2D[a].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
-                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[a], true);
+                        D.LstMesswerte2D[Idx].iMessValueX1 = (Abl.aAntastPos[0] + Abl.aAntastPos[1]) / 2;
+                        D.MesswertLifeFeedSenden(D.LstMesswerte2D[Idx], true);
                     }
                     else
                     {
@@ -686,7 +684,7 @@ namespace _817_WPF
             }
             DrawAll();
             CtrlButtons();
-            if (xAchse != 0) DataGridRefreshAndPos(a);
+            if (xAchse != 0) DataGridRefreshAndPos(Idx);
             else DataGridRefreshAndPos(0);
         }
 
@@ -1053,7 +1051,7 @@ namespace _817_WPF
             DataGridRefreshAndPos(0);
         }
 
-        private void ButtonU5_Click(object sender, RoutedEventArgs e)
+        private void ButtonDemo_Click(object sender, RoutedEventArgs e)
         {
             if (D.ShowHelp(sender, e)) return;
             DemoValues();
@@ -1076,10 +1074,10 @@ namespace _817_WPF
                 }
             winkeltan = (sy * sx - num * sxy) / (sx * sx - num * sxx);
             a = (sy - sx * winkeltan) / num;
-            if (double.IsNaN(winkeltan) || winkeltan>100) { Xret = 0; Zret = X0; Winkelret = 90; }
+            if (double.IsNaN(winkeltan) || winkeltan>100) { Zret = 0; Xret = X0; Winkelret = 90; }
             else
             {
-                Zret = 0; Xret = a;
+                Xret = 0; Zret = a;
                 Winkelret = Math.Atan(winkeltan) * 180 / Math.PI; if (Winkelret < 0) Winkelret = 180 + Winkelret;
             }
             xIdx++;
@@ -1090,8 +1088,8 @@ namespace _817_WPF
                 MesswertTyp = D.tMesswertTyp.mtGerade,
                 NullpunktTyp = D.NullpunktTyp(),
                 iId = NextMesswertId(),
-                iValueZ1 = (int)Xret,
-                iValueX1 = (int)Zret,
+                iValueZ1 = (int)Zret,
+                iValueX1 = (int)Xret,
                 iValueExt1 = (int)((Math.Round(Winkelret, 4)) * 100000),
                 Comment = ""
             });
@@ -1362,7 +1360,7 @@ namespace _817_WPF
                 });
                 if (MwP.iValueExt1 != int.MaxValue)
                 {
-                    double Di = (double)Abst + MwP.iValueExt1 / 2;  // Halber Durchmesser wird addiert
+                    double Di = Abst + MwP.iValueExt1 / 2;  // Halber Durchmesser wird addiert
                     double x = xS + Di / Abst * (xP - xS);
                     double z = zS + Di / Abst * (zP - zS);
                     AddMesswert(true, false, new Messwert
@@ -1379,7 +1377,7 @@ namespace _817_WPF
                         iValueExt1 = (int)Math.Abs(Di),
                         Comment = "[" + sId0 + "/" + sId1 + "]"
                     });
-                    Di = (double)Abst - MwP.iValueExt1 / 2;  // Halber Durchmesser wird abgezogen
+                    Di = Abst - MwP.iValueExt1 / 2;  // Halber Durchmesser wird abgezogen
                     x = xS + Di / Abst * (xP - xS);
                     z = zS + Di / Abst * (zP - zS);
                     AddMesswert(true, false, new Messwert
@@ -1708,23 +1706,19 @@ namespace _817_WPF
 
         public double XinPdf(double XinCanvas)
         {
-            double p = 12+(XinCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return 12+(XinCanvas / CanvasGraph.Width) * 195;
         }
         public double YinPdf(double YinCanvas)
         {
-            double p = 205 - (YinCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return 205 - (YinCanvas / CanvasGraph.Width) * 195;
         }
         public double WidthInPdf(double WidthInCanvas)
         {
-            double p = (WidthInCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return (WidthInCanvas / CanvasGraph.Width) * 195;
         }
         public double HeightInPdf(double HeightInCanvas)
         {
-            double p = (HeightInCanvas / CanvasGraph.Width) * 195;
-            return p;
+            return (HeightInCanvas / CanvasGraph.Width) * 195;
         }
         public double PdfFontSize(double FontSize)
         {

@@ -242,7 +242,7 @@ namespace _817_WPF
       Translate.TranslateChildControls(this, 0);
       DM.StartHorzSystem();
       TimerDemoXVal.Tick += new EventHandler(TimerDemoXVal_Tick);
-      TimerDemoXVal.Interval = new TimeSpan(0, 0, 0, 0, ZPix0Oben);
+      TimerDemoXVal.Interval = new TimeSpan(0, 0, 0, 0, 50);
       ShowMessuhrState(true, false);
       D.MDI.StartContinuousDevice0(); 
       MdiDeviceCountChanged((int)D.MDI.NumDevices);
@@ -470,7 +470,7 @@ namespace _817_WPF
       ClearGraph(true);
       LstZX.Clear();
       if (D.CallMenü == D.tMenü.mMenüService ||
-          D.CallMenü == D.tMenü.mMenüKorrekturen) DM.LstXKorrektur[(int)FactCust].Clear();
+          D.CallMenü == D.tMenü.mMenüKorrekturen) DM.LstXKorrektur[FactCust].Clear();
     }
 
     private void ShowMessuhrState(bool DoShow, bool DoShowAbbruch )
@@ -642,7 +642,7 @@ namespace _817_WPF
 
     public void NewXVal(int Val, int msg)
     {
-      bool bb;
+      bool PunktSpeichern;
       bool AufUeberprüft = false;
       if (D.Ew)
       {
@@ -661,7 +661,7 @@ namespace _817_WPF
         case 33779: break;
       }
 
-      bb = true;
+      PunktSpeichern = true;
       XVal = Val;
 
       if(Environment.TickCount > StartTick + D.RechtwinkWaitTicks)
@@ -693,7 +693,7 @@ namespace _817_WPF
               MaschinenPosAlt += 20000;
             }
             else
-              bb = false;
+              PunktSpeichern = false;
           }
           if (Action == tAction.aDown)
           {
@@ -702,10 +702,10 @@ namespace _817_WPF
               MaschinenPosAlt -= 20000;
             }
             else
-              bb = false;
+              PunktSpeichern = false;
           }
         }
-        if (bb && Moving)
+        if (PunktSpeichern && Moving)
         {
           SaveMesspunkt();
         }
@@ -750,18 +750,18 @@ namespace _817_WPF
       if (D.CallMenü == D.tMenü.mMenüService ||
           D.CallMenü == D.tMenü.mMenüKorrekturen)
       {
-        DM.LstXKorrektur[(int)FactCust].Add(new XKorrZeile() { iMaschinenPosRoh = MaschinenPos, iAbweichungRoh = x });
+        DM.LstXKorrektur[FactCust].Add(new XKorrZeile() { iMaschinenPosRoh = MaschinenPos, iAbweichungRoh = x });
       }
 
-      double yy = DM.RohToUnit(z);
-      double xx = DM.RohToUnit(x);
+      double zUnit = DM.RohToUnit(z);
+      double xUnit = DM.RohToUnit(x);
 
       n += 1;
-      SZ += yy;
-      SX += xx;
-      SZ2 += yy * yy;
-      SX2 += xx * xx;
-      SZX += yy * xx;
+      SZ += zUnit;
+      SX += xUnit;
+      SZ2 += zUnit * zUnit;
+      SX2 += xUnit * xUnit;
+      SZX += zUnit * xUnit;
 
       if (Xmax == int.MaxValue || x > Xmax)
       {
@@ -816,13 +816,12 @@ namespace _817_WPF
     }
     public double dX(double Xunit) // Xunit relevant für Messwert in Unit
     {
-      double dx = (double)(Xunit - (double)Xmid / 10000.0);
-      return dx;
+      return Xunit - Xmid / 10000.0;
     }
 
     public double dXinv(double X)
     {
-      return X + (double)Xmid / 10000.0;
+      return X + Xmid / 10000.0;
     }
 
     private System.Drawing.Color MediaBrushToDrawingColor(Brush Color)
@@ -925,7 +924,7 @@ namespace _817_WPF
                     -LZSollRoh / 150, 1.0, Brushes.DarkGray, true);
       }
 
-      int hhhh;
+      int zSkala;
       if (ActionMess == tAction.aDown)
       {
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
@@ -934,7 +933,7 @@ namespace _817_WPF
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
                     0 + XValRange / 50, LZSollRohMitVz() + LZSollRoh / 100,
                     1.0, Brushes.DarkGray, true);
-        hhhh = LZSollRoh / ZPix0Oben;
+        zSkala = LZSollRoh / 50;
       }
       else
       {
@@ -944,22 +943,22 @@ namespace _817_WPF
         DrawRohLine(PDF, 0, LZSollRohMitVz(),
                     0 + XValRange / 50, LZSollRohMitVz() - LZSollRohMitVz() / 100,
                     1.0, Brushes.DarkGray, true);
-        hhhh = LZSollRoh + LZSollRoh / ZPix0Oben;
+        zSkala = LZSollRoh + LZSollRoh / 50;
       }
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh, XValRange + Xmid, hhhh,
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala, XValRange + Xmid, zSkala,
                      1.0, Brushes.Black, true);
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh, -XValRange + Xmid + XValRange / 30,
-                  hhhh + LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh, -XValRange + Xmid + XValRange / 30,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, XValRange + Xmid, hhhh, XValRange + Xmid - XValRange / 30,
-                  hhhh + LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, XValRange + Xmid, hhhh, XValRange + Xmid - XValRange / 30,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, XValRange + Xmid, hhhh + LZSollRoh / 150, XValRange + Xmid,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
-      DrawRohLine(PDF, -XValRange + Xmid, hhhh + LZSollRoh / 150, -XValRange + Xmid,
-                  hhhh - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala, -XValRange + Xmid + XValRange / 30,
+                  zSkala + LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala, -XValRange + Xmid + XValRange / 30,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, XValRange + Xmid, zSkala, XValRange + Xmid - XValRange / 30,
+                  zSkala + LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, XValRange + Xmid, zSkala, XValRange + Xmid - XValRange / 30,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, XValRange + Xmid, zSkala + LZSollRoh / 150, XValRange + Xmid,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
+      DrawRohLine(PDF, -XValRange + Xmid, zSkala + LZSollRoh / 150, -XValRange + Xmid,
+                  zSkala - LZSollRoh / 150, 1.0, Brushes.Black, true);
     }
 
     public void DrawLstLine(int idx)
@@ -1070,51 +1069,51 @@ namespace _817_WPF
       RegX1 = A + B * RegZ1; // im Rohwert
       RegZ2 = DM.RohToUnit( LstZX[LstZX.Count - 1].z);
       RegX2 = A + B * RegZ2;
-			double xtemp;
+			double xReg;
 			double x, z;
-      double xm;
+      double zReg;
 
-			double sm = 0;
-			double rm = 0;
-			double tm = 0;
-			double qm = 0;
-			double wm = 0;
-			double em = 0;
-			rm = 0;
-			sm = 0;
+			double AbstLinks = 0;
+			double AbstRechts = 0;
+			double xLinks = 0;
+			double zLinks = 0;
+			double xRechts = 0;
+			double zRechts = 0;
+			AbstRechts = 0;
+			AbstLinks = 0;
 			for (int i = 0; i < LstZX.Count; i++)
 			{
 				z = DM.RohToUnit( LstZX[i].z);
 				x = DM.RohToUnit( LstZX[i].x);
-				xtemp = A + B * z;
-				xm = (x - A) / B;
-				double x2 = x - xtemp;
-				double z2 = z - xm;
+				xReg = A + B * z;
+				zReg = (x - A) / B;
+				double x2 = x - xReg;
+				double z2 = z - zReg;
 				double m = Math.Sqrt(x2 * x2 + z2 * z2);
-				double mm = x2 * z2 / m;
-				mm = Math.Abs(mm);
+				double Abst = x2 * z2 / m;
+				Abst = Math.Abs(Abst);
 				if(x2 > 0)
                 {
-					if (mm > rm)
+					if (Abst > AbstRechts)
 					{
-						em = z;
-						wm = x;
-						rm = mm;
+						zRechts = z;
+						xRechts = x;
+						AbstRechts = Abst;
 					}
 				}
 				else
 				{
-					if (mm > sm)
+					if (Abst > AbstLinks)
 					{
-						qm = z;
-						tm = x;
-						sm = mm;
+						zLinks = z;
+						xLinks = x;
+						AbstLinks = Abst;
 					}
 				}
 			}
 
-			Amin = tm - B * qm;
-			Amax = wm - B * em;
+			Amin = xLinks - B * zLinks;
+			Amax = xRechts - B * zRechts;
       MinZ1 = DM.RohToUnit(LstZX[0].z);
       MinX1 = Amin + B * MinZ1;
       MinZ2 = DM.RohToUnit(LstZX[LstZX.Count - 1].z);
@@ -1137,7 +1136,7 @@ namespace _817_WPF
       if (MaxX1 > XmaxReg) XmaxReg = MaxX1;
       if (MaxX2 > XmaxReg) XmaxReg = MaxX2;
 
-      Geradheit = rm + sm;
+      Geradheit = AbstRechts + AbstLinks;
 
       int Xminres = Xmin,
           Xmaxres = Xmax;
@@ -1551,7 +1550,7 @@ namespace _817_WPF
         // Abläufe simulieren
         if (Action == tAction.aUp) Z1 += Zadd; else Z1 -= Zadd;
         Abl.AktPos = Z1;
-        Y1+= ZPix0Oben + Abl.rnd.Next(100);
+        Y1+= 50 + Abl.rnd.Next(100);
         NewXVal(Y1, 33779);
         NewZVal(DM.AktMaschinenPos);
       } while (!MessungBeendet);
@@ -1725,26 +1724,22 @@ namespace _817_WPF
 
     public double XinPdf(double XinCanvas)
 		{
-			double y = 12 + XinCanvas / CanvasGraph.Height * 195;
-			return y;
+			return 12 + XinCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double YinPdf(double YinCanvas)
 		{
-			double y = 205 - YinCanvas / CanvasGraph.Height * 195;
-			return y;
+			return 205 - YinCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double WidthInPdf(double WidthInCanvas)
 		{
-			double w = WidthInCanvas / CanvasGraph.Height * 195;
-			return w;
+			return WidthInCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double HeightInPdf(double HeightInCanvas)
 		{
-			double h = HeightInCanvas / CanvasGraph.Height * 195;
-			return h;
+			return HeightInCanvas / CanvasGraph.Height * 195;
 		}
 
 		public double PdfFontSize(double FontSize)
