@@ -545,11 +545,11 @@ namespace _817_WPF
 
 			if (KalibDAkkS())
 			{
-				DataGridTextColumn dgc0 = (DataGridTextColumn)DataGrid.Columns[1];
-				dgc0.Binding = new Binding("KalibMessValsInMmStrCR");
+				DataGridTextColumn ColMess = (DataGridTextColumn)DataGrid.Columns[1];
+				ColMess.Binding = new Binding("KalibMessValsInMmStrCR");
 
-				DataGridTextColumn dgc1 = (DataGridTextColumn)DataGrid.Columns[2];
-				dgc1.Binding = new Binding("KalibKorrValsInMmStrCR");
+				DataGridTextColumn ColKorr = (DataGridTextColumn)DataGrid.Columns[2];
+				ColKorr.Binding = new Binding("KalibKorrValsInMmStrCR");
 			}
 		}
 
@@ -1082,8 +1082,7 @@ namespace _817_WPF
 			CanvasEingabe.Visibility = System.Windows.Visibility.Hidden;
 
 			CtrlOkEnabled();
-			bool b = true;
-			return b;
+			return true;
 		}
 
 		private void Page_PreviewLostKeyboardFocus(object sender, KeyboardFocusChangedEventArgs e)
