@@ -1344,7 +1344,7 @@ namespace _817_WPF
         {
             string S = D.NT.TB.Text;
             double Val = D.StrToDouble(S);
-            if (Val == (double)Int32.MaxValue) S = "";
+            if (Val == Int32.MaxValue) S = "";
             else S = Val.ToString(D.aAuflösung[(int)D.Auflösung].aAuflösungUnit[(int)D.Einheit].Format);
             (D.NT.TB.Tag as Button).Content = S;
 
@@ -1528,7 +1528,7 @@ namespace _817_WPF
 			TB.Focus();
 		}
 
-		private void ButtoNamen_Click(object sender, RoutedEventArgs e)
+		private void ButtonNamen_Click(object sender, RoutedEventArgs e)
 		{
             if (D.ShowHelp(sender, e)) return;
             if (D.NumTastActive) return;
