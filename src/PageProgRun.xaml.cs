@@ -85,8 +85,7 @@ namespace _817_WPF
         {
             if (LstMesswerte.Count > 0)
             {
-                MessageBoxResult result = MessageBoxResult.Yes;
-                result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
+                MessageBoxResult result = WPFMessageBox.MessageBox.Show(Translate.ButtonContents,
                     LabelMsgExit.Content.ToString(), "",
                     WPFMessageBox.MessageBoxButton.YesNo,
                     MessageBoxImage.Question,
@@ -151,8 +150,7 @@ namespace _817_WPF
             for (int i = 0; i < LstMesswerte.Count; i++)
             {
                 Messwert MwOrig = LstMesswerte[i];
-                Messwert Mw = new Messwert();
-                Mw = D.MesswertClonen(LstMesswerte[i], id);
+                Messwert Mw = D.MesswertClonen(LstMesswerte[i], id);
                 Mw.iId = MwOrig.iId + id;
                 D.LstMesswerte.Insert(0, Mw);
             }
@@ -163,7 +161,7 @@ namespace _817_WPF
         private void FillEditorFromList()
         {
             D.tMesswertTyp MT;
-            bool Unkown = false;
+            bool UnknownMesswertTyp = false;
             int ProgNum = 0;
             int progCnt = Prog.LstProg.Count;
             int ind, Idx;
@@ -222,11 +220,11 @@ namespace _817_WPF
                     else
                     {
                         MT = D.tMesswertTyp.mtNone_;
-                        Unkown = true;
+                        UnknownMesswertTyp = true;
                     }
 
                     ind = VisualTreeHelper.GetChildrenCount(StackPanel);
-                    CreateCanvasProgZeileCopy(ProgNum, Prog.LstProg[Idx], Unkown);
+                    CreateCanvasProgZeileCopy(ProgNum, Prog.LstProg[Idx], UnknownMesswertTyp);
                     StackPanel.Children.Insert(ind - 1, CanvasProgZeileCopy);
                 }
             }
@@ -567,7 +565,7 @@ namespace _817_WPF
 
         private void CreateCanvasProgZeileCopy(int Idx, object ProgStepObj, bool SetDefaults)
         {
-            Label CalcIdxLabel = null;
+            Label LblIdx = null;
             D.tMesswertTyp MT = Prog.StepMessTyp(ProgStepObj);
 
             object Obj = GetCanvasTypeProgZeile(MT);
@@ -591,13 +589,13 @@ namespace _817_WPF
                 case D.tMesswertTyp.mtWelleVonOben:
                 case D.tMesswertTyp.mtBohrungMitte:
 
-                    CalcIdxLabel = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
+                    LblIdx = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
                     SetupCanvasEinMesspunkt(MT);
                     break;
                 case D.tMesswertTyp.mtNullpunkt:
                 case D.tMesswertTyp.mtNullpunktFahrt:
-                    CalcIdxLabel = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
-                    CalcIdxLabel.Visibility = Visibility.Hidden;
+                    LblIdx = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
+                    LblIdx.Visibility = Visibility.Hidden;
                     SetupCanvasEinMesspunkt(MT);
                     break;
                 case D.tMesswertTyp.mtBohrungDurchm:
@@ -605,70 +603,70 @@ namespace _817_WPF
                 case D.tMesswertTyp.mtNut:
                 case D.tMesswertTyp.mtSteg:
 
-                    CalcIdxLabel = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxZweiMesspunkte") as Label;
+                    LblIdx = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxZweiMesspunkte") as Label;
                     SetupCanvasZweiMesspunkte(MT);
                     break;
                 case D.tMesswertTyp.mtDelay:
-                    CalcIdxLabel = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxDelay") as Label;
-                    CalcIdxLabel.Visibility = Visibility.Hidden;
+                    LblIdx = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxDelay") as Label;
+                    LblIdx.Visibility = Visibility.Hidden;
                     SetupCanvasDelay(ProgStepObj, SetDefaults);
                     break;
                 default:
-                    CalcIdxLabel = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
-                    CalcIdxLabel.Visibility = Visibility.Hidden;
+                    LblIdx = ((Canvas)CanvasProgZeileCopy).FindName("LblIdxEinMesspunkt") as Label;
+                    LblIdx.Visibility = Visibility.Hidden;
                     break;
             }
 
-            if (CalcIdxLabel.Visibility == Visibility.Visible)
-                CalcIdxLabel.Content = Idx.ToString("000");
+            if (LblIdx.Visibility == Visibility.Visible)
+                LblIdx.Content = Idx.ToString("000");
         }
 
         private void SetupCanvasEinMesspunkt(D.tMesswertTyp MT)
         {
-            Image MappImage = ((Canvas)CanvasProgZeileCopy).FindName("ImageProgStepEinMesspunkt") as Image;
+            Image ImgStep = ((Canvas)CanvasProgZeileCopy).FindName("ImageProgStepEinMesspunkt") as Image;
             Label LabelIst = ((Canvas)CanvasProgZeileCopy).FindName("LabelIst") as Label;
             Label LabelSoll = ((Canvas)CanvasProgZeileCopy).FindName("LabelSoll") as Label;
-            Border BorderAntastrichtung = ((Canvas)CanvasProgZeileCopy).FindName("BorderEinMesspunkt") as Border;
-            BorderAntastrichtung.Background = ColInActive;
+            Border BorderStep = ((Canvas)CanvasProgZeileCopy).FindName("BorderEinMesspunkt") as Border;
+            BorderStep.Background = ColInActive;
 
             switch (MT)
             {
                 case D.tMesswertTyp.mtAntastenOben:
-                    MappImage.Source = this.ImageProgAntastenVonUnten.Source;
+                    ImgStep.Source = this.ImageProgAntastenVonUnten.Source;
                     break;
                 case D.tMesswertTyp.mtAntastenUnten:
-                    MappImage.Source = this.ImageProgAntastenVonOben.Source;
+                    ImgStep.Source = this.ImageProgAntastenVonOben.Source;
                     break;
                 case D.tMesswertTyp.mtBohrungOben:
-                    MappImage.Source = this.ImageProgBohrungVonUnten.Source;
+                    ImgStep.Source = this.ImageProgBohrungVonUnten.Source;
                     break;
                 case D.tMesswertTyp.mtBohrungUnten:
-                    MappImage.Source = this.ImageProgBohrungVonOben.Source;
+                    ImgStep.Source = this.ImageProgBohrungVonOben.Source;
                     break;
                 case D.tMesswertTyp.mtWelleVonOben:
-                    MappImage.Source = this.ImageProgWelleVonOben.Source;
+                    ImgStep.Source = this.ImageProgWelleVonOben.Source;
                     break;
                 case D.tMesswertTyp.mtWelleVonUnten:
-                    MappImage.Source = this.ImageProgWelleVonUnten.Source;
+                    ImgStep.Source = this.ImageProgWelleVonUnten.Source;
                     break;
                 case D.tMesswertTyp.mtBohrungDurchm:
-                    MappImage.Source = this.ImageProgBohrung.Source;
+                    ImgStep.Source = this.ImageProgBohrung.Source;
                     break;
                 case D.tMesswertTyp.mtDistanz:
-                    MappImage.Source = this.ImageProgCalcDistanz.Source;
+                    ImgStep.Source = this.ImageProgCalcDistanz.Source;
                     break;
                 case D.tMesswertTyp.mtSymmetrie:
-                    MappImage.Source = this.ImageProgCalcSymmetrie.Source;
+                    ImgStep.Source = this.ImageProgCalcSymmetrie.Source;
                     break;
                 case D.tMesswertTyp.mtNullpunkt:
-                    MappImage.Source = this.ImageProgNullpunkt.Source;
+                    ImgStep.Source = this.ImageProgNullpunkt.Source;
 
                     break;
                 case D.tMesswertTyp.mtNullpunktFahrt:
-                    MappImage.Source = this.ImageProgNullpunktFahrt.Source;
+                    ImgStep.Source = this.ImageProgNullpunktFahrt.Source;
                     break;
                 case D.tMesswertTyp.mtBohrungMitte:
-                    MappImage.Source = this.ImageProgBohrungMitte.Source;
+                    ImgStep.Source = this.ImageProgBohrungMitte.Source;
                     break;
             }
 
@@ -716,7 +714,7 @@ namespace _817_WPF
 
         private void SetupCanvasZweiMesspunkte(D.tMesswertTyp MT)
         {
-            Image MappImage = ((Canvas)CanvasProgZeileCopy).FindName("ImageProgStepZweiMesspunkte") as Image;
+            Image ImgStep = ((Canvas)CanvasProgZeileCopy).FindName("ImageProgStepZweiMesspunkte") as Image;
             Image ImgPos = ((Canvas)CanvasProgZeileCopy).FindName("ImagePos") as Image;
             Label LabelIstPos = ((Canvas)CanvasProgZeileCopy).FindName("LabelIstPos") as Label;
             Label LabelSollPos = ((Canvas)CanvasProgZeileCopy).FindName("LabelSollPos") as Label;
@@ -725,27 +723,27 @@ namespace _817_WPF
             Label LabelSollAbstand = ((Canvas)CanvasProgZeileCopy).FindName("LabelSollAbstand") as Label;
             Label Label1 = ((Canvas)CanvasProgZeileCopy).FindName("Label1") as Label;
             Label Label2 = ((Canvas)CanvasProgZeileCopy).FindName("Label2") as Label;
-            Border BorderAntastrichtung = ((Canvas)CanvasProgZeileCopy).FindName("BorderZweiMesspunkte") as Border;
-            BorderAntastrichtung.Background = ColInActive;
+            Border BorderStep = ((Canvas)CanvasProgZeileCopy).FindName("BorderZweiMesspunkte") as Border;
+            BorderStep.Background = ColInActive;
 
             switch (MT)
             {
                 case D.tMesswertTyp.mtBohrungDurchm:
-                    MappImage.Source = this.ImageProgBohrung.Source;
+                    ImgStep.Source = this.ImageProgBohrung.Source;
                     break;
 
                 case D.tMesswertTyp.mtWelle:
-                    MappImage.Source = this.ImageProgWelle.Source;
+                    ImgStep.Source = this.ImageProgWelle.Source;
                     break;
 
                 case D.tMesswertTyp.mtNut:
-                    MappImage.Source = this.ImageProgNut.Source;
+                    ImgStep.Source = this.ImageProgNut.Source;
                     ImgPos.Source = this.ImgSymmetrie.Source;
                     ImgAbstand.Source = this.ImgDistanz.Source;
                     break;
 
                 case D.tMesswertTyp.mtSteg:
-                    MappImage.Source = this.ImageProgSteg.Source;
+                    ImgStep.Source = this.ImageProgSteg.Source;
                     ImgPos.Source = this.ImgSymmetrie.Source;
                     ImgAbstand.Source = this.ImgDistanz.Source;
                     break;
@@ -774,8 +772,8 @@ namespace _817_WPF
             Image ImgStep = ((Canvas)CanvasProgZeileCopy).FindName("ImageProgStepFkt") as Image;
             Label LabelDelay = ((Canvas)CanvasProgZeileCopy).FindName("LabelDelay") as Label;
             Label LabelTime = ((Canvas)CanvasProgZeileCopy).FindName("LabelTime") as Label;
-            Border BorderAntastrichtung = ((Canvas)CanvasProgZeileCopy).FindName("BorderDelay") as Border;
-            BorderAntastrichtung.Background = ColInActive;
+            Border BorderStep = ((Canvas)CanvasProgZeileCopy).FindName("BorderDelay") as Border;
+            BorderStep.Background = ColInActive;
 
             LabelDelay.Visibility = Visibility.Visible;
             if (((Prog.sDelay)ProgStepObj).Stop)
@@ -885,10 +883,9 @@ namespace _817_WPF
                 ActLabel2 = ActCanvas.FindName("LabelIstAbstand") as Label;
                 if (ActLabel2 == null) ActLabel2 = ActCanvas.FindName("LabelTime") as Label;
                 ActImage2 = ActCanvas.FindName("ImageAbstand") as Image;
-                Object Obj = StackPanel.Children[NextStep] as Canvas;
-                ActBorder = ((Canvas)Obj).FindName("BorderEinMesspunkt") as Border;
-                if (ActBorder == null) ActBorder = ((Canvas)Obj).FindName("BorderZweiMesspunkte") as Border;
-                if (ActBorder == null) ActBorder = ((Canvas)Obj).FindName("BorderDelay") as Border;
+                ActBorder = ActCanvas.FindName("BorderEinMesspunkt") as Border;
+                if (ActBorder == null) ActBorder = ActCanvas.FindName("BorderZweiMesspunkte") as Border;
+                if (ActBorder == null) ActBorder = ActCanvas.FindName("BorderDelay") as Border;
 
                 SetStepColor(NextStep, ColActive);
                 if (Clear)
@@ -1009,9 +1006,9 @@ namespace _817_WPF
 
             if (ActStep < Prog.LstProg.Count)
             {
-                Abl.tMessaufgabe MsgAufg = Prog.StepMessaufgabe(Prog.LstProg[ActStep]);
+                Abl.tMessaufgabe Messaufgabe = Prog.StepMessaufgabe(Prog.LstProg[ActStep]);
                 ButtonStop.IsEnabled = true;
-                if (MsgAufg == Abl.tMessaufgabe.maNone)
+                if (Messaufgabe == Abl.tMessaufgabe.maNone)
                 {
                     D.tMesswertTyp MT = Prog.StepMessTyp(Prog.LstProg[ActStep]);
                     switch (MT)
@@ -1054,7 +1051,7 @@ namespace _817_WPF
                         ActLabel2.Foreground = Brushes.Black;
                     }
 
-                    WaitMessaufgabe = MsgAufg;
+                    WaitMessaufgabe = Messaufgabe;
                     WarteOderStarte();
                 }
             }
