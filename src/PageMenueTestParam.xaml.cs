@@ -240,7 +240,7 @@ namespace _817_WPF
 		{
 			if(D.ShowHelp(sender,e))return;
 			FeinAntastGeschw=(D.tAntastGeschw)((int)FeinAntastGeschw+1);
-			if((int)FeinAntastGeschw>=7)FeinAntastGeschw=D.tAntastGeschw.a0;
+			if(FeinAntastGeschw>=D.tAntastGeschw.EnumCount)FeinAntastGeschw=D.tAntastGeschw.a0;
 			ButtonFeinAntastGeschw.Content=D.aAntastGeschw[(int)FeinAntastGeschw].Label;
 		}
 
@@ -510,7 +510,7 @@ namespace _817_WPF
 		{
 			if(D.ShowHelp(sender,e))return;
 			ArticleNo=(D.tArticleNo)((int)ArticleNo+1);
-			if((int)ArticleNo>=2)ArticleNo=D.tArticleNo.an350;
+			if(ArticleNo>=D.tArticleNo.Number)ArticleNo=D.tArticleNo.an350;
 			ButtonArticleNo.Content=D.aArticleNo[(int)ArticleNo].uiNumber.ToString("000000_000");
 		}
 
