@@ -77,7 +77,7 @@ namespace _817_WPF
         {
             if (D.TempKomp != TempKomp)
             {
-                if (TempKomp > (int)D.tTempKomp.tkNone)
+                if (TempKomp > D.tTempKomp.tkNone)
                     DM.AddNextAction(DM.tAction.aHeatCorrOn);
                 else
                     DM.AddNextAction(DM.tAction.aHeatCorrOff);
@@ -140,7 +140,7 @@ namespace _817_WPF
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        private void ButtonEntprellzeit_Click(object sender, RoutedEventArgs e)
+        private void ButtonTempKomp_Click(object sender, RoutedEventArgs e)
         {
             if (D.ShowHelp(sender, e))
                 return;
