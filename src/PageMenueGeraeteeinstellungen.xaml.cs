@@ -213,11 +213,11 @@ namespace _817_WPF
 				Sprache = ComboBoxSprache.SelectedItem.ToString();
 				if (Sprache != "")
 				{
-					D.tPcAutoOff tPcAutoOff = (D.tPcAutoOff)ComboBoxAutoOff.SelectedIndex;
-					D.tDisplayAutoOff tDisplayAutoOff = (D.tDisplayAutoOff)ComboBoxDisplayOff.SelectedIndex;
+					D.tPcAutoOff PcAutoOff = (D.tPcAutoOff)ComboBoxAutoOff.SelectedIndex;
+					D.tDisplayAutoOff DisplayAutoOff = (D.tDisplayAutoOff)ComboBoxDisplayOff.SelectedIndex;
 					Translate.ChangeLng(Sprache);
-					ComboBoxAutoOff.SelectedIndex = (int)tPcAutoOff;
-					ComboBoxDisplayOff.SelectedIndex = (int)tDisplayAutoOff;
+					ComboBoxAutoOff.SelectedIndex = (int)PcAutoOff;
+					ComboBoxDisplayOff.SelectedIndex = (int)DisplayAutoOff;
 				}
 			}
 		}
@@ -277,7 +277,6 @@ namespace _817_WPF
 			D.BrightnessAuto = !D.BrightnessAuto;
 			D.ShowButtonAktive(ButtonHelligkeitAuto, D.BrightnessAuto);
 			SliderHelligkeit.IsEnabled = !D.BrightnessAuto;
-			System.Windows.Media.BrushConverter brushConverter = new System.Windows.Media.BrushConverter();
 			SetSliderHelligkeitEnabled();
 			if (!D.BrightnessAuto)
 			{
