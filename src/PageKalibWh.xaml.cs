@@ -470,7 +470,7 @@ namespace _817_WPF
 
             MessIdx++;
 
-            if ((KalibTypStep < tKalibTyp.ksBohrung) && (MessIdx < D.KalibWhMwCnt[(int)D.KalibDAkkS]))
+            if ((KalibTypStep < tKalibTyp.ksBohrung) && (MessIdx < D.KalibWhMwCnt[D.KalibDAkkS]))
             {
                 WaitAndSetNextMessaufgabe(aKalibTypPars[(int)KalibTypStep].Messaufgabe);
             }

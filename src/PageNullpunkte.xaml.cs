@@ -28,7 +28,7 @@ namespace _817_WPF
 		}
 
 		public tNPAction NPAction = tNPAction.naNone;
-		public tNPAction LastNPction = tNPAction.naNone;
+		public tNPAction LastNPAction = tNPAction.naNone;
 		public int NPStep = 0;
 		public int NPSubStep = 0;
 		public int TickCnt = 0;

@@ -91,7 +91,7 @@ namespace _817_WPF {
         }
       }
       if (D.DauermessDauerSelected) {
-        if ((double)D.DauermessSekCnt / 60.0 > D.DauermessMinuten) {
+        if (D.DauermessSekCnt / 60.0 > D.DauermessMinuten) {
           AbbruchKrit = true;
         }
       }
