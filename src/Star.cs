@@ -184,15 +184,13 @@ namespace _817_WPF {
     static bool PairPrinter(BluetoothDeviceInfo StarDevice) {
       EventHandler<BluetoothWin32AuthenticationEventArgs> bluetoothWin32AuthenticationHandler = new EventHandler<BluetoothWin32AuthenticationEventArgs>(PairHandleRequests);
       BluetoothWin32Authentication bluetoothWin32Authentication = new BluetoothWin32Authentication(bluetoothWin32AuthenticationHandler);
-      bool isSuccess = true;
-      StarDevice.SetServiceState(InTheHand.Net.Bluetooth.BluetoothService.SerialPort, isSuccess, true);
+      StarDevice.SetServiceState(InTheHand.Net.Bluetooth.BluetoothService.SerialPort, true, true);
 
       // Pair bluetooth device
-      bool ret = InTheHand.Net.Bluetooth.BluetoothSecurity.PairRequest(StarDevice.DeviceAddress, "1234");
-      return ret;
+      return InTheHand.Net.Bluetooth.BluetoothSecurity.PairRequest(StarDevice.DeviceAddress, "1234");
     }
 
-    static private void PairHandleRequests(object that, BluetoothWin32AuthenticationEventArgs e) {
+    static private void PairHandleRequests(object sender, BluetoothWin32AuthenticationEventArgs e) {
       e.Confirm = true;
     }
 
@@ -323,11 +321,10 @@ namespace _817_WPF {
       builder.BeginDocument();
 
       builder.AppendBitmap(image, false, Size, true, BitmapConverterRotation.Normal);
-      string sValue = Text;
-      builder.Append(System.Text.Encoding.GetEncoding(encoding).GetBytes(sValue + "\n"));
+      builder.Append(System.Text.Encoding.GetEncoding(encoding).GetBytes(Text + "\n"));
 
       builder.EndDocument();
-      var result4 = Star.Print(builder.Commands, 3000);
+      var result = Star.Print(builder.Commands, 3000);
       image.Dispose();
     }
 
