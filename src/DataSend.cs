@@ -278,9 +278,9 @@ namespace _817_WPF
               && Try < 5);
 
             if (communicationResult.Result != StarPRNTSDK.Communication.Result.Success) 
-                D.PostMessage(App.AppWindowHandle, 39770, 1, 0);
+                D.PostMessage(App.AppWindowHandle, Star.WM_STAR_Error, 1, 0);
             else
-                D.PostMessage(App.AppWindowHandle, 39769, 1, 0);
+                D.PostMessage(App.AppWindowHandle, Star.WM_STAR_Printed, 1, 0);
 
             PrintReady = true;
         }
@@ -314,9 +314,9 @@ namespace _817_WPF
               && Try < 5);
 
             if (communicationResult.Result != StarPRNTSDK.Communication.Result.Success) 
-                D.PostMessage(App.AppWindowHandle, 39770, 1, 0);
+                D.PostMessage(App.AppWindowHandle, Star.WM_STAR_Error, 1, 0);
             else 
-                D.PostMessage(App.AppWindowHandle, 39769, 1, 0);
+                D.PostMessage(App.AppWindowHandle, Star.WM_STAR_Printed, 1, 0);
 
             PrintReady = true;
         }
@@ -430,9 +430,7 @@ namespace _817_WPF
         public static void ComPort_PinChanged
           (object sender, System.IO.Ports.SerialPinChangedEventArgs e)
         {
-            System.IO.Ports.SerialPinChange SerialPinChange1 =
-              e.EventType;
-            switch (SerialPinChange1)
+            switch (e.EventType)
             {
                 case System.IO.Ports.SerialPinChange.Break:
                     return;
@@ -598,7 +596,7 @@ namespace _817_WPF
                             }
                             else if (s == "TEMPHR?")
                             {
-                                byte[] b = new byte[1] { (byte)1 };
+                                byte[] b = new byte[1] { 1 };
                                 DM.AddNextParamAction(DM.tAction.aHeatHR, b, 1);
                             }
 
