@@ -615,11 +615,11 @@ namespace _817_WPF
             DateTime dt = DateTime.Now;
             String s = dt.ToString("yyyy-MM-dd");
 
-            DrawWaagr(XRandLinks, XRandRechts, XRandLinks);
+            DrawWaagr(XRandLinks, XRandRechts, 10);
 
-            DrawText(13, 6.3, XRandLinks, FontNormal, Color.Black, TextJustify.Left, s);
-            DrawText(XRandMitte, 6.3, XRandLinks, FontNormal, Color.Black, TextJustify.Center, D.sPrtFusszeile +" - "+ Title);
-            DrawText(XRandRechts-3, 6.3, XRandLinks, FontNormal, Color.Black, TextJustify.Right, Page.ToString() + " / " + PageCnt.ToString());
+            DrawText(13, 6.3, 10, FontNormal, Color.Black, TextJustify.Left, s);
+            DrawText(XRandMitte, 6.3, 10, FontNormal, Color.Black, TextJustify.Center, D.sPrtFusszeile +" - "+ Title);
+            DrawText(XRandRechts-3, 6.3, 10, FontNormal, Color.Black, TextJustify.Right, Page.ToString() + " / " + PageCnt.ToString());
 
             Contents.RestoreGraphicsState();
         }
@@ -672,15 +672,15 @@ namespace _817_WPF
 
 
 
-            DrawText(XRandLinks + 2, YOben - 35.7, XRandLinks, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Erstelldatum:"));
-            DrawText(XRandMitte - 2, YOben - 35.7, XRandLinks, FontNormal, Color.Black, TextJustify.Right, s + "  " + s2);
+            DrawText(XRandLinks + 2, YOben - 35.7, 10, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Erstelldatum:"));
+            DrawText(XRandMitte - 2, YOben - 35.7, 10, FontNormal, Color.Black, TextJustify.Right, s + "  " + s2);
 
-            DrawText(XRandLinks + 2, YOben - 42, XRandLinks, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Gerät:"));
-            DrawText(XRandMitte - 2, YOben - 42, XRandLinks, FontNormal, Color.Black, TextJustify.Right, D.aArticleNo[(int)D.ArticleNo].Name);
-            DrawText(XRandLinks + 2, YOben - 46, XRandLinks, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Artikelnummer") + ":");
-            DrawText(XRandMitte - 2, YOben - 46, XRandLinks, FontNormal, Color.Black, TextJustify.Right, D.aArticleNo[(int)D.ArticleNo].uiNumber.ToString("000000_000"));
-            DrawText(XRandLinks + 2, YOben - 50, XRandLinks, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Seriennummer") + ":");
-            DrawText(XRandMitte - 2, YOben - 50, XRandLinks, FontNormal, Color.Black, TextJustify.Right, D.SerialNo.ToString("00000000"));
+            DrawText(XRandLinks + 2, YOben - 42, 10, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Gerät:"));
+            DrawText(XRandMitte - 2, YOben - 42, 10, FontNormal, Color.Black, TextJustify.Right, D.aArticleNo[(int)D.ArticleNo].Name);
+            DrawText(XRandLinks + 2, YOben - 46, 10, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Artikelnummer") + ":");
+            DrawText(XRandMitte - 2, YOben - 46, 10, FontNormal, Color.Black, TextJustify.Right, D.aArticleNo[(int)D.ArticleNo].uiNumber.ToString("000000_000"));
+            DrawText(XRandLinks + 2, YOben - 50, 10, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Seriennummer") + ":");
+            DrawText(XRandMitte - 2, YOben - 50, 10, FontNormal, Color.Black, TextJustify.Right, D.SerialNo.ToString("00000000"));
 
 
 
@@ -691,21 +691,21 @@ namespace _817_WPF
             
 
             DrawWaagr(XRandLinks, XRandRechts, YOben - 66, 0.2, Color.Black, null);
-            DrawText(XRandLinks + 2, YOben - 69.7, XRandLinks, FontNormal, Color.Black, TextJustify.Left, D.ProtArtikel);
-            DrawText(XRandMitte + 2, YOben - 69.7, XRandLinks, FontNormal, Color.Black, TextJustify.Left, D.ProtBezeichnung);
+            DrawText(XRandLinks + 2, YOben - 69.7, 10, FontNormal, Color.Black, TextJustify.Left, D.ProtArtikel);
+            DrawText(XRandMitte + 2, YOben - 69.7, 10, FontNormal, Color.Black, TextJustify.Left, D.ProtBezeichnung);
 
             DrawWaagr(XRandLinks, XRandRechts, YOben - 71, 0.2, Color.Black, null);
-            DrawText(XRandLinks + 2,YOben - 74.7, XRandLinks, FontNormal, Color.Black, TextJustify.Left, D.ProtText1);
-            DrawText(XRandMitte + 2, YOben - 74.7, XRandLinks, FontNormal, Color.Black, TextJustify.Left, D.ProtText2);
+            DrawText(XRandLinks + 2,YOben - 74.7, 10, FontNormal, Color.Black, TextJustify.Left, D.ProtText1);
+            DrawText(XRandMitte + 2, YOben - 74.7, 10, FontNormal, Color.Black, TextJustify.Left, D.ProtText2);
             DrawWaagr(XRandLinks, XRandRechts, YOben - 76, 0.2, Color.Black, null);
-            DrawTextInBox(XRandLinks + 2, XRandRechts -2, YOben - 76.5, YOben - 90, XRandLinks, FontNormal, Color.Black, D.ProtKommentar);
+            DrawTextInBox(XRandLinks + 2, XRandRechts -2, YOben - 76.5, YOben - 90, 10, FontNormal, Color.Black, D.ProtKommentar);
             DrawWaagr(XRandLinks, XRandRechts, YOben - 90, 0.2, Color.Black, null);
 
             
             DrawSenkr(XRandMitte, YOben - 32.0, YOben - 76, 0.2, Color.Black, null);
 
-            DrawText(XRandMitte + 2, YOben - 35.7, XRandLinks, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Einheit") + " :");
-            DrawText(XRandRechts - 2, YOben - 35.7, XRandLinks, FontNormal, Color.Black, TextJustify.Right, D.aLabelEinheit[(int)D.Einheit]);
+            DrawText(XRandMitte + 2, YOben - 35.7, 10, FontNormal, Color.Black, TextJustify.Left, Translate.TranslateString("~Einheit") + " :");
+            DrawText(XRandRechts - 2, YOben - 35.7, 10, FontNormal, Color.Black, TextJustify.Right, D.aLabelEinheit[(int)D.Einheit]);
 
             #endregion
         
