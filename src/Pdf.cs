@@ -271,11 +271,7 @@ namespace _817_WPF
 
 		{
 
-			Bitmap bmp = ConvertTextToBitmap(txt, fontname, fontsize, bgcolor, fcolor, width, Height);
-
-			Image img = (Image)bmp;
-
-			return img;
+			return ConvertTextToBitmap(txt, fontname, fontsize, bgcolor, fcolor, width, Height);
 
 		}
 
@@ -436,7 +432,7 @@ namespace _817_WPF
 
             }
 
-            img = (Image)bmp;
+            img = bmp;
 
             Y -= 1.5;
 
@@ -505,7 +501,7 @@ namespace _817_WPF
 
                 }
 
-                img = (Image)bmp;
+                img = bmp;
 
                 Y1 -= Size / 2.15;
 
@@ -640,9 +636,9 @@ namespace _817_WPF
                 DrawImagefromUri(1.7 + XRandLinks, YOben - 24.5, 31.6, 19, @"\Symbole/" + D.Logo[D.LogoSelected] + ".jpg");
             else
             {
-                string PicFolder = D.CommonDataPath + "\\"+ D.Logo[D.LogoSelected] + ".jpg";
-                if (File.Exists(PicFolder))
-                    DrawImagefromFile(1.7 + XRandLinks, YOben - 24.5, 31.6, 19, PicFolder);
+                string PicFile = D.CommonDataPath + "\\"+ D.Logo[D.LogoSelected] + ".jpg";
+                if (File.Exists(PicFile))
+                    DrawImagefromFile(1.7 + XRandLinks, YOben - 24.5, 31.6, 19, PicFile);
                 else
                     LogoFehlt();
 
