@@ -24,7 +24,7 @@ namespace _817_WPF
             InitializeComponent();
             CanvasEingabe.Visibility = Visibility.Hidden;
             Thickness thick = CanvasEingabe.Margin;
-            thick.Top = 00;
+            thick.Top = 0;
             CanvasEingabe.Margin = thick;
             LabelEingabeText.Content = "Hallo";
         }
