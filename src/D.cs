@@ -22,7 +22,6 @@ namespace _817_WPF
             mProgSelect, mProgEdit, mProgRun
         }
 
-        // mtDistanz must be 1 (MainWindow.Timer.cs takes aMesswertTypImage1[1] for a distance row)
         public enum tMesswertTyp
         {
             mtNone_, mtDistanz,
